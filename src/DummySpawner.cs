@@ -1,0 +1,49 @@
+using System.Collections;
+using UnityEngine;
+
+public class DummySpawner : MonoBehaviour
+{
+    public GameObject prefab;
+    public int count = 20;
+    public float spawnDelay = 1;
+
+    void Trigger()
+    {
+        Begin();
+    }
+
+    void Begin()
+    {
+        StartCoroutine(SpawnDummies(count));
+    }
+
+    IEnumerator SpawnDummies(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            StartCoroutine(SpawnDummy());
+            yield return new WaitForSeconds(spawnDelay);
+        }
+    }
+
+    IEnumerator SpawnDummy()
+    {
+        GameObject p = GameManager.instance.player;
+
+        // Spawns 80 units behind the player along its up axis, with a random depth so dummies
+        // layer in front and behind.
+        Vector3 spawnPos = p.transform.position - p.transform.up * 80;
+        spawnPos.z = Random.Range(-10f, 20f);
+
+        GameObject dummy = Instantiate(prefab, spawnPos, p.transform.rotation);
+        dummy.transform.parent = p.transform.parent;
+
+        // Waits two frames after instantiation before setting velocity so the dummy's own startup
+        // does not overwrite it.
+        yield return null;
+        yield return null;
+
+        // Five times the player's velocity sends the dummy racing past from behind.
+        dummy.GetComponent<Rigidbody2D>().velocity = p.GetComponent<Rigidbody2D>().velocity * 5;
+    }
+}
