@@ -366,7 +366,7 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
         else
         {	
             // Any completion state other than NotComplete satisfies the prerequisite.
-            if (prerequisiteChallenge >= 0 && PlayerData.instance.GetChallengeDataRecord(prerequisiteChallenge).completionState == PlayerData.ChallengeDataRecord.CompletionState.NotComplete)
+            if (prerequisiteChallenge >= 0 && PlayerData.instance.GetChallengeDataRecord(prerequisiteChallenge).completionState == PlayerData.ChallengeDataRecord.CompletionState.Incomplete)
             {
                 newState = ButtonStateEnum.hidden;
             }
@@ -394,7 +394,7 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
                 }
                 else
                 {
-                    if (prerequisiteChallengeUnlock >= 0 && PlayerData.instance.GetChallengeDataRecord(prerequisiteChallengeUnlock).completionState == PlayerData.ChallengeDataRecord.CompletionState.NotComplete)
+                    if (prerequisiteChallengeUnlock >= 0 && PlayerData.instance.GetChallengeDataRecord(prerequisiteChallengeUnlock).completionState == PlayerData.ChallengeDataRecord.CompletionState.Incomplete)
                     {
                         newState = ButtonStateEnum.locked;
                     }

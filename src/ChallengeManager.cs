@@ -264,7 +264,7 @@ public class ChallengeManager : MonoBehaviour
 		// The objective screen is shown on intro unless it is suppressed, the challenge is a
 		// leaderboard one already completed, debug loading is on, or the challenge is Cinematic.
 		showObjUIOnIntro = challenge._SupressObjectiveUIOnIntro == false &&
-			(!isLeaderboard || oldData.completionState == PlayerData.ProgressionState.Incomplete) &&
+			(!isLeaderboard || oldData.completionState == PlayerData.ChallengeDataRecord.CompletionState.Incomplete) &&
 			GameManager.debugLevelLoadOverrideActive == false &&
 			raceFormat != RaceFormat.Cinematic;
 	}
@@ -446,7 +446,7 @@ public class ChallengeManager : MonoBehaviour
 			}
 			else
 			{
-				var racingUI = WELNOFEN.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+				var racingUI = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
 				StartCoroutine(racingUI.objectiveUI.UpdateCompletionState());
 			}
 		}
@@ -1575,7 +1575,7 @@ public class ChallengeManager : MonoBehaviour
 	
 	private void ShowObjectiveScreen(bool show, ObjectiveUIController.DisplayContext c = ObjectiveUIController.DisplayContext.None)
 	{
-		RacingUIController racingUI = WELNOFEN.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+		RacingUIController racingUI = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
 		
 		// Hiding with no context keeps the cached one until the hide branch clears it. This is how
 		// pause is undone on resume.

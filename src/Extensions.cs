@@ -16,6 +16,13 @@ public static class Extensions {
         return null;
     }
 
+    public static Transform[] GetChildren(this Transform target) {
+        Transform[] children = new Transform[target.childCount];
+        for (int i = 0; i < children.Length; ++i)
+            children[i] = target.GetChild(i);
+        return children;
+    }
+
     /// <summary>
     /// These set world position, not local position.
     /// </summary>
@@ -46,7 +53,7 @@ public static class Extensions {
         return new Color(target.r, target.g, target.b, a);
     }
 
-    public static IEnumerator WaitForLeanTween(int id) {
+    public static IEnumerator WaitForLeanTween(this int id) {
         // Finishes at once if the id is not tweening, and never finishes for an endlessly looping
         // tween.
         while (LeanTween.isTweening(id)) {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using renrovan.RenderSettings;
+using static renrovan.RenderSettings;
 
 /// <summary>
 /// instantiate single instance of this as a singleton across all scenes. handles player data.
@@ -1000,7 +1000,7 @@ public class PlayerData : MonoBehaviour {
 			float oldTime = challengeData[ id ].bestTime;
 			ChallengeManager.ScoreOrdering so = ChallengeManager.GetRaceFormatScoreOrder( (ChallengeManager.RaceFormat)GameManager.instance.challenges.Rows[id]._RaceFormat );
 			// protecting against 0 times for cases where challenge complete happens in game test mode and not all times are configured properly
-			if( oldTime == 0f || ( so == ChallengeManager.ScoreOrdering.BiggerIsBetter && time > oldTime ) ||
+			if( oldTime == 0f || ( so == ChallengeManager.ScoreOrdering.LargerIsBetter && time > oldTime ) ||
 				( so == ChallengeManager.ScoreOrdering.SmallerIsBetter && time < oldTime ) )
 				challengeData[ id ].bestTime = time;
 			else if( GameManager.instance.verboseLogPlayerData )

@@ -590,7 +590,7 @@ public class Racer : MonoBehaviour
 			// key
 			case "Key":
 				Key key = other.GetComponent<Key>();
-				if (key && key.state == Key.KeyState.Idle) {
+				if (key && key.state == Key.State.Default) {
 					keyList.Add(key);
 					RefreshKeys();
 				}

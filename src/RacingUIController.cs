@@ -132,7 +132,7 @@ public class RacingUIController : UIViewController {
 	/// reported after the result is decided shows nothing.
 	/// </summary>
 	void OnPlayerFailed() {
-        if (ChallengeManager.instance.successState == ChallengeManager.SuccessState.Unassigned) {
+        if (ChallengeManager.instance.successState == ChallengeManager.SuccessState.NotYetPassed) {
     		StartCoroutine(ShowFailedPopup());
 			objFailPulse.Pulse();
         }

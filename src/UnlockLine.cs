@@ -326,7 +326,7 @@ public class UnlockLine : MonoBehaviour {
     }
     private void StartShockwave(int id, float size, float delay) {
         var cc = controller.GetChallengeControlByID(id);
-        cc.CreateShockwave(size, delay, cc.isRogue ? UIChallengeShockwave.Colour.Rogue : UIChallengeShockwave.Colour.Normal);
+        cc.CreateShockwave(size, delay, cc.isRogue ? UIChallengeShockwave.Colour.Rogue : UIChallengeShockwave.Colour.LevelComplete);
     }
     IEnumerator MoveTo(float offset, bool immediate = false) {
         RefreshFromChallengeControls();
@@ -494,7 +494,7 @@ public class UnlockLine : MonoBehaviour {
         foreach(ChallengeControl control in controller.challengeControls.Values) {
             // Only impeding challenges still below Unlocked block the line; unlocking one removes
             // it on the next refresh.
-            if(control.impedeUnlockline && (control.buttonState < ChallengeControl.ChallengeButtonState.Unlocked)) {
+            if(control.impedeUnlockline && (control.buttonState < ChallengeControl.ButtonStateEnum.unlocked)) {
                 obstacles.Add(control);
             }
             furthestX = Mathf.Max(furthestX, control.transform.localPosition.x);

@@ -1,0 +1,13 @@
+// The game's own ChallengeProgression, re-created from its callers in src/ (not the original source).
+
+/// <summary>
+/// Challenge settings types; _UIConfigEnum gives the values of the challenge table's UIConfig
+/// column.
+/// </summary>
+public class ChallengeProgression
+{
+    public class Challenge
+    {
+        public enum _UIConfigEnum { Default, NoPauseOrObjInfo, NoTimeInfo, ResetOnly }
+    }
+}
