@@ -1,19 +1,136 @@
-// The editor's part: registers the scenes, built in code, and loads the first one.
+// The editor's part: the boot scene, built in code as the editor would hold it (the managers with
+// their inspector fields, the render rig, the canvas with the front-end views), and the start of a
+// fresh game process.
+using System;
+using System.Reflection;
 using StandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+using CEffect.PostProcess;
 
 namespace Host
 {
     public static class Boot
     {
-        public const string BootScene = "Boot";
+        public const string BootScene = GameManager.bootSceneName;
 
         public static void Start()
         {
             Engine.Reset();
-            Scenes.Register(BootScene, () => { });
+            RegisterScenes();
             SceneManager.LoadScene(BootScene);
             Engine.Step();
+        }
+
+        // A fresh process with the boot scene and the level scenes registered, nothing loaded yet.
+        public static void RegisterScenes()
+        {
+            FreshProcess();
+            Services.Configure();
+            Scenes.Register(BootScene, BuildBootScene);
+            Race.RegisterLevels();
+        }
+
+        // A new process has no subscribers on static events; tests boot many times in one process,
+        // so the game's static events (and the plugin's) are emptied here. The plugin settings the
+        // editor holds are filled in again.
+        static void FreshProcess()
+        {
+            foreach (Type t in new[] { typeof(UM_GameServiceManager), typeof(AndroidAppInfoLoader) })
+                ClearStaticDelegates(t);
+            foreach (Type t in typeof(GameManager).Assembly.GetTypes())
+                ClearStaticDelegates(t);
+
+            var achievements = UltimateMobileSettings.Instance.Achievements;
+            achievements.Clear();
+            for (int i = 0; i < 16; i++)
+                achievements.Add(new UM_Achievement
+                {
+                    Id = "AC" + i,
+                    IsIncremental = i == 9 || i == 10,
+                    Steps = i == 9 ? 250 : i == 10 ? 600 : 1,
+                });
+        }
+
+        static void ClearStaticDelegates(Type t)
+        {
+            if (t.ContainsGenericParameters) return;
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (FieldInfo f in t.GetFields(flags))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly)
+                    f.SetValue(null, null);
+        }
+
+        static GameObject Root(string name) => new GameObject(name);
+
+        // Roots in the order Unity would wake them: GameManager first (the others read it in Awake).
+        static void BuildBootScene()
+        {
+            var gm = Root("GameManager").AddComponent<GameManager>();
+            gm.defaultScreenResolution = new Resolution { width = 1920, height = 1080 };
+            Race.BuildPrefabs(gm);
+
+            Root("PlayerData").AddComponent<PlayerData>();
+            Root("StoryManager").AddComponent<StoryManager>();
+            Root("ThemeManager").AddComponent<ThemeManager>();
+            Root("AudioManager").AddComponent<AudioManager>();
+            Root("CutsceneManager").AddComponent<CutsceneManager>();
+            Root("GameServicesManager").AddComponent<GameServicesManager>().pingAddress = "127.0.0.1";
+            Root("RatingsManager").AddComponent<RatingsManager>();
+            Root("LevelManager").AddComponent<LevelManager>();
+            var quality = Root("PlatformQualityManager").AddComponent<PlatformQualityManager>();
+            typeof(PlatformQualityManager).GetField("m_runOnlyOnFirstLaunch", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(quality, true);
+
+            var eventSystem = Root("EventSystem").AddComponent<EventSystem>();
+            Canvas canvas = FrontEnd.BuildCanvas(gm);
+            BuildRenderRig(canvas, eventSystem);
+        }
+
+        static void BuildRenderRig(Canvas canvas, EventSystem eventSystem)
+        {
+            GameObject rigGo = Root("RenderRig");
+            var rig = rigGo.AddComponent<RenderRigManager>();
+
+            GameObject chase = Child(rigGo, "ChaseCamera");
+            chase.tag = "MainCamera";
+            chase.AddComponent<Camera>();
+            rig.chaseCamera = chase.AddComponent<CameraChase>();
+            GameObject ui = Child(rigGo, "UICamera");
+            ui.AddComponent<Camera>().orthographic = true;
+            rig.uiCamera = ui.AddComponent<CameraUI>();
+            GameObject fx = Child(rigGo, "FXCamera");
+            fx.AddComponent<Camera>();
+            rig.fxCamera = fx.AddComponent<CameraFX>();
+            rig.chromatic = fx.AddComponent<RetroUber>();
+            rig.bloom = fx.AddComponent<FastMobileBloom>();
+            rig.finalCamera = Child(rigGo, "FinalCamera").AddComponent<Camera>();
+            rig.reflection = Child(rigGo, "Reflection");
+            rig.scanline = Child(rigGo, "Scanline");
+            rig.benchmarkCamera = Child(rigGo, "BenchmarkCamera");
+            rig.benchmarkCamera.AddComponent<Camera>();
+            rig.benchmarkCamera.SetActive(false);
+            rig.benchmarkUI = Child(rigGo, "BenchmarkUI");
+            rig.benchmarkUI.AddComponent<BenchmarkUI>().message = rig.benchmarkUI.AddComponent<Text>();
+            rig.benchmarkUI.SetActive(false);
+            rig.eventSystem = eventSystem;
+            rig.cameraShakes = new System.Collections.Generic.List<CameraShake>();
+
+            rig.canvas = canvas;
+            rig.canvasRoot = (RectTransform)canvas.transform;
+            GameObject fader = FrontEndUi.Node("ScreenFader", canvas.transform, typeof(Image));
+            fader.GetComponent<Image>().color = Color.black;
+            rig.screenFader = fader.AddComponent<ImageFadeInOut>();
+            rig.screenFader.transitionTime = 0.25f;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
         }
     }
 }

@@ -1,31 +1,84 @@
 // The game's own AudioManager, re-created from its callers in src/ (not the original source).
-using System;
+using System.Collections;
+using DarkTonic.MasterAudio;
 using UnityEngine;
 
-/// <summary>
-/// Music playlists and ducking of the sound effects.
-/// </summary>
+// Music and sound-effect levels: the player's volume settings (PlayerData) applied to MasterAudio,
+// the music playlist, and a temporary duck of the sound effects.
 public class AudioManager : MonoBehaviour
 {
     public static AudioManager instance { get; private set; }
 
+    // The sound-effect level in use: the setting times the duck (1 = not ducked).
+    public float sfxLevel { get; private set; } = 1f;
+    public string currentPlaylist { get; private set; }
+
+    float duck = 1f;
+    Coroutine ducking;
+
     void Awake()
     {
         instance = this;
+        PlayerData.Event_PlayerData_SettingsChanged += ApplyVolumes;
+    }
+
+    void OnDestroy()
+    {
+        PlayerData.Event_PlayerData_SettingsChanged -= ApplyVolumes;
+    }
+
+    void Start()
+    {
+        ApplyVolumes();
+    }
+
+    void ApplyVolumes()
+    {
+        MasterAudio.OnlyPlaylistController.PlaylistVolume = PlayerData.instance.GetMusicVolume();
+        sfxLevel = PlayerData.instance.GetSfxVolume() * duck;
     }
 
     public void ChangePlaylist(string playlist)
     {
-        throw new NotImplementedException();
+        if (playlist == currentPlaylist) return;
+        currentPlaylist = playlist;
+        Debug.Log("AudioManager: playlist " + playlist);
+        ApplyVolumes();
     }
 
     public void ForceDuckSfx(float time)
     {
-        throw new NotImplementedException();
+        DuckTo(0f, time);
     }
 
     public void ForceUnDuckSfx(float time)
     {
-        throw new NotImplementedException();
+        DuckTo(1f, time);
+    }
+
+    void DuckTo(float target, float time)
+    {
+        if (ducking != null) StopCoroutine(ducking);
+        ducking = null;
+        if (time <= 0f || !isActiveAndEnabled)
+        {
+            duck = target;
+            ApplyVolumes();
+        }
+        else ducking = StartCoroutine(Duck(duck, target, time));
+    }
+
+    // Real time, so a paused game still finishes the fade.
+    IEnumerator Duck(float from, float to, float time)
+    {
+        for (float t = 0f; t < time; t += Time.unscaledDeltaTime)
+        {
+            duck = Mathf.Lerp(from, to, t / time);
+            ApplyVolumes();
+            yield return null;
+        }
+        duck = to;
+        ApplyVolumes();
+        ducking = null;
     }
 }

@@ -1,14 +1,16 @@
 // The game's own BenchmarkUI, re-created from its callers in src/ (not the original source).
-using System;
 using UnityEngine;
+using UnityEngine.UI;
 
-/// <summary>
-/// The screen shown while the render benchmark runs.
-/// </summary>
+// The screen shown while the render benchmark runs ("optimising graphics"). PrepareVisuals sets its
+// text in the current language before the screen is shown.
 public class BenchmarkUI : MonoBehaviour
 {
+    public Text message;
+    public string messageKey = "Benchmark_Message";
+
     public void PrepareVisuals()
     {
-        throw new NotImplementedException();
+        message.text = GameManager.GetString(messageKey, true);
     }
 }

@@ -946,7 +946,7 @@ public class ChallengeManager : MonoBehaviour
 			case RaceFormat.GhostRace:
 			{
 				// clamp timer when player has finished
-				if (challengeState == ChallengeState.ObjectiveUI && player.lapTimes.Count > 0)
+				if (challengeState >= ChallengeState.ObjectiveUI && player.lapTimes.Count > 0)
 				{
 					value = player.lapTimes[player.lapTimes.Count - 1];
 				}

@@ -1,8 +1,6 @@
 // The game's own ControlState, re-created from its callers in src/ (not the original source).
 
-/// <summary>
-/// The racer's current control inputs.
-/// </summary>
+// The racer's current controls: thrust, and steer left or right (both at once steers neither way).
 public class ControlState
 {
     public bool Accelerate;

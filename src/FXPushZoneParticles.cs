@@ -21,11 +21,9 @@ public class FXPushZoneParticles : MonoBehaviour
 
     public void Show(PushZone zone)
     {
-        throw new NotImplementedException();
     }
 
     public void Hide()
     {
-        throw new NotImplementedException();
     }
 }

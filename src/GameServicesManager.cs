@@ -326,7 +326,7 @@ public class GameServicesManager : MonoBehaviour
 
                 // Returns null when the service is disconnected or the leaderboard isn't loaded
                 // yet. Callers must handle both.
-                RenrovanLeaderboard renrovanLeaderboard = new RenrovanLeaderboard(this.name);
+                RenrovanLeaderboard renrovanLeaderboard = new RenrovanLeaderboard(lbMap[id]);
                 UM_Score playerScore = lb.GetCurrentPlayerScore(timeSpanDefault, collectionDefault);
                 if (playerScore == null)
                 {
@@ -896,12 +896,12 @@ public class GameServicesManager : MonoBehaviour
 
         // Converts steps to percent. For example, 37 of 100 steps gives 37%. If the old progress
         // was 36.5%, the delta is 0.5% and the update is skipped. The skip keeps calls down to
-        // about one per percent of progress.
+        // about one per percent of progress, but never holds back the final step to 100%.
         float newPercentage = Mathf.Clamp((float)newStepVal / (float)achieve.Steps * 100f, 0f, 100f);
         float oldPercentage = Mathf.Clamp(Singleton<UM_GameServiceManager>.Instance.GetAchievementProgress(achieve), 0f, 100f);
         // Negative deltas clamp to 0, so progress never moves backwards.
         float delta = Mathf.Clamp(newPercentage - oldPercentage, 0f, 100f);
-        if(delta < 1)
+        if(delta < 1 && newPercentage < 100)
         {
             if(log)
             {

@@ -53,6 +53,7 @@ public class GridFactory : MonoBehaviour
 
 	void OnEnable()
 	{
+		if (line == null) { Init(); RefreshGrid(); Redraw(); }
 		// If ChallengeManager has no instance yet, the restart event is never subscribed.
 		if (ChallengeManager.instance)
 			ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted += FollowCamera;
@@ -71,8 +72,6 @@ public class GridFactory : MonoBehaviour
 			ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= FollowCamera;
 		ThemeManager.Event_ThemeManager_ThemeChanged -= OnThemeChange;
 		
-		// Awake runs once, so lines destroyed here are not rebuilt when the object is enabled
-		// again.
 		Remove();
 	}
 
@@ -164,7 +163,7 @@ public class GridFactory : MonoBehaviour
 		var lineDrawLengthHalf = lineDrawLength / 2f;
 		// Spacing 15 and size 500 give 16.67, rounded to 17, so i runs from -17 to 17.
 		int gridCount = Mathf.RoundToInt((maxGridSize / gridlineSpacing) / 2);
-		for (int a = 0; a <= lineLimit; a++)
+		for (int a = 0; a < lineLimit; a++)
 		{
 			for (int i = -gridCount; i <= gridCount; i++)
 			{

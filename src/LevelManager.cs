@@ -171,12 +171,7 @@ public class LevelManager : MonoBehaviour
         // Create Background scene assets
         SpawnBackgroundManager();
 
-        // Setting Ready already raises LoadComplete through ConfigureLevelState, so subscribers
-        // receive it twice per load.
         levelState = LevelState.Ready;
-        if (Event_LevelManager_LoadComplete != null) {
-            Event_LevelManager_LoadComplete();
-        }
     }
 
     /// <summary>

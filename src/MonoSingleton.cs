@@ -1,9 +1,7 @@
 // The game's own MonoSingleton<T>, re-created from its callers in src/ (not the original source).
 using UnityEngine;
 
-/// <summary>
-/// Base of a component that exists once; Instance finds it in the scene on first use.
-/// </summary>
+// Base of a component that exists once; Instance finds it in the loaded scenes on first use.
 public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 {
     static T instance;

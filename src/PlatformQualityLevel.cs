@@ -1,8 +1,6 @@
 // The game's own PlatformQualityLevel, re-created from its callers in src/ (not the original source).
 
-/// <summary>
-/// Device quality tier, lowest first. The value is also the Unity quality-level index (0 to 5).
-/// </summary>
+// Device quality tier, lowest first. The value is also the Unity quality-level index (0 to 5).
 public enum PlatformQualityLevel
 {
     VeryLow,

@@ -909,7 +909,7 @@ public class PlayerData : MonoBehaviour {
 			// read the data from the next available content bank - incrementally
 			int assetIndex = 0;
 			int bank = -1;
-			int[] fileRemap = fileAndTalkInfo.fileRemap;
+			int[] fileRemap = (int[])fileAndTalkInfo.fileRemap.Clone();
 			// This walks the banks in order to find the one that holds collectibleIndex. With
 			// banks {4,4,4,3,1}, index 9 falls in bank 2.
 			for( int b=0; b<fileAndTalkInfo.fileBanks.Length; ++b ){
@@ -934,8 +934,6 @@ public class PlayerData : MonoBehaviour {
 				fileRemap[collectibleIndex] = highest + 1;
 			else
 				fileRemap[collectibleIndex] = a;
-			// The same array is assigned back. Because it is the same reference, the setter does
-			// not mark it dirty, so the new assignment is only saved alongside some other change.
 			fileAndTalkInfo.fileRemap = fileRemap;
 		}
 		if( fileAndTalkInfo.dirty && Event_PlayerData_FileAndTalkDataChanged != null )

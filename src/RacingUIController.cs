@@ -215,16 +215,12 @@ public class RacingUIController : UIViewController {
 		}
 	}
 
-	/// <summary>
-	/// The argument here is an assignment, so true is always passed and the caller's false never
-	/// reaches the CanvasGroup overload.
-	/// </summary>
 	void HideCanvasGroup(Component m, bool hide, bool affectInteractable = true) {
-		HideCanvasGroup(m.GetComponent<CanvasGroup>(), hide, affectInteractable = true);
+		HideCanvasGroup(m.GetComponent<CanvasGroup>(), hide, affectInteractable);
 	}
 
 	void HideCanvasGroup(GameObject gameObject, bool hide, bool affectInteractable = true) {
-		HideCanvasGroup(gameObject.GetComponent<CanvasGroup>(), hide, affectInteractable = true);
+		HideCanvasGroup(gameObject.GetComponent<CanvasGroup>(), hide, affectInteractable);
 	}
 
 	/// <summary>

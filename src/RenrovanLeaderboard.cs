@@ -1,12 +1,11 @@
 // The game's own RenrovanLeaderboard, re-created from its callers in src/ (not the original source).
 using System.Collections.Generic;
 
-/// <summary>
-/// A window of leaderboard scores, in the order they were added.
-/// </summary>
+// A window of one leaderboard's scores as GameServicesManager.GetPlayerCentredScores builds it
+// (ranks in ascending order, the player's entry marked), read by LBContentController.
 public class RenrovanLeaderboard
 {
-    struct Score
+    public struct Score
     {
         public string playerName;
         public int rank;
@@ -14,8 +13,8 @@ public class RenrovanLeaderboard
         public bool isPlayer;
     }
 
-    readonly string name;
-    readonly List<Score> scores = new List<Score>();
+    public string name { get; }
+    public List<Score> scores { get; } = new List<Score>();
 
     public RenrovanLeaderboard(string name)
     {

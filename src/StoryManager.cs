@@ -4,16 +4,15 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Story progress: chapter, quiz completion and coins (kept in PlayerData), the challenge-id
-/// range of each chapter, and completion counts per chapter.
-/// </summary>
+// Story progress: chapter, quiz completion and coins (kept in PlayerData), the challenge-id range
+// of each chapter, completion counts per chapter, coin awards, and the move to the next chapter
+// when the last challenge of the current one is completed.
 public class StoryManager : MonoBehaviour
 {
-    /// <summary>Order matters: code compares chapters with &lt; and &gt;= and casts them to int.</summary>
+    // Order matters: callers compare chapters with < and >= and cast them to int.
     public enum Chapter { NONE, Tutorial, Intro, Expansion, Quarantine, SystemFailure, Epilogue }
 
-    /// <summary>Indices into StoryInfo.quizCompletion (quizzes 1 to 3).</summary>
+    // Indices into StoryInfo.quizCompletion (quizzes 1 to 3).
     public enum EndSequenceType { NONE, boolQuiz_XOR_AND, boolQuiz_MULTI_NOT, boolQuiz_MULTI_OR }
 
     public struct StoryInfo
@@ -28,12 +27,12 @@ public class StoryManager : MonoBehaviour
     public static event Action<Chapter> Event_StoryManager_ChapterChange;
     public static event Action<int> Event_StoryManager_NewCoinTotal;
 
-    /// <summary>
-    /// One row per Chapter value: column 0 is the first challenge id of the chapter, column 1 the
-    /// last. Row 0 (NONE) is a placeholder.
-    /// </summary>
-    public int[,] ChapterBounds = new int[7, 2];
+    // One row per Chapter value: the first and the last challenge id of the chapter, as laid out in
+    // Google2u.Challenges. Row 0 (NONE) holds no challenge.
+    public int[,] ChapterBounds = { { -1, -1 }, { 0, 5 }, { 6, 16 }, { 17, 38 }, { 39, 39 }, { 40, 40 }, { 41, 41 } };
 
+    // Counts kept from the last recalculation until forceRecalc is passed, so cues after the
+    // selection still see the state from when the challenge was selected.
     readonly Dictionary<Chapter, int> completedMother = new Dictionary<Chapter, int>();
     readonly Dictionary<Chapter, int> completedRogue = new Dictionary<Chapter, int>();
     readonly Dictionary<int, bool> challengeCompletion = new Dictionary<int, bool>();
@@ -41,6 +40,12 @@ public class StoryManager : MonoBehaviour
     void Awake()
     {
         instance = this;
+        PlayerData.Event_PlayerData_PlayerCompletedChallenge += OnChallengeCompleted;
+    }
+
+    void OnDestroy()
+    {
+        PlayerData.Event_PlayerData_PlayerCompletedChallenge -= OnChallengeCompleted;
     }
 
     public StoryInfo GetStoryInfo()
@@ -56,6 +61,22 @@ public class StoryManager : MonoBehaviour
         if (Event_StoryManager_NewCoinTotal != null) Event_StoryManager_NewCoinTotal(info.coins);
     }
 
+    // Completing the last challenge of the current chapter opens the next one.
+    void OnChallengeCompleted(int id)
+    {
+        StoryInfo info = GetStoryInfo();
+        if (info.chapter >= Chapter.Epilogue || id != ChapterBounds[(int)info.chapter, 1]) return;
+        info.chapter++;
+        PlayerData.instance.SetStoryData(info);
+        if (Event_StoryManager_ChapterChange != null) Event_StoryManager_ChapterChange(info.chapter);
+    }
+
+    // The main story ends with the move to the Epilogue.
+    public bool IsStoryCompleted()
+    {
+        return GetStoryInfo().chapter >= Chapter.Epilogue;
+    }
+
     public Chapter GetChapterOfChallengeID(int id)
     {
         for (int c = 1; c < ChapterBounds.GetLength(0); c++)
@@ -65,10 +86,6 @@ public class StoryManager : MonoBehaviour
         return Chapter.NONE;
     }
 
-    /// <summary>
-    /// The counts below are kept from the last recalculation until forceRecalc is passed, so
-    /// cues after the selection still see the state from when the challenge was selected.
-    /// </summary>
     public int GetCompletedMotherChallengesInChapter(Chapter c, bool forceRecalc)
     {
         if (forceRecalc || !completedMother.ContainsKey(c)) completedMother[c] = CountCompleted(c, false, true);
@@ -92,15 +109,10 @@ public class StoryManager : MonoBehaviour
         return CountCompleted(c, true, true);
     }
 
-    public bool IsStoryCompleted()
-    {
-        throw new NotImplementedException();
-    }
-
     int CountCompleted(Chapter c, bool rogue, bool mother)
     {
         int n = 0;
-        for (int id = ChapterBounds[(int)c, 0]; id <= ChapterBounds[(int)c, 1]; id++)
+        for (int id = ChapterBounds[(int)c, 0]; id >= 0 && id <= ChapterBounds[(int)c, 1]; id++)
         {
             bool isRogue = GameManager.instance.challenges.Rows[id]._RogueMode > -1;
             if ((isRogue ? rogue : mother) && PlayerData.instance.GetChallengeDataRecord(id).isComplete) n++;

@@ -15,10 +15,9 @@ namespace StandIn
     internal sealed class SceneData
     {
         public readonly string name;
-        public readonly int buildIndex;
         public bool loaded = true;
         public readonly List<Transform> roots = new List<Transform>();
-        public SceneData(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
+        public SceneData(string name) { this.name = name; }
     }
 
     public static class Engine
@@ -48,7 +47,6 @@ namespace StandIn
         static int deferDepth;
         internal static readonly List<SceneData> scenes = new List<SceneData>();
         internal static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-        internal static readonly List<string> builderOrder = new List<string>();
         internal static SceneData activeScene, DontDestroyScene, buildingScene;
         internal static int prefabDepth;
 
@@ -56,9 +54,9 @@ namespace StandIn
 
         static void Init()
         {
-            activeScene = new SceneData("Untitled", -1);
+            activeScene = new SceneData("Untitled");
             scenes.Add(activeScene);
-            DontDestroyScene = new SceneData("DontDestroyOnLoad", -1);
+            DontDestroyScene = new SceneData("DontDestroyOnLoad");
         }
 
         // Destroys everything (OnDisable and OnDestroy run, as when the player quits), then clears
@@ -75,13 +73,14 @@ namespace StandIn
             foreach (SceneData s in scenes) s.loaded = false;
             if (DontDestroyScene != null) DontDestroyScene.loaded = false;
             objects.Clear(); behaviours.Clear(); unstarted.Clear(); coroutines.Clear(); destroyQueue.Clear();
-            pendingLoads.Clear(); assetRoots.Clear(); methodCache.Clear(); messageCache.Clear(); deferred.Clear(); deferDepth = 0; scenes.Clear(); builders.Clear(); builderOrder.Clear();
+            pendingLoads.Clear(); assetRoots.Clear(); methodCache.Clear(); messageCache.Clear(); deferred.Clear(); deferDepth = 0; scenes.Clear(); builders.Clear();
             buildingScene = null; prefabDepth = 0;
             time = unscaledTime = fixedTime = deltaTime = unscaledDeltaTime = 0;
             timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; inFixed = false;
             Platform = RuntimePlatform.Android;
             ErrorCount = 0; QuitRequested = false;
             Cloner.ClearCaches(); Input.ResetState(); PlayerPrefs.ResetCache(); Screen.ResetState(); Application.ResetState(); QualitySettings.ResetState();
+            UnityEngine.Physics2D.ResetState();
             Init();
         }
 
@@ -107,7 +106,7 @@ namespace StandIn
                 inFixed = true;
                 RunStarts();
                 Broadcast("FixedUpdate");
-                // UnityEngine.Physics2D.InternalStep(fixedDeltaTime);   // <- physics step goes here (lead: switch on)
+                UnityEngine.Physics2D.InternalStep(fixedDeltaTime);
                 inFixed = false;
             }
 
@@ -127,7 +126,7 @@ namespace StandIn
         {
             objects.Add(go);
             if (prefabDepth > 0) { go.m_Asset = true; assetRoots.Add(go.m_Transform); return; }
-            if (activeScene == null || !activeScene.loaded) { activeScene = new SceneData("Untitled", -1); scenes.Add(activeScene); }
+            if (activeScene == null || !activeScene.loaded) { activeScene = new SceneData("Untitled"); scenes.Add(activeScene); }
             go.m_Scene = buildingScene ?? activeScene;
             go.m_Scene.roots.Add(go.m_Transform);
         }
@@ -472,7 +471,7 @@ namespace StandIn
             {
                 if (mode == LoadSceneMode.Single)
                     foreach (SceneData s in scenes.ToArray()) UnloadNow(s);
-                var scene = new SceneData(name, builderOrder.IndexOf(name));
+                var scene = new SceneData(name);
                 scenes.Add(scene);
                 if (mode == LoadSceneMode.Single || activeScene == null || !activeScene.loaded) activeScene = scene;
                 SceneData prev = buildingScene;
@@ -511,7 +510,6 @@ namespace StandIn
     {
         public static void Register(string name, Action build)
         {
-            if (!Engine.builders.ContainsKey(name)) Engine.builderOrder.Add(name);
             Engine.builders[name] = build;
         }
     }

@@ -24,8 +24,9 @@ public class UM_Score
     public TimeSpan TimeScore => TimeSpan.FromMilliseconds(LongScore);
 }
 
-// In-memory table of one leaderboard: one entry per player id, ranked on every read
-// (smaller first unless the id is in StandIn.GameServices.LargerIsBetter; ties by submission order).
+// In-memory table of one leaderboard: one entry per player id holding its best score, as the
+// services keep it, ranked on every read (smaller first unless the id is in
+// StandIn.GameServices.LargerIsBetter; ties by the order the scores were reached).
 public class UM_Leaderboard
 {
     readonly List<UM_Score> entries = new List<UM_Score>();
@@ -42,6 +43,10 @@ public class UM_Leaderboard
         {
             entry = new UM_Score(new UM_PlayerTemplate(playerId, name), score);
             entries.Add(entry);
+        }
+        else if (StandIn.GameServices.LargerIsBetter.Contains(Id) ? score <= entry.LongScore : score >= entry.LongScore)
+        {
+            return;
         }
         entry.LongScore = score;
         entry.order = nextOrder++;

@@ -54,7 +54,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Screen
@@ -62,23 +61,19 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static float dpi => 320f;
-        public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
 
-        internal static void ResetState() { width = 1920; height = 1080; fullScreen = true; }
+        internal static void ResetState() { width = 1920; height = 1080; }
     }
 
     public static class QualitySettings
     {
         static int level;
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
         internal static void ResetState() { level = 0; }
     }

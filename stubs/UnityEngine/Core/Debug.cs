@@ -17,21 +17,23 @@ namespace UnityEngine
 
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) { Engine.ErrorCount++; Write("Error: ", message); }
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) { Engine.ErrorCount++; Write("Exception: ", exception); }
+        public static void LogException(Exception exception) { Engine.ErrorCount++; Write("Exception: ", Describe(exception)); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError("Assertion failed: " + message); }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
+        // The exception and its stack, less the reflection frames of the message call.
+        static string Describe(Exception e)
+        {
+            var lines = new System.Collections.Generic.List<string>();
+            foreach (string l in e.ToString().Split('\n'))
+                if (!l.Contains("System.Reflection.") && !l.Contains("InvokeStub_")) lines.Add(l.TrimEnd('\r'));
+            return string.Join("\n", lines);
+        }
+
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Gizmos

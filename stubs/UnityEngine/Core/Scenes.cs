@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.SceneManagement (Scene, SceneManager, LoadSceneMode) (plain re-implementation for the host; not Unity's code).
 // Scenes are built by code the host registers with StandIn.Scenes.Register(name, build); a load runs
 // at the start of the next frame.
-using System.Collections.Generic;
 using StandIn;
 
 namespace UnityEngine.SceneManagement
@@ -14,16 +13,8 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_Data = data; }
 
         public string name => m_Data?.name;
-        public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.loaded;
         public bool IsValid() => m_Data != null;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            if (m_Data != null) foreach (Transform t in m_Data.roots) list.Add(t.gameObject);
-            return list.ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
         public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;

@@ -8,6 +8,8 @@ namespace UnityEngine
 
     public class Rigidbody2D : Component
     {
+        internal Rigidbody2D() { Physics2D.bodies.Add(this); }
+
         [field: System.NonSerialized] public Vector2 velocity { get; set; }
         [field: System.NonSerialized] public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;

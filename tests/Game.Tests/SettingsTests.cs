@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using CUL.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Settings and the front end's aids: the render-effects toggle, the device quality tier, the back key.
+    public class SettingsTests
+    {
+        const string Nav = "Canvas/Navigation/";
+        const string QualityKey = "m_currentPlatformQuality";
+
+        static string FreshPrefs()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "settings-tests-" + Guid.NewGuid().ToString("N") + ".json");
+            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", path);
+            return path;
+        }
+
+        static string SavedSettings(string prefs) =>
+            JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("String").GetProperty("PlayerSettings").GetString();
+
+        static GameManager.GameState State => GameManager.instance.GetGameState();
+
+        static void Click(string path)
+        {
+            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
+            Engine.Step();
+        }
+
+        static void Escape()
+        {
+            Keys.Press(KeyCode.Escape);
+            Engine.Step();
+            Engine.Run(1f);
+        }
+
+        // Boots to the title (choosing English on a first launch).
+        static RenderRigManager BootToTitle()
+        {
+            Boot.Start();
+            RenderRigManager rig = RenderRigManager.instance;
+            if (rig.cameraShakes.Count == 0) // until the boot scene builds the settings parts itself
+                Host.Settings.Build(GameObject.Find("Canvas/Navigation").transform, rig);
+            Engine.Run(1f);
+            if (State == GameManager.GameState.Language)
+            {
+                Click(Nav + "LanguageUI/Buttons/Language_English");
+                Click(Nav + "LanguageUI/OKButton");
+                Engine.Run(1f);
+            }
+            Assert.Equal(GameManager.GameState.Title, State);
+            return rig;
+        }
+
+        static bool EffectsOn(RenderRigManager rig)
+        {
+            bool[] on = { rig.chromatic.enabled, rig.bloom.enabled, rig.scanline.activeSelf, rig.reflection.activeSelf,
+                rig.finalCamera.enabled, rig.fxCamera.GetComponent<Camera>().enabled };
+            Assert.All(on, b => Assert.Equal(on[0], b));
+            return on[0];
+        }
+
+        [Fact]
+        public void TheEffectsToggleSavesAndAppliesTheSetting()
+        {
+            string prefs = FreshPrefs();
+            RenderRigManager rig = BootToTitle();
+            if (!PlayerData.instance.GetRenderConfig().HasValue)
+            {
+                rig.StartCoroutine(rig.BeginBenchmark(true));
+                Engine.Run(8f);
+            }
+            // The stand-in runs at 60 fps: the benchmark climbs to full resolution with every effect.
+            Assert.Contains("\"rScale\":1,\"rQuality\":15,\"disableRenderFX\":false", SavedSettings(prefs));
+            Assert.True(EffectsOn(rig));
+
+            Click(Nav + "TitleUI/RenderFXButton");
+            Assert.True(PlayerData.instance.GetSettings().disableRenderFX);
+            Assert.Contains("\"disableRenderFX\":true", SavedSettings(prefs));
+            Assert.False(EffectsOn(rig));
+            var fxButton = ScriptRunner.Find(Nav + "TitleUI/RenderFXButton").GetComponent<UnityEngine.UI.Button>();
+            Assert.Equal(Color.grey, fxButton.colors.normalColor);
+
+            rig = BootToTitle(); // a restart applies the saved setting
+            Assert.False(EffectsOn(rig));
+            Click(Nav + "TitleUI/RenderFXButton");
+            Assert.True(EffectsOn(rig));
+            Assert.Contains("\"disableRenderFX\":false", SavedSettings(prefs));
+        }
+
+        [Fact]
+        public void TheQualityTierIsChosenOnceThenReused()
+        {
+            FreshPrefs();
+            BootToTitle();
+            // The stand-in's blits take no time on its clock: the top tier, whatever the machine.
+            Assert.Equal(PlatformQualityLevel.Ultra, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
+            Assert.Equal((int)PlatformQualityLevel.Ultra, PlayerPrefs.GetInt(QualityKey));
+            Assert.True(ScriptRunner.Find(Nav + "TitleUI/TitleGlow").activeSelf);
+
+            // As if an earlier launch on a slower device had chosen Medium: it is not measured again.
+            PlayerPrefs.SetInt(QualityKey, (int)PlatformQualityLevel.Medium);
+            BootToTitle();
+            Assert.Equal(PlatformQualityLevel.Medium, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
+            Assert.Equal((int)PlatformQualityLevel.Medium, PlayerPrefs.GetInt(QualityKey));
+            Assert.Null(GameObject.Find(Nav + "TitleUI/TitleGlow"));
+        }
+
+        [Fact]
+        public void EscapeOnAViewGoesBack()
+        {
+            FreshPrefs();
+            Boot.Start();
+            RenderRigManager rig = RenderRigManager.instance;
+            if (rig.cameraShakes.Count == 0)
+                Host.Settings.Build(GameObject.Find("Canvas/Navigation").transform, rig);
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Language, State);
+            Escape(); // OK on the first launch's language choice
+            Assert.Equal(GameManager.GameState.Title, State);
+
+            Click(Nav + "TitleUI/CreditsButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Credits, State);
+            Escape();
+            Assert.Equal(GameManager.GameState.Title, State);
+            Assert.False(UINavigationController.Instance.CachedUIViews[GameManager.creditsView].gameObject.activeSelf);
+
+            Click(Nav + "TitleUI/LanguageButton");
+            Engine.Run(1f);
+            Escape();
+            Assert.Equal(GameManager.GameState.Title, State);
+        }
+    }
+}

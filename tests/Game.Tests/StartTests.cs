@@ -1,0 +1,265 @@
+using System;
+using System.IO;
+using CUL.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The start job: boot through the host's boot scene, the front end by clicks, and what a
+    // restart (a second boot on the same prefs file) finds.
+    public class StartTests
+    {
+        const string Nav = "Canvas/Navigation/";
+        const string Map = Nav + "GalaxyUI/ScrollView/Content/";
+
+        static string FreshPrefs()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N") + ".json");
+            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", path);
+            return path;
+        }
+
+        static void Click(string path)
+        {
+            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
+            Engine.Step();
+        }
+
+        static GameManager.GameState State => GameManager.instance.GetGameState();
+
+        static ChallengeControl Node(int id) =>
+            UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>().challengeControls[id];
+
+        // Taps through whatever dialogue the map plays on arrival.
+        static void FinishCutscenes()
+        {
+            GameObject view = UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
+            for (int i = 0; i < 40 && view.activeSelf; i++)
+            {
+                Engine.Run(0.5f);
+                GameObject next = GameObject.Find(Nav + "CutsceneUI/ContinueButton");
+                if (next != null) Pointer.Click(next);
+                Engine.Step();
+            }
+            Assert.False(view.activeSelf);
+            Engine.Run(1f);
+        }
+
+        static void FirstLaunchToMap(string language)
+        {
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Language, State);
+            Assert.True(ScriptRunner.Find(Nav + "LanguageUI/OKButton").activeSelf);
+            Assert.Null(GameObject.Find(Nav + "LanguageUI/BackButton"));
+            Click(Nav + "LanguageUI/Buttons/Language_" + language);
+            Click(Nav + "LanguageUI/OKButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+            Click(Nav + "TitleUI/PlayButton");
+            Engine.Run(2f);
+            Assert.Equal(GameManager.GameState.GalaxyMap, State);
+            FinishCutscenes();
+        }
+
+        [Fact]
+        public void FirstLaunchPicksALanguageThenGoesThroughTheTitleToTheGalaxyMap()
+        {
+            FreshPrefs();
+            FirstLaunchToMap("English");
+            Assert.Equal("English", PlayerData.instance.GetLanguage());
+            Assert.Equal(ChallengeControl.ButtonStateEnum.unlocked, Node(0).buttonState);
+            Assert.Equal(ChallengeControl.ButtonStateEnum.locked, Node(1).buttonState);
+            Assert.Equal(ChallengeControl.ButtonStateEnum.hidden, Node(6).buttonState);
+
+            Click(Map + "Challenge00Button");
+            Engine.Run(1f);
+            Assert.Equal("Training 1", ScriptRunner.Print(Map + "Challenge00/PopUp(Clone)/LevelPanel/LevelName"));
+            Assert.Equal("Play", ScriptRunner.Print(Map + "Challenge00/PopUp(Clone)/LevelPanel/PlayButton/Text"));
+
+            // Until challenge 1 is done the map shows no back button; the back key still leads out.
+            Keys.Press(KeyCode.Escape);
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+        }
+
+        [Fact]
+        public void ASecondBootStartsAtTheTitleInTheSavedLanguageAndCountsTheSession()
+        {
+            string prefs = FreshPrefs();
+            FirstLaunchToMap("French");
+            Assert.Equal("French", Localization.language);
+            Engine.Run(6f); // the delayed save of the map's first visit
+
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+            Assert.Equal("French", Localization.language);
+            Assert.Equal(2, PlayerData.instance.GetPlayerStats().sessions);
+            Click(Nav + "TitleUI/PlayButton");
+            Engine.Run(2f);
+            Assert.Equal(GameManager.GameState.GalaxyMap, State);
+            Assert.False(UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject.activeSelf);
+
+            Engine.Run(125f); // the autosave: every 120 s, written 5 s after it starts
+            Assert.Contains("\\u0022sessions\\u0022:2", File.ReadAllText(prefs));
+        }
+
+        [Fact]
+        public void ProgressAndSettingsSurviveARestart()
+        {
+            FreshPrefs();
+            FirstLaunchToMap("English");
+            Keys.Press(KeyCode.Escape);
+            Engine.Run(1f);
+            Click(Nav + "TitleUI/RenderFXButton");
+            PlayerData.instance.SetSfxVolume(0.25f);
+            // As a finished race records it: one star and a time on the first challenge.
+            PlayerData.instance.SetChallengeCompletion(0, 1, 12.5f, true);
+            Engine.Run(6f);
+
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.True(PlayerData.instance.GetSettings().disableRenderFX);
+            Assert.Equal(0.25f, PlayerData.instance.GetSfxVolume());
+            Assert.Equal(0.25f, AudioManager.instance.sfxLevel);
+            PlayerData.ChallengeDataRecord record = PlayerData.instance.GetChallengeDataRecord(0);
+            Assert.Equal(1, record.starsAwarded);
+            Assert.Equal(12.5f, record.bestTime);
+            Assert.Equal(new[] { 0 }, PlayerData.instance.GetUnlockLineInfo().unhandledAwardedStars);
+
+            Click(Nav + "TitleUI/PlayButton");
+            Engine.Run(4f);
+            FinishCutscenes();
+            Assert.Equal(ChallengeControl.ButtonStateEnum.completed, Node(0).buttonState);
+            Assert.Empty(PlayerData.instance.GetUnlockLineInfo().unhandledAwardedStars);
+            Click(Map + "Challenge00Button");
+            Engine.Run(1f);
+            Assert.Equal("0:12.500", ScriptRunner.Print(Map + "Challenge00/PopUp(Clone)/LevelPanel/Best"));
+        }
+
+        [Fact]
+        public void ObfuscatedSavesAreWrittenShiftedAndReadBack()
+        {
+            string prefs = FreshPrefs();
+            Boot.Start();
+            Engine.Run(1f);
+            GameManager.instance.obfuscatePlayerDataOnSave = true;
+            PlayerData.instance.SetChallengeCompletion(0, 1, 9f, true);
+            GameManager.instance.RequestChangeLanguage("German");
+            Engine.Run(6f);
+            Assert.DoesNotContain("sessions", File.ReadAllText(prefs));
+            Assert.DoesNotContain("German", File.ReadAllText(prefs));
+
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+            Assert.Equal("German", PlayerData.instance.GetLanguage());
+            Assert.Equal(9f, PlayerData.instance.GetChallengeDataRecord(0).bestTime);
+            Assert.Equal(2, PlayerData.instance.GetPlayerStats().sessions);
+        }
+
+        [Fact]
+        public void TheTitleLeadsToCreditsAndTheLanguageViewAndBothComeBack()
+        {
+            FreshPrefs();
+            Boot.Start();
+            Engine.Run(1f);
+            Click(Nav + "LanguageUI/Buttons/Language_English");
+            Click(Nav + "LanguageUI/OKButton");
+            Engine.Run(1f);
+
+            Click(Nav + "TitleUI/CreditsButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Credits, State);
+            Click(Nav + "CreditsUI/BackButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+
+            Click(Nav + "TitleUI/LanguageButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Language, State);
+            Assert.Null(GameObject.Find(Nav + "LanguageUI/OKButton"));
+            int changes = 0;
+            GameManager.Event_GameManager_LanguageChanged += () => changes++;
+            Click(Nav + "LanguageUI/Buttons/Language_Arabic");
+            Assert.Equal(1, changes);
+            Assert.True(GameManager.isArabic);
+            Click(Nav + "LanguageUI/BackButton");
+            Engine.Run(1f);
+            Assert.Equal(GameManager.GameState.Title, State);
+        }
+
+        [Fact]
+        public void StringsTimesAndColourTags()
+        {
+            FreshPrefs();
+            Boot.Start();
+            Assert.Equal(new[] { "English", "French", "German", "Arabic" },
+                GameManager.instance.supportedLanguages.ConvertAll(l => l.languageName).ToArray());
+            Assert.Equal("Play", GameManager.GetString("GalaxyUI_ActionButton", true));
+            Assert.Equal("1:23.457", GameManager.FormatTime(83.4567f));
+            Assert.Equal("0:00.000", GameManager.FormatTime(0f));
+            Assert.Equal("<color=#FFD200>3</color> laps", GameManager.ParseColorTags("<c>3</> laps"));
+            GameManager.instance.SetTimeScale(0.5f);
+            Assert.Equal(0.5f, Time.timeScale);
+        }
+
+        [Fact]
+        public void CompletingAChaptersLastChallengeOpensTheNextChapter()
+        {
+            FreshPrefs();
+            Boot.Start();
+            Engine.Run(1f);
+            StoryManager.Chapter reached = StoryManager.Chapter.NONE;
+            StoryManager.Event_StoryManager_ChapterChange += c => reached = c;
+            PlayerData.instance.SetChallengeCompletion(4, 1, 30f, true);
+            Assert.Equal(StoryManager.Chapter.Tutorial, StoryManager.instance.GetStoryInfo().chapter);
+            PlayerData.instance.SetChallengeCompletion(5, 1, 30f, true);
+            Assert.Equal(StoryManager.Chapter.Intro, reached);
+            Assert.Equal(StoryManager.Chapter.Intro, StoryManager.instance.GetStoryInfo().chapter);
+            Assert.Equal(StoryManager.Chapter.Intro, StoryManager.instance.GetChapterOfChallengeID(6));
+            Assert.Equal(2, StoryManager.instance.GetCompletedChallengesInChapter(StoryManager.Chapter.Tutorial));
+            Assert.False(StoryManager.instance.IsStoryCompleted());
+
+            int coins = -1;
+            StoryManager.Event_StoryManager_NewCoinTotal += n => coins = n;
+            StoryManager.instance.AwardCoins(25);
+            Assert.Equal(25, coins);
+            Assert.Equal(25, StoryManager.instance.GetStoryInfo().coins);
+        }
+
+        [Fact]
+        public void ALevelOpenedWithoutTheBootSceneBringsTheManagersAndIsLoadedThroughThem()
+        {
+            FreshPrefs();
+            Engine.Reset();
+            Boot.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Level_0");
+            Engine.Run(2f);
+            Assert.NotNull(GameManager.instance);
+            Assert.True(GameManager.debugLevelLoadOverrideActive);
+            Assert.Equal(GameManager.GameState.InGame, State);
+            Assert.Equal("Level_0", LevelManager.instance.sceneName);
+            Assert.NotNull(GameManager.instance.player);
+        }
+
+        [Fact]
+        public void AFilesContentAssignmentIsSavedOnItsOwn()
+        {
+            FreshPrefs();
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(4, PlayerData.instance.GetFileContentID(6)); // first of bank 1 (files 4-7)
+            Engine.Run(6f);
+
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(5, PlayerData.instance.GetFileContentID(5));
+            Assert.Equal(4, PlayerData.instance.GetFileContentID(6));
+        }
+    }
+}
