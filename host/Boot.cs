@@ -87,6 +87,7 @@ namespace Host
             var eventSystem = Root("EventSystem").AddComponent<EventSystem>();
             Canvas canvas = FrontEnd.BuildCanvas(gm);
             BuildRenderRig(canvas, eventSystem);
+            Settings.Build(canvas.transform.Find("Navigation"), UnityEngine.Object.FindObjectOfType<RenderRigManager>());
         }
 
         static void BuildRenderRig(Canvas canvas, EventSystem eventSystem)

@@ -1,20 +1,26 @@
 // The game's own ActorAnimator, re-created from its callers in src/ (not the original source).
-using System;
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// Plays a cutscene actor's expressions (looping states) and gestures (played once).
-/// </summary>
+// Plays a cutscene actor's expression (a looping state, kept until the next one) and its gestures
+// (played once over gestureTime of real time, as cutscenes run with time stopped). Draws nothing:
+// state and gesture are what an animator would show.
 public class ActorAnimator : MonoBehaviour
 {
+    public float gestureTime = 0.5f;
+
+    public string state { get; private set; }
+    public string gesture { get; private set; }
+
     public void Play(string stateName)
     {
-        throw new NotImplementedException();
+        state = stateName;
     }
 
     public IEnumerator PlayOnce(string gestureName)
     {
-        throw new NotImplementedException();
+        gesture = gestureName;
+        yield return new WaitForSecondsRealtime(gestureTime);
+        gesture = null;
     }
 }

@@ -167,12 +167,13 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
 
     void OnEnable()
     {
+        if (hasBeenInit) ConfigureCrown();
         RefreshVisuals();
     }
 
     void OnDisable()
     {
-        // Removes the subscription made in ConfigureCrown during Init.
+        // Removes the subscription made in ConfigureCrown (during Init, then on each OnEnable).
         if (GameServicesManager.instance)
         {
             GameServicesManager.GSManager_LeaderboardDataChanged -= OnLeaderboardDataChanged;

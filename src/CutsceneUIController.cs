@@ -45,10 +45,9 @@ public class CutsceneUIController : UIViewController
             yield break;
         }
 
-        if (active)
+        while (active)
         {
-            Debug.Log("There is already a cutscene in progress.");
-            yield break;
+            yield return null;
         }
 
         // Skipping drops all delays and actions but still runs callbacks, so game logic hooked to

@@ -249,6 +249,7 @@ public class GameManager : MonoBehaviour
         UINavigationController.Instance.PushView(racingView);
         if (Event_GameManager_NewLevel != null) Event_GameManager_NewLevel();
         StartCoroutine(RenderRigManager.instance.FadeScreen(false));
+        if (PlayerData.instance.GetRenderConfig() == null) StartCoroutine(RenderRigManager.instance.BeginBenchmark(true));
     }
 
     void OnLevelFinished()

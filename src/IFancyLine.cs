@@ -1,9 +1,8 @@
 // The game's own IFancyLine, re-created from its callers in src/ (not the original source).
 using UnityEngine;
 
-/// <summary>
-/// A galaxy-map node that FancyLines can link to.
-/// </summary>
+// A galaxy-map node that FancyLines links (ChallengeControl, MiscControl): a segment fades in once
+// both ends are ready to render, and takes their new positions whenever either end has moved.
 public interface IFancyLine
 {
     bool fancyRenderReady { get; }

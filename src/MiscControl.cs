@@ -17,7 +17,7 @@ public class MiscControl : MonoBehaviour, IFancyLine
     public int id => _id;
 
     public enum State { NONE, hidden, unlocked, used };
-    private State _state = State.hidden;
+    private State _state = State.NONE;
     public State state => _state;
 
     public ImageColourCycler unusedColCyclerFile;

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using UnityEngine;
 using System;
 
@@ -27,7 +28,7 @@ public class PlatformQualityManager : MonoSingleton<PlatformQualityManager>
     [SerializeField]
     private Shader m_benchmarkShader;
 
-    private long m_gpuBenchmarkScore = Int64.MaxValue;
+    private long m_gpuBenchmarkScore;
     private long m_benchmarktime;
 
     private Material m_benchmarkMaterial;
@@ -167,19 +168,6 @@ public class PlatformQualityManager : MonoSingleton<PlatformQualityManager>
         totalTimer.Stop();
 
         m_benchmarktime = totalTimer.ElapsedMilliseconds;
-    }
-
-    // The benchmark's clock: the engine's real time in Stopwatch ticks. The stand-in's blits cost
-    // nothing and its clock moves only between frames, so the tier does not depend on the host's speed.
-    class Stopwatch
-    {
-        float start, stop = -1f;
-        float Elapsed { get { return (stop < 0f ? Time.realtimeSinceStartup : stop) - start; } }
-        public long ElapsedTicks { get { return (long)(Elapsed * System.Diagnostics.Stopwatch.Frequency); } }
-        public long ElapsedMilliseconds { get { return (long)(Elapsed * 1000f); } }
-        public void Reset() { start = Time.realtimeSinceStartup; stop = start; }
-        public void Start() { start = Time.realtimeSinceStartup; stop = -1f; }
-        public void Stop() { stop = Time.realtimeSinceStartup; }
     }
 
     void OnGUI()

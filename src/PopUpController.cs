@@ -326,6 +326,7 @@ public class PopUpController : MonoBehaviour
     {
         if (isLeaderboard)
         {
+            if (lbContentController) Destroy(lbContentController.gameObject);
 			var LBContent = GameObject.Instantiate(LBContentRef);
             lbContentController = LBContent.GetComponent<LBContentController>();
             // 8 is passed as the entry count for the GalaxyUI context.
@@ -408,8 +409,7 @@ public class PopUpController : MonoBehaviour
             yield return new WaitForSeconds(0.25f);
 
             // The refresh reruns the whole setup, so the hack and action button states reflect the
-            // quiz result read just below. It also spawns another leaderboard content instance
-            // when this is a leaderboard level.
+            // quiz result read just below.
             Refresh();
             // The slot is read via (int)mode, which equals the index that RefreshLevelPanel
             // checked.

@@ -103,9 +103,8 @@ public class Typer : MonoBehaviour
 
     void SetTyperSpeed(Cutscene.DialogueDeliverySpeed s)
     {
-        // Normal keeps whatever speed is set now; ResetTyper without softReset relies on this, so
-        // it does not bring back the original values.
-        if(s == Cutscene.DialogueDeliverySpeed.Normal)
+        // NoChange keeps whatever speed is set now.
+        if(s == Cutscene.DialogueDeliverySpeed.NoChange)
         {
             return;
         }

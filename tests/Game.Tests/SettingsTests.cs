@@ -40,14 +40,16 @@ namespace Game.Tests
             Engine.Run(1f);
         }
 
+        static void BootWithSettings()
+        {
+            Boot.Start();
+            Engine.Run(1f);
+        }
+
         // Boots to the title (choosing English on a first launch).
         static RenderRigManager BootToTitle()
         {
-            Boot.Start();
-            RenderRigManager rig = RenderRigManager.instance;
-            if (rig.cameraShakes.Count == 0) // until the boot scene builds the settings parts itself
-                Host.Settings.Build(GameObject.Find("Canvas/Navigation").transform, rig);
-            Engine.Run(1f);
+            BootWithSettings();
             if (State == GameManager.GameState.Language)
             {
                 Click(Nav + "LanguageUI/Buttons/Language_English");
@@ -55,7 +57,7 @@ namespace Game.Tests
                 Engine.Run(1f);
             }
             Assert.Equal(GameManager.GameState.Title, State);
-            return rig;
+            return RenderRigManager.instance;
         }
 
         static bool EffectsOn(RenderRigManager rig)
@@ -116,11 +118,7 @@ namespace Game.Tests
         public void EscapeOnAViewGoesBack()
         {
             FreshPrefs();
-            Boot.Start();
-            RenderRigManager rig = RenderRigManager.instance;
-            if (rig.cameraShakes.Count == 0)
-                Host.Settings.Build(GameObject.Find("Canvas/Navigation").transform, rig);
-            Engine.Run(1f);
+            BootWithSettings();
             Assert.Equal(GameManager.GameState.Language, State);
             Escape(); // OK on the first launch's language choice
             Assert.Equal(GameManager.GameState.Title, State);

@@ -6,7 +6,8 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
+        // The stand-in renders nothing and ships no shaders, so no shader is ever found.
+        public static Shader Find(string name) => null;
     }
 
     public class Material : Object
