@@ -1,6 +1,7 @@
 // Host plumbing (not part of the game or of Unity): gives the objects the game clones at run time
 // names a command script can reach by path. Map nodes become "Challenge07" (their button, which
-// the node moves beside itself, "Challenge07Button"); language buttons become "Language_English".
+// the node moves beside itself, "Challenge07Button"), file and talk nodes "File03" and "Talk05";
+// language buttons become "Language_English".
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,6 +12,7 @@ namespace Host
         void LateUpdate()
         {
             foreach (GalaxyUIController galaxy in GetComponentsInChildren<GalaxyUIController>(true))
+            {
                 foreach (KeyValuePair<int, ChallengeControl> node in galaxy.challengeControls)
                 {
                     if (!node.Value) continue;
@@ -19,6 +21,9 @@ namespace Host
                     node.Value.button.name = name + "Button";
                     node.Value.text.name = name + "Text";
                 }
+                foreach (MiscControl node in galaxy.miscControls)
+                    if (node) node.name = string.Format(node.controlType == MiscControl.ControlType.TalkNode ? "Talk{0:00}" : "File{0:00}", node.id);
+            }
 
             if (GameManager.instance == null) return;
             List<GameManager.SupportedLanguage> languages = GameManager.instance.supportedLanguages;

@@ -52,6 +52,8 @@ namespace Host
             if (format == ChallengeManager.RaceFormat.TimeLimit)
                 for (int i = 0; i < TimeExtensionAngles.Length; i++)
                     Line(track, "TimeExtension" + (i + 1), TrackLine.TrackLineType.TimeExtension, TimeExtensionAngles[i], indicator);
+            if (format == ChallengeManager.RaceFormat.Tutorial) LevelsStory.BuildTutorial(track);
+            LevelsHazards.Build(track);
         }
 
         public static Vector3 OnRing(float degrees, float radius)

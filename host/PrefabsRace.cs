@@ -9,8 +9,6 @@ namespace Host
 {
     public static class PrefabsRace
     {
-        public const float RacerRadius = 0.5f;
-
         public static void Build(GameManager gm)
         {
             var fx = new Effects
@@ -35,15 +33,16 @@ namespace Host
 
         class Effects { public GameObject wallHit, evaporate, pushZone, trail, trailLong; }
 
-        // The craft: a dynamic circle body steered by torque; the player's has its InputHandler and
-        // sound, the ghost's its Ghost. Layer Default, so no racer is hit by the track's raycasts.
+        // The craft: a dynamic circle body steered by torque; the player's (tagged Player, as pickups
+        // expect) has its InputHandler and sound, the ghost's its Ghost. Layer Default, so no racer
+        // is hit by the track's raycasts.
         static void Racer(GameObject go, Effects fx, bool ghost)
         {
             var body = go.AddComponent<Rigidbody2D>();
             body.mass = 1f;
-            body.angularDrag = 13f;
+            body.angularDrag = 13f; // a held turn (torque 0.8) settles near 28 deg/s, the ring's bend at speed
             body.interpolation = RigidbodyInterpolation2D.Interpolate;
-            go.AddComponent<CircleCollider2D>().radius = RacerRadius;
+            go.AddComponent<CircleCollider2D>().radius = 0.5f;
 
             var racer = go.AddComponent<Racer>();
             racer.wallThrustPowerCurve = Curve(0f, 0f, 1f, 1f);
@@ -54,7 +53,7 @@ namespace Host
             racer.UIEvaporateOverlayRef = fx.evaporate;
             racer.FXPushZoneParticlesRef = fx.pushZone;
             if (ghost) go.AddComponent<Ghost>();
-            else go.AddComponent<InputHandler>();
+            else { go.AddComponent<InputHandler>(); go.tag = "Player"; }
 
             Child(go, "RacerBody").AddComponent<MeshRenderer>().sharedMaterial = Mat("RacerBody");
 

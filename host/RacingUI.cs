@@ -36,7 +36,7 @@ namespace Host
 
             ui.Leaderboard = Node("Leaderboard", t, typeof(CanvasGroup));
             ui.LBContainer = Node("Container", ui.Leaderboard.transform);
-            ui.LBContentRef = Prefabs.Build("LBContent", go => { go.AddComponent<RectTransform>(); go.AddComponent<LBContentController>(); });
+            ui.LBContentRef = Services.LBContentPrefab();
             ui.Leaderboard.SetActive(false);
 
             Transform tutorial = Node("Tutorial", t).transform;

@@ -1,13 +1,18 @@
 // The game's own FXPushZoneParticles, re-created from its callers in src/ (not the original source).
-using System;
 using UnityEngine;
 
-/// <summary>
-/// Particles that follow the racer and show while it is inside a push zone.
-/// </summary>
+// Particles that follow the racer and stream along the push of the zone it is in: Show turns the
+// emission on, facing the zone's push; Hide turns it off.
 public class FXPushZoneParticles : MonoBehaviour
 {
     GameObject followTarget;
+    ParticleSystem ps;
+
+    void Awake()
+    {
+        ps = GetComponent<ParticleSystem>();
+        SetEmission(false);
+    }
 
     public void SetFollowTarget(GameObject target)
     {
@@ -21,9 +26,19 @@ public class FXPushZoneParticles : MonoBehaviour
 
     public void Show(PushZone zone)
     {
+        transform.rotation = zone.transform.rotation;
+        SetEmission(true);
     }
 
     public void Hide()
     {
+        SetEmission(false);
+    }
+
+    void SetEmission(bool on)
+    {
+        if (!ps) return;
+        ParticleSystem.EmissionModule em = ps.emission;
+        em.enabled = on;
     }
 }

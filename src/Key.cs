@@ -183,6 +183,7 @@ public class Key : MonoBehaviour
     public void SetCollected(Transform t)
     {
         owner = t;
+        if (state == State.Collected) return;
         state = State.Collected;
 
         if (!!onCollectTrigger)

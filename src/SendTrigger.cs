@@ -34,8 +34,6 @@ public class SendTrigger : MonoBehaviour {
     }
 
     private void OnTriggerEnter2D(Collider2D col) {
-        // Only collisions honour triggerOnce. Trigger and TriggerBool still send after spent is
-        // set.
         if (triggerOnce && spent) {
             return;
         }
@@ -58,7 +56,8 @@ public class SendTrigger : MonoBehaviour {
     }
 
     private void SendMessages() {
-        if (triggerOnce) spent = true;
+        if (spent) return;
+        spent = triggerOnce;
 
         // Null entries, such as destroyed objects, are skipped.
         foreach (GameObject t in this.mTrigger)

@@ -117,6 +117,7 @@ public class TrackLine : MonoBehaviour
 	
 	private void UnsubscribeEvents()
 	{
+		if (LevelManager.instance) LevelManager.instance.Event_LevelManager_LoadComplete -= OnLevelManagerLoadComplete;
 		// ChallengeManager
 		if (ChallengeManager.instance) 
 		{

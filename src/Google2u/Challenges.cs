@@ -1,8 +1,9 @@
 // The game's challenge table, re-created in the shape of a Google2u static database (not the original source).
 // One row per challenge in id order (rowIds, rowNames and Rows share the index); rowNames are also
 // the string keys of the level names. Chapters (see StoryManager.ChapterBounds): Tutorial 0-5,
-// Intro 6-16, Expansion 17-38 (rogue rows 27, 29, 32, 33, 37), Quarantine 39, SystemFailure 40,
-// Epilogue 41. Row 10 has leaderboard 0. Scene names are "Level_<id>".
+// Intro 6-16, Expansion 17-38 (rogue rows 27, 29, 32, 33, 37; 29, 32, 33 and 37 have RogueMode 1-4:
+// playable once hack quiz BinaryUIController.Mode RogueMode + 3 is solved), Quarantine 39,
+// SystemFailure 40, Epilogue 41. Row 10 has leaderboard 0. Scene names are "Level_<id>".
 using System.Collections.Generic;
 
 namespace Google2u
@@ -147,15 +148,15 @@ namespace Google2u
 			Rows.Add(new ChallengesRow("Challenge_26", "26", "1", "Level_26", "0", "40", "30", "22", "1", "-1", "-1", "", "False", "0", "amber", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_27", "27", "7", "Level_27", "0", "0", "0", "0", "3", "-1", "0", "", "False", "0", "amber", "50", "0"));
 			Rows.Add(new ChallengesRow("Challenge_28", "28", "2", "Level_28", "0", "40", "0", "0", "2", "-1", "-1", "", "False", "0", "amber", "10", "0"));
-			Rows.Add(new ChallengesRow("Challenge_29", "29", "4", "Level_29", "0", "90", "0", "0", "1", "-1", "0", "", "False", "0", "amber", "50", "0"));
+			Rows.Add(new ChallengesRow("Challenge_29", "29", "4", "Level_29", "0", "90", "0", "0", "1", "-1", "1", "", "False", "0", "amber", "50", "0"));
 			Rows.Add(new ChallengesRow("Challenge_30", "30", "6", "Level_30", "0", "150", "120", "90", "3", "-1", "-1", "", "False", "0", "amber", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_31", "31", "8", "Level_31", "0", "40", "30", "22", "1", "-1", "-1", "Ghost_31", "False", "0", "amber", "10", "0"));
-			Rows.Add(new ChallengesRow("Challenge_32", "32", "5", "Level_32", "0", "0", "0", "0", "1", "-1", "0", "", "False", "0", "amber", "50", "0"));
-			Rows.Add(new ChallengesRow("Challenge_33", "33", "0", "Level_33", "0", "40", "30", "22", "0", "-1", "0", "", "False", "0", "amber", "50", "0"));
+			Rows.Add(new ChallengesRow("Challenge_32", "32", "5", "Level_32", "0", "0", "0", "0", "1", "-1", "2", "", "False", "0", "amber", "50", "0"));
+			Rows.Add(new ChallengesRow("Challenge_33", "33", "0", "Level_33", "0", "40", "30", "22", "0", "-1", "3", "", "False", "0", "amber", "50", "0"));
 			Rows.Add(new ChallengesRow("Challenge_34", "34", "1", "Level_34", "0", "40", "30", "22", "1", "-1", "-1", "", "False", "0", "amber", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_35", "35", "7", "Level_35", "0", "0", "0", "0", "3", "-1", "-1", "", "False", "0", "amber", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_36", "36", "2", "Level_36", "0", "40", "0", "0", "2", "-1", "-1", "", "False", "0", "amber", "10", "0"));
-			Rows.Add(new ChallengesRow("Challenge_37", "37", "4", "Level_37", "0", "90", "0", "0", "1", "-1", "0", "", "False", "0", "amber", "50", "0"));
+			Rows.Add(new ChallengesRow("Challenge_37", "37", "4", "Level_37", "0", "90", "0", "0", "1", "-1", "4", "", "False", "0", "amber", "50", "0"));
 			Rows.Add(new ChallengesRow("Challenge_38", "38", "9", "Level_38", "0", "0", "0", "0", "1", "-1", "-1", "", "True", "0", "amber", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_39", "39", "5", "Level_39", "0", "0", "0", "0", "1", "-1", "-1", "", "False", "0", "magenta", "10", "0"));
 			Rows.Add(new ChallengesRow("Challenge_40", "40", "9", "Level_40", "0", "0", "0", "0", "1", "-1", "-1", "", "True", "0", "lime", "10", "0"));

@@ -1,0 +1,412 @@
+// The editor's part for hazards, pickups and level scripting: what three levels of the Expansion
+// chapter hold on top of the ring track (host/LevelsRace.cs), placed along the ring in the order
+// the racer meets them (anticlockwise from the start at the bottom).
+//   Level_24 (reach the finish): two keys, two locks, boost / no-thrust / push zones, a shocker,
+//     a kill pylon.
+//   Level_32 (reach the finish): a trigger gate (SendTrigger -> RelayTrigger -> toggled group,
+//     gravity, theme, playlist, sound, camera shake) that also opens a toggle wall; a counting
+//     relay; moving and rotating obstacles, a collapsing wall, a scourge, a speed trap.
+//   Level_26 (time trial): a file pickup, unmanaged space, a message signal, a wormhole, a dummy
+//     spawner and racer hack on a trigger, a fixed background seed.
+// Zones, keys and triggers stay on the Default layer (the racer's wall raycasts see only
+// TrackGeometry and LevelObject); solid pieces are on LevelObject.
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using static Host.FrontEndUi;
+
+namespace Host
+{
+    public static class LevelsHazards
+    {
+        public const string KeysAndZones = "Level_24", Scripted = "Level_32", SetPieces = "Level_26";
+        const float Mid = LevelsRace.MidRadius, Width = LevelsRace.OuterRadius - LevelsRace.InnerRadius;
+
+        // Called by the level builder after the ring is built; furnishes the levels above.
+        public static void Build(GameObject track)
+        {
+            string scene = LevelManager.instance ? LevelManager.instance.sceneName : null;
+            if (scene != KeysAndZones && scene != Scripted && scene != SetPieces) return;
+            var root = new GameObject("Hazards");
+            // The racer prefab (host/PrefabsRace.cs) carries no tag; FilePickup looks for "Player".
+            LevelManager.instance.Event_LevelManager_LoadComplete += TagPlayer;
+            if (scene == KeysAndZones) BuildKeysAndZones(root);
+            else if (scene == Scripted) BuildScripted(root);
+            else BuildSetPieces(root);
+        }
+
+        static void TagPlayer()
+        {
+            LevelManager.instance.Event_LevelManager_LoadComplete -= TagPlayer;
+            if (GameManager.instance.player) GameManager.instance.player.tag = "Player";
+        }
+
+        // ---- Level_24 ----
+
+        static void BuildKeysAndZones(GameObject root)
+        {
+            GameObject lights = Group(root, "KeyLights", false, 2);
+            Key(root, "Key1", -72f, lights);
+            Key(root, "Key2", -62f, null);
+            Lock(root, "Lock1", -45f);
+            Lock(root, "Lock2", -25f);
+
+            Zone(root, "BoostZone", 30f, 8f, "ZoneBoost").AddComponent<BoostZone>();
+
+            GameObject noThrust = Zone(root, "NoThrustZone", 60f, 6f, "ZoneNoThrust");
+            noThrust.AddComponent<MeshRenderer>().sharedMaterial = Mat("NoThrustZone");
+            noThrust.AddComponent<NoThrustZone>();
+
+            GameObject push = Zone(root, "PushZone", 120f, 10f, "ZonePush");
+            push.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            push.AddComponent<PushZone>();
+
+            GameObject shocker = At(root, "Shocker", 150f, LevelsRace.OuterRadius - 3f);
+            shocker.tag = "ZoneShocker";
+            var shock = shocker.AddComponent<CircleCollider2D>();
+            shock.isTrigger = true;
+            shock.radius = 1.5f;
+            shocker.AddComponent<MeshRenderer>().sharedMaterial = Mat("Shocker");
+            shocker.AddComponent<Shocker>();
+
+            // A kill pylon out from the inner wall, short of the middle of the track.
+            GameObject kill = At(root, "KillPylon", 210f, LevelsRace.InnerRadius);
+            kill.tag = "SurfaceKill";
+            kill.layer = LayerMask.NameToLayer("LevelObject");
+            kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(3f, 0f) };
+            kill.AddComponent<LineRenderer>().sharedMaterial = Mat("KillPylon");
+        }
+
+        static void Key(GameObject root, string name, float degrees, GameObject onCollect)
+        {
+            GameObject go = At(root, name, degrees, Mid);
+            go.tag = "Key";
+            var c = go.AddComponent<CircleCollider2D>();
+            c.isTrigger = true;
+            c.radius = 1.5f;
+            go.AddComponent<MeshRenderer>().sharedMaterial = Mat("Key");
+            go.AddComponent<ParticleSystem>();
+            var key = go.AddComponent<global::Key>();
+            key.collectFX = Burst("FXKeyCollect");
+            key.collectSound = "KeyCollect";
+            key.onCollectTrigger = onCollect;
+        }
+
+        // A Lock across the track: LockLine (x scale = its length, the solid edge) holding the
+        // flickering lines and the "Lock" trigger, which reaches 3 units either side of the line
+        // so a racer carrying a key opens it before touching it; the icon beside it.
+        static void Lock(GameObject root, string name, float degrees)
+        {
+            GameObject go = At(root, name, degrees, Mid);
+            var main = go.AddComponent<ParticleSystem>().main;
+            main.startSpeed = 3f;
+
+            GameObject line = Child(go, "LockLine");
+            line.transform.localScale = new Vector3(Width, 1f, 1f);
+            line.tag = "SurfaceStandard";
+            line.layer = LayerMask.NameToLayer("LevelObject");
+            var edge = line.AddComponent<EdgeCollider2D>();
+            edge.points = new[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject lr = Child(line, "Line" + i);
+                lr.AddComponent<LineRenderer>().sharedMaterial = Mat("LockLine");
+                lr.AddComponent<LockLineFlicker>();
+            }
+            GameObject trigger = Child(line, "Trigger");
+            trigger.tag = "Lock";
+            var box = trigger.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(1f, 6f);
+
+            GameObject icon = Child(go, "LockIcon");
+            icon.transform.localPosition = new Vector3(0f, -1.5f, 0f);
+            icon.AddComponent<MeshRenderer>().sharedMaterial = Mat("LockIcon");
+
+            var l = go.AddComponent<global::Lock>();
+            l.col = edge;
+            l.lockLine = line;
+            l.lockIcon = icon;
+            l.unlock = "LockOpen";
+            l.lockLineFragment = Prefabs.Build("LockLineFragment", p =>
+            {
+                p.AddComponent<MeshRenderer>().sharedMaterial = Mat("LockLineFragment");
+                var f = p.AddComponent<LockLineFragment>();
+                f.pushVel = new Vector3(2f, 4f, 0f);
+                f.drag = 2f;
+                f.rotSpeed = 180f;
+                f.fade = Curve(0f, 1f, 1f, 0f);
+            });
+        }
+
+        // A zone across the track: the component's object, its trigger child tagged for the racer.
+        static GameObject Zone(GameObject root, string name, float degrees, float length, string tag)
+        {
+            GameObject go = At(root, name, degrees, Mid);
+            GameObject trigger = Child(go, "Trigger");
+            trigger.tag = tag;
+            var box = trigger.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(Width, length);
+            return go;
+        }
+
+        // ---- Level_32 ----
+
+        static void BuildScripted(GameObject root)
+        {
+            GameObject pylons = Group(root, "Pylons", false, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject p = pylons.transform.GetChild(i).gameObject;
+                p.transform.position = LevelsRace.OnRing(70f, i == 0 ? LevelsRace.InnerRadius + 1.5f : LevelsRace.OuterRadius - 1.5f);
+                p.tag = "SurfaceStandard";
+                p.layer = LayerMask.NameToLayer("LevelObject");
+                p.AddComponent<CircleCollider2D>().radius = 1f;
+            }
+            GameObject gravity = new GameObject("Gravity");
+            gravity.transform.SetParent(root.transform, false);
+            gravity.AddComponent<ChangeGravityTrigger>().targetGrvity = 0.5f;
+            GameObject theme = new GameObject("Theme");
+            theme.transform.SetParent(root.transform, false);
+            var t = theme.AddComponent<ChangeThemeTrigger>();
+            t.theme = ThemeDefinition.Find("magenta");
+            t.transTime = 0.5f;
+            GameObject audio = new GameObject("Audio");
+            audio.transform.SetParent(root.transform, false);
+            audio.AddComponent<ChangeAudioTrigger>().playlist = "Hazards";
+            GameObject sound = new GameObject("Alarm");
+            sound.transform.SetParent(root.transform, false);
+            sound.AddComponent<PlaySoundTrigger>().sound = "Alarm";
+            GameObject shake = new GameObject("Shake");
+            shake.transform.SetParent(root.transform, false);
+            shake.AddComponent<CameraShakeTrigger>();
+
+            var relayGo = new GameObject("Relay");
+            relayGo.transform.SetParent(root.transform, false);
+            var relay = relayGo.AddComponent<RelayTrigger>();
+            relay.mTriggers = new List<RelayTrigger.DelayTriggerInfo>
+            {
+                Delay(pylons, 0f), Delay(gravity, 0.5f), Delay(theme, 1f), Delay(audio, 0f), Delay(sound, 0f), Delay(shake, 0f),
+            };
+
+            GameObject gate = ToggleWall(root, "GateWall", 45f);
+            var st = Gate(root, "StartTrigger", 20f);
+            st.mTrigger.Add(relayGo);
+            st.mTriggerFalse.Add(gate);
+
+            // Opens only on the second trigger received (until a restart).
+            GameObject beacons = Group(root, "Beacons", false, 1);
+            var countGo = new GameObject("CountRelay");
+            countGo.transform.SetParent(root.transform, false);
+            var count = countGo.AddComponent<RelayTrigger>();
+            count.targetCount = 2;
+            count.mTriggers = new List<RelayTrigger.DelayTriggerInfo> { Delay(beacons, 0.25f) };
+
+            GameObject moving = At(root, "MovingObstacle", 135f, Mid);
+            Solid(moving);
+            moving.AddComponent<CircleCollider2D>().radius = 1.5f;
+            moving.AddComponent<LineRenderer>().sharedMaterial = Mat("ObstaclePath");
+            moving.AddComponent<MeshRenderer>().sharedMaterial = Mat("ObstacleCentre");
+            var mover = moving.AddComponent<MovingObstacleController>();
+            mover.movementDirection = MovingObstacleController.MovementDirection.CircularAntiClockwise;
+            mover.movementRadius = 3f;
+            mover.pathSettings = new MovingObstacleController.PathSettings();
+
+            GameObject rotating = At(root, "RotatingObstacle", 165f, Mid);
+            Solid(rotating);
+            rotating.AddComponent<BoxCollider2D>().size = new Vector2(8f, 0.5f);
+            rotating.AddComponent<MeshRenderer>().sharedMaterial = Mat("ObstacleCentre");
+            rotating.AddComponent<RotatingObstacleController>();
+
+            GameObject collapse = At(root, "CollapseWall", 190f, Mid);
+            Solid(collapse);
+            collapse.AddComponent<BoxCollider2D>().size = new Vector2(6f, 0.5f);
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject piece = Child(collapse, "Piece" + i);
+                piece.AddComponent<MeshRenderer>().sharedMaterial = Mat("CollapseWall");
+                piece.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(i * 3f - 3f, 0f), new Vector2(i * 3f, 0f) };
+            }
+            collapse.AddComponent<CollapseWall>().initialVelocity = 30f;
+
+            GameObject scourge = At(root, "Scourge", 215f, Mid);
+            scourge.tag = "SurfaceStandard";
+            scourge.layer = LayerMask.NameToLayer("LevelObject");
+            var sb = scourge.AddComponent<Rigidbody2D>();
+            sb.gravityScale = 0f;
+            sb.mass = 5f;
+            scourge.AddComponent<CircleCollider2D>();
+            Child(scourge, "Visual").AddComponent<MeshRenderer>().sharedMaterial = Mat("Scourge");
+            scourge.AddComponent<Scourge>().startHealth = 2f;
+
+            SpeedTrap(root, 240f);
+        }
+
+        // A SendTrigger on a thin trigger across the track, sent once per attempt.
+        static SendTrigger Gate(GameObject root, string name, float degrees)
+        {
+            GameObject go = At(root, name, degrees, Mid);
+            var box = go.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(Width, 2f);
+            var st = go.AddComponent<SendTrigger>();
+            st.triggerOnce = true;
+            st.mTrigger = new List<GameObject>();
+            st.mTriggerTrue = new List<GameObject>();
+            st.mTriggerFalse = new List<GameObject>();
+            return st;
+        }
+
+        static RelayTrigger.DelayTriggerInfo Delay(GameObject target, float delay) =>
+            new RelayTrigger.DelayTriggerInfo { target = target, delay = delay };
+
+        // A wall across the track: LineRenderer and solid edge, solid (SurfaceStandard) at start.
+        static GameObject ToggleWall(GameObject root, string name, float degrees)
+        {
+            GameObject go = At(root, name, degrees, Mid);
+            go.layer = LayerMask.NameToLayer("TrackGeometry");
+            go.AddComponent<LineRenderer>().sharedMaterial = Mat("ToggleWall");
+            go.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-Width / 2f, 0f), new Vector2(Width / 2f, 0f) };
+            go.AddComponent<ToggleWall>();
+            return go;
+        }
+
+        // A moving part: kinematic body, a solid surface on LevelObject.
+        static void Solid(GameObject go)
+        {
+            go.tag = "SurfaceStandard";
+            go.layer = LayerMask.NameToLayer("LevelObject");
+            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        }
+
+        // A gate Width across and 20 long (its up = the racing direction): entered from its lower
+        // half, its Delta marker climbs at targetSpeed; leaving first colours Backing green.
+        static void SpeedTrap(GameObject root, float degrees)
+        {
+            GameObject go = At(root, "SpeedTrap", degrees, Mid);
+            go.transform.localScale = new Vector3(Width, 20f, 1f);
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            foreach (string part in new[] { "Start", "End", "Delta" })
+            {
+                GameObject p = Child(go, part);
+                p.transform.localPosition = new Vector3(0f, part == "End" ? 0.5f : -0.5f, 0f);
+                p.AddComponent<LineRenderer>().sharedMaterial = Mat("SpeedTrap");
+            }
+            go.transform.Find("Delta").gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            Child(go, "Backing").AddComponent<MeshRenderer>().sharedMaterial = Mat("SpeedTrapBacking");
+            go.AddComponent<SpeedTrap>().targetSpeed = 10f;
+        }
+
+        // ---- Level_26 ----
+
+        static void BuildSetPieces(GameObject root)
+        {
+            GameObject shockwave = Prefabs.Build("NavShockwave", p =>
+            {
+                p.AddComponent<LineRenderer>();
+                p.AddComponent<NavShockwave>().intensity = Curve(0f, 0f, 0.5f, 1f, 1f, 0f);
+            });
+
+            GameObject file = At(root, "FilePickup", 30f, Mid);
+            var fc = file.AddComponent<CircleCollider2D>();
+            fc.isTrigger = true;
+            fc.radius = 1.5f;
+            file.AddComponent<BoxCollider2D>().isTrigger = true;
+            file.AddComponent<MeshRenderer>().sharedMaterial = Mat("FilePickup");
+            var ct = file.AddComponent<CutsceneTrigger>();
+            ct.cutscene = "FirstFileCollected";
+            ct.suppressTrigger = true;
+            var pickup = file.AddComponent<FilePickup>();
+            pickup.index = 3;
+            pickup.collectFX = Burst("FXFileCollect");
+            pickup.hideFX = Burst("FXFileHide");
+            pickup.collectSound = "FileCollect";
+            pickup.recollectSound = "FileRecollect";
+
+            GameObject space = At(root, "UnmanagedSpace", 60f, Mid);
+            var sc = space.AddComponent<BoxCollider2D>();
+            sc.isTrigger = true;
+            sc.size = new Vector2(Width, 30f);
+            var us = space.AddComponent<UnmanagedSpace>();
+            us.target = ThemeDefinition.Find("unmanagedSpace");
+            us.targetFlash = ThemeDefinition.Find("unmanagedSpaceFlash");
+            us.targetDark = ThemeDefinition.Find("unmanagedSpaceDark");
+            us.intoSound = "UnmanagedIn";
+            us.exitSound = "UnmanagedOut";
+
+            GameObject signal = At(root, "MessageSignal", 100f, LevelsRace.OuterRadius + 30f);
+            var ms = signal.AddComponent<MessageSignal>();
+            ms.navShockwave = shockwave;
+            ms.delta = 0.25f;
+
+            // A trigger gate: dummies stream past and the racer's thrust is hacked up.
+            var dummy = Prefabs.Build("Dummy", p =>
+            {
+                var b = p.AddComponent<Rigidbody2D>();
+                b.gravityScale = 0f;
+                p.AddComponent<MeshRenderer>().sharedMaterial = Mat("Dummy");
+            });
+            var spawner = new GameObject("DummySpawner");
+            spawner.transform.SetParent(root.transform, false);
+            var ds = spawner.AddComponent<DummySpawner>();
+            ds.prefab = dummy;
+            ds.count = 3;
+            ds.spawnDelay = 0.5f;
+            var hack = spawner.AddComponent<HackRacerValues>();
+            hack.forceMulti = 1.5f;
+            var hs = Gate(root, "HackTrigger", 120f);
+            hs.mTrigger.Add(spawner);
+
+            GameObject target = At(root, "WormHoleTarget", 225f, Mid);
+            target.transform.rotation = Quaternion.Euler(0f, 0f, 225f);
+            GameObject hole = At(root, "WormHole", 160f, Mid);
+            var hc = hole.AddComponent<CircleCollider2D>();
+            hc.isTrigger = true;
+            hc.radius = 3f;
+            var wh = hole.AddComponent<WormHole>();
+            wh.teleportTarget = target;
+            wh.navShockwave = shockwave;
+            wh.PS = Child(hole, "PS");
+            wh.PS.AddComponent<ParticleSystem>();
+            wh.PS.AddComponent<FollowRacer>();
+
+            var seed = new GameObject("BackgroundSeed");
+            seed.transform.SetParent(root.transform, false);
+            seed.AddComponent<OverrideBackgroundRandomSeed>().seed = 1234;
+        }
+
+        // ---- helpers ----
+
+        // An object on the ring, turned so its local x runs across the track and y along it.
+        static GameObject At(GameObject root, string name, float degrees, float radius)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            go.transform.position = LevelsRace.OnRing(degrees, radius);
+            go.transform.rotation = Quaternion.Euler(0f, 0f, degrees);
+            return go;
+        }
+
+        // A ToggleActiveTrigger with some plain children.
+        static GameObject Group(GameObject root, string name, bool startActive, int children)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(root.transform, false);
+            for (int i = 0; i < children; i++) Child(go, name + i).AddComponent<MeshRenderer>().sharedMaterial = Mat(name);
+            go.AddComponent<ToggleActiveTrigger>().startActive = startActive;
+            return go;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static GameObject Burst(string name) => Prefabs.Build(name, go => go.AddComponent<ParticleSystem>());
+
+        static Material Mat(string name) => new Material(Shader.Find("Particles/Additive")) { name = name };
+    }
+}
