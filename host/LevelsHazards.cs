@@ -28,17 +28,9 @@ namespace Host
             string scene = LevelManager.instance ? LevelManager.instance.sceneName : null;
             if (scene != KeysAndZones && scene != Scripted && scene != SetPieces) return;
             var root = new GameObject("Hazards");
-            // The racer prefab (host/PrefabsRace.cs) carries no tag; FilePickup looks for "Player".
-            LevelManager.instance.Event_LevelManager_LoadComplete += TagPlayer;
             if (scene == KeysAndZones) BuildKeysAndZones(root);
             else if (scene == Scripted) BuildScripted(root);
             else BuildSetPieces(root);
-        }
-
-        static void TagPlayer()
-        {
-            LevelManager.instance.Event_LevelManager_LoadComplete -= TagPlayer;
-            if (GameManager.instance.player) GameManager.instance.player.tag = "Player";
         }
 
         // ---- Level_24 ----

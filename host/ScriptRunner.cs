@@ -38,7 +38,7 @@ namespace Host
             {
                 case "wait": Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
                 case "click":
-                    if (!Pointer.Click(Find(arg))) output.WriteLine("> " + arg + " is not clickable");
+                    if (!Pointer.Click(Find(arg))) output.WriteLine("> " + arg + " is not clickable: " + Pointer.LastReason);
                     Engine.Step();
                     break;
                 case "down": Pointer.Enter(Find(arg)); Pointer.Down(Find(arg)); Engine.Step(); break;

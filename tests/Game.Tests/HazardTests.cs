@@ -350,5 +350,5 @@ namespace Game.Tests
             Find("DummySpawner").SendMessage("Trigger"); // private HackRacerValues.Trigger
             Assert.Equal(force * 1.5f, Racer.force, 3);
         }
-}
+    }
 }
