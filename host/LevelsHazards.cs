@@ -8,6 +8,9 @@
 //     relay; moving and rotating obstacles, a collapsing wall, a scourge, a speed trap.
 //   Level_26 (time trial): a file pickup, unmanaged space, a message signal, a wormhole, a dummy
 //     spawner and racer hack on a trigger, a fixed background seed.
+//   Level_34 (time trial, the finale pieces): a cutscene entered by the racer that chains to the
+//     rogue's hack quiz; a gate that resets the background; a gate that freezes the player and
+//     runs the prism sequence (which ends the challenge).
 // Zones, keys and triggers stay on the Default layer (the racer's wall raycasts see only
 // TrackGeometry and LevelObject); solid pieces are on LevelObject.
 using System.Collections.Generic;
@@ -19,18 +22,19 @@ namespace Host
 {
     public static class LevelsHazards
     {
-        public const string KeysAndZones = "Level_24", Scripted = "Level_32", SetPieces = "Level_26";
+        public const string KeysAndZones = "Level_24", Scripted = "Level_32", SetPieces = "Level_26", Finale = "Level_34";
         const float Mid = LevelsRace.MidRadius, Width = LevelsRace.OuterRadius - LevelsRace.InnerRadius;
 
         // Called by the level builder after the ring is built; furnishes the levels above.
         public static void Build(GameObject track)
         {
             string scene = LevelManager.instance ? LevelManager.instance.sceneName : null;
-            if (scene != KeysAndZones && scene != Scripted && scene != SetPieces) return;
+            if (scene != KeysAndZones && scene != Scripted && scene != SetPieces && scene != Finale) return;
             var root = new GameObject("Hazards");
             if (scene == KeysAndZones) BuildKeysAndZones(root);
             else if (scene == Scripted) BuildScripted(root);
-            else BuildSetPieces(root);
+            else if (scene == SetPieces) BuildSetPieces(root);
+            else BuildFinale(root);
         }
 
         // ---- Level_24 ----
@@ -188,7 +192,15 @@ namespace Host
             st.mTriggerFalse.Add(gate);
 
             // Opens only on the second trigger received (until a restart).
+            // The beacons' playlist and hum start as the group is switched on (playOnEnable).
             GameObject beacons = Group(root, "Beacons", false, 1);
+            GameObject hum = beacons.transform.GetChild(0).gameObject;
+            var ca = hum.AddComponent<ChangeAudioTrigger>();
+            ca.playlist = "Beacons";
+            ca.playOnEnable = true;
+            var ps = hum.AddComponent<PlaySoundTrigger>();
+            ps.sound = "BeaconHum";
+            ps.playOnEnable = ps.stopOnDisable = true;
             var countGo = new GameObject("CountRelay");
             countGo.transform.SetParent(root.transform, false);
             var count = countGo.AddComponent<RelayTrigger>();
@@ -233,6 +245,15 @@ namespace Host
             scourge.AddComponent<Scourge>().startHealth = 2f;
 
             SpeedTrap(root, 240f);
+
+            // Past the speed trap: the second count for the beacons, and the challenge quits.
+            var quit = new GameObject("Quit");
+            quit.transform.SetParent(root.transform, false);
+            quit.AddComponent<QuitChallenge>();
+            var end = Gate(root, "EndTrigger", 262f);
+            end.mTrigger.Add(countGo);
+            end.mTrigger.Add(quit);
+            st.mTrigger.Add(countGo);
         }
 
         // A SendTrigger on a thin trigger across the track, sent once per attempt.
@@ -366,6 +387,68 @@ namespace Host
             var seed = new GameObject("BackgroundSeed");
             seed.transform.SetParent(root.transform, false);
             seed.AddComponent<OverrideBackgroundRandomSeed>().seed = 1234;
+        }
+
+        // ---- Level_34 ----
+
+        static void BuildFinale(GameObject root)
+        {
+            // Entered by the racer: a cutscene, then the rogue's hack (its quiz) by SendMessage.
+            var hack = new GameObject("RogueHack");
+            hack.transform.SetParent(root.transform, false);
+            hack.AddComponent<RunRogueHack>();
+            GameObject cut = At(root, "CutsceneTrigger", -60f, Mid);
+            cut.AddComponent<BoxCollider2D>().size = new Vector2(Width, 2f);
+            cut.GetComponent<BoxCollider2D>().isTrigger = true;
+            var ct = cut.AddComponent<CutsceneTrigger>();
+            ct.cutscene = "Escape_Lock";
+            ct.triggerAfter = hack;
+
+            // The background's transition: its hidden back and front planes shown and tinted.
+            var bg = new GameObject("ResetBackground");
+            bg.transform.SetParent(root.transform, false);
+            foreach (string part in new[] { "Back", "Front" })
+            {
+                GameObject plane = Child(bg, part);
+                plane.AddComponent<MeshRenderer>().sharedMaterial = Mat("ResetBackground" + part);
+                plane.SetActive(false);
+            }
+            var rb = bg.AddComponent<ResetBackground>();
+            rb.back = bg.transform.Find("Back").gameObject;
+            rb.front = bg.transform.Find("Front").gameObject;
+            rb.transGradientBack = rb.transGradientFront = new Gradient();
+            Gate(root, "BackgroundTrigger", 0f).mTrigger.Add(bg);
+
+            // The prism: hides, slows time, four cutscenes, then completes the challenge silently.
+            var prism = new GameObject("Prism");
+            prism.transform.SetParent(root.transform, false);
+            GameObject body = Child(prism, "Body");
+            body.AddComponent<MeshRenderer>().sharedMaterial = Mat("Prism");
+            GameObject counter = Child(prism, "Counter");
+            counter.SetActive(false);
+            GameObject animated = Child(prism, "CounterAnimated");
+            animated.AddComponent<FeedbackPulse>();
+            GameObject wire = Child(prism, "WireframeFront");
+            Child(wire, "Line0").AddComponent<LineRenderer>().sharedMaterial = Mat("PrismWire");
+            prism.AddComponent<HackRacerValues>().forceMulti = 0.5f;
+            var pl = prism.AddComponent<PrismLogic>();
+            pl.prism = body;
+            pl.disableList = new List<GameObject> { Group(root, "PrismGuards", true, 1) };
+            pl.cutscene1 = "Prism_Inside1";
+            pl.cutscene2 = "Prism_Inside2";
+            pl.cutscene3 = "Prism_Inside3";
+            pl.cutscene4 = "Prism_Inside4";
+            pl.prismCounter = counter;
+            pl.prismCounterAnimated = animated;
+            pl.prismWireframeFront = wire;
+            pl.counterAppear = "PrismCounter";
+            pl.alarmSound = "PrismAlarm";
+            var freeze = new GameObject("DisablePlayer");
+            freeze.transform.SetParent(root.transform, false);
+            freeze.AddComponent<DisablePlayer>().disableOnLevelLoad = false;
+            var gate = Gate(root, "PrismTrigger", 60f);
+            gate.mTrigger.Add(freeze);
+            gate.mTrigger.Add(prism);
         }
 
         // ---- helpers ----

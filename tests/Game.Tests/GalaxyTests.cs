@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using CUL.UI;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -14,59 +12,20 @@ namespace Game.Tests
     // The galaxy map (jobs 2, 9 and 10) on the host's map (host/Galaxy.cs): progress is written the
     // way the game writes it (PlayerData's own API, as a finished race or a file pickup does), saved,
     // and the map read back after a restart.
-    public class GalaxyTests : IDisposable
+    public class GalaxyTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
-        const string Map = Nav + "GalaxyUI/ScrollView/Content/";
+        public GalaxyTests() : base("galaxy") { }
 
-        readonly string prefs = Path.Combine(Path.GetTempPath(), "galaxy-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
-
-        public GalaxyTests() { Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs); }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
-            if (File.Exists(prefs)) File.Delete(prefs);
-        }
-
-        static GalaxyUIController View => UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
-        static ChallengeControl Node(int id) => View.challengeControls[id];
-        static MiscControl Misc(MiscControl.ControlType type, int id) => View.miscControls.Single(m => m.controlType == type && m.id == id);
-        static float LineOffset => ((RectTransform)View.unlockLineRef.transform).anchoredPosition.x;
+        static MiscControl Misc(MiscControl.ControlType type, int id) => GalaxyView.miscControls.Single(m => m.controlType == type && m.id == id);
+        static float LineOffset => ((RectTransform)GalaxyView.unlockLineRef.transform).anchoredPosition.x;
         static bool Interactable(string path) => ScriptRunner.Find(path).GetComponent<Button>().interactable;
-
-        static void Click(string path)
-        {
-            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
-            Engine.Step();
-        }
-
-        // Taps through the dialogue, if one starts within a few seconds, then lets the map settle.
-        static void FinishCutscenes()
-        {
-            GameObject view = UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
-            for (float end = Engine.Now + 5f; !view.activeSelf && Engine.Now < end; ) Engine.Step();
-            for (int i = 0; i < 80 && view.activeSelf; i++)
-            {
-                Engine.Run(0.5f);
-                GameObject next = GameObject.Find(Nav + "CutsceneUI/ContinueButton");
-                if (next != null) Pointer.Click(next);
-                Engine.Step();
-            }
-            Assert.False(view.activeSelf);
-            Engine.Run(1f);
-        }
 
         // A first start (the language picked) with the given progress, saved; after a restart the
         // title's Play opens the map and its arrival plays out.
         static void MapWith(Action<PlayerData> progress)
         {
-            Boot.Start();
-            Engine.Run(1f);
-            Click(Nav + "LanguageUI/Buttons/Language_English");
-            Click(Nav + "LanguageUI/OKButton");
-            Engine.Run(1f);
+            BootAndRunOneSecond();
+            PickEnglish();
             progress(PlayerData.instance);
             Engine.Run(6f);
             Boot.Start();

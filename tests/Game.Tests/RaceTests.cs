@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CUL.UI;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -12,59 +11,15 @@ namespace Game.Tests
     // The race job (jobs 3 and 4) on the host's levels: each is a ring run anticlockwise, which a
     // player holding the left button drives round (host/LevelsRace.cs). One race goes from the
     // map's popup to the results and back; the rest load a challenge directly and check one rule.
-    public class RaceTests : IDisposable
+    public class RaceTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
-        const string Map = Nav + "GalaxyUI/ScrollView/Content/";
-        const string Hud = Nav + "RacingUI/";
         const string Buttons = Hud + "ObjectiveUI/Buttons/";
 
-        readonly string prefs = Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
-
-        public RaceTests() { Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs); }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
-            if (File.Exists(prefs)) File.Delete(prefs);
-        }
+        public RaceTests() : base("race") { }
 
         static ChallengeManager Challenge => ChallengeManager.instance;
         static GameObject Player => GameManager.instance.player;
         static ChallengeManager.RacerInfo Info => Challenge.GetRacerInfo(Player);
-        static GameManager.GameState State => GameManager.instance.GetGameState();
-
-        static void Click(string path)
-        {
-            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
-            Engine.Step();
-        }
-
-        static void Hold(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Enter(b); Pointer.Down(b); }
-        static void Let(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Up(b); Pointer.Exit(b); }
-
-        static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float end = Engine.Now + seconds; !done(); Engine.Step())
-                Assert.True(Engine.Now < end, "timed out");
-        }
-
-        // Taps through the dialogue, if one starts within a few seconds.
-        static void FinishCutscenes()
-        {
-            GameObject view = UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
-            for (float end = Engine.Now + 5f; !view.activeSelf && Engine.Now < end; ) Engine.Step();
-            for (int i = 0; i < 60 && view.activeSelf; i++)
-            {
-                Engine.Run(0.5f);
-                GameObject next = GameObject.Find(Nav + "CutsceneUI/ContinueButton");
-                if (next != null) Pointer.Click(next);
-                Engine.Step();
-            }
-            Assert.False(view.activeSelf);
-        }
-
         // Clicks the button as soon as it is shown and takes input.
         static void ClickWhenReady(string path, float seconds)
         {
@@ -122,15 +77,15 @@ namespace Game.Tests
             Engine.Run(1f);
             Click(Nav + "TitleUI/PlayButton");
             Engine.Run(2f);
-            FinishCutscenes();
-            FinishCutscenes();
+            FinishCutscenes(maxTaps: 60, settle: 0f);
+            FinishCutscenes(maxTaps: 60, settle: 0f);
 
             Click(Map + "Challenge01Button");
             Engine.Run(1f);
             Click(Map + "Challenge01/PopUp(Clone)/LevelPanel/PlayButton");
             RunUntil(() => Challenge, 5f);
             Assert.Equal(ChallengeManager.RaceFormat.UnlimitedLaps, Challenge.raceFormat);
-            FinishCutscenes();
+            FinishCutscenes(maxTaps: 60, settle: 0f);
             Begin();
             Assert.True(ScriptRunner.Find(Hud + "Pause").activeSelf);
 
@@ -153,7 +108,7 @@ namespace Game.Tests
             // The results take input once the stars have been shown; Finish (Quit) leaves the level.
             ClickWhenReady(Buttons + "Finish", 10f);
             Assert.Equal(GameManager.FormatTime(lap), ScriptRunner.Print(Hud + "Timings/AttemptTime"));
-            FinishCutscenes(); // the challenge's outro
+            FinishCutscenes(maxTaps: 60, settle: 0f); // the challenge's outro
             RunUntil(() => State == GameManager.GameState.GalaxyMap, 10f);
             Assert.Null(GameObject.Find("RacerStartMarker"));
             Assert.Equal(3, Record(1).starsAwarded);

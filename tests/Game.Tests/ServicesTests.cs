@@ -15,22 +15,20 @@ using Xunit;
 namespace Game.Tests
 {
     // Leaderboards, achievements and the rate-the-app prompt on the stand-in platform services.
-    public class ServicesTests : IDisposable
+    public class ServicesTests : HostTest
     {
-        static readonly string prefs = Path.Combine(Path.GetTempPath(), "renrovan_services_tests", "prefs.json");
-        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+        public ServicesTests() : base("services") { }
 
         // A fresh install on an empty service: no saved prefs, no scores.
-        static void FreshInstall()
+        void FreshInstall()
         {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
             if (File.Exists(prefs)) File.Delete(prefs);
             GameServices.Reset();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
+            base.Dispose();
             GameServices.Reset();
         }
 
@@ -85,10 +83,9 @@ namespace Game.Tests
             return gsm;
         }
 
-        static bool SavedSetting(string key)
+        bool SavedSetting(string key)
         {
-            using JsonDocument file = JsonDocument.Parse(File.ReadAllText(prefs));
-            using JsonDocument settings = JsonDocument.Parse(file.RootElement.GetProperty("String").GetProperty("PlayerSettings").GetString());
+            using JsonDocument settings = JsonDocument.Parse(SavedPlayerSettings());
             return settings.RootElement.GetProperty(key).GetBoolean();
         }
 

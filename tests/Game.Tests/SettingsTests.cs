@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Text.Json;
 using CUL.UI;
 using Host;
 using StandIn;
@@ -10,28 +7,11 @@ using Xunit;
 namespace Game.Tests
 {
     // Settings and the front end's aids: the render-effects toggle, the device quality tier, the back key.
-    public class SettingsTests
+    public class SettingsTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
         const string QualityKey = "m_currentPlatformQuality";
 
-        static string FreshPrefs()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "settings-tests-" + Guid.NewGuid().ToString("N") + ".json");
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", path);
-            return path;
-        }
-
-        static string SavedSettings(string prefs) =>
-            JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("String").GetProperty("PlayerSettings").GetString();
-
-        static GameManager.GameState State => GameManager.instance.GetGameState();
-
-        static void Click(string path)
-        {
-            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
-            Engine.Step();
-        }
+        public SettingsTests() : base("settings") { }
 
         static void Escape()
         {
@@ -40,22 +20,11 @@ namespace Game.Tests
             Engine.Run(1f);
         }
 
-        static void BootWithSettings()
-        {
-            Boot.Start();
-            Engine.Run(1f);
-        }
-
         // Boots to the title (choosing English on a first launch).
         static RenderRigManager BootToTitle()
         {
-            BootWithSettings();
-            if (State == GameManager.GameState.Language)
-            {
-                Click(Nav + "LanguageUI/Buttons/Language_English");
-                Click(Nav + "LanguageUI/OKButton");
-                Engine.Run(1f);
-            }
+            BootAndRunOneSecond();
+            if (State == GameManager.GameState.Language) PickEnglish();
             Assert.Equal(GameManager.GameState.Title, State);
             return RenderRigManager.instance;
         }
@@ -71,7 +40,6 @@ namespace Game.Tests
         [Fact]
         public void TheEffectsToggleSavesAndAppliesTheSetting()
         {
-            string prefs = FreshPrefs();
             RenderRigManager rig = BootToTitle();
             if (!PlayerData.instance.GetRenderConfig().HasValue)
             {
@@ -79,12 +47,12 @@ namespace Game.Tests
                 Engine.Run(8f);
             }
             // The stand-in runs at 60 fps: the benchmark climbs to full resolution with every effect.
-            Assert.Contains("\"rScale\":1,\"rQuality\":15,\"disableRenderFX\":false", SavedSettings(prefs));
+            Assert.Contains("\"rScale\":1,\"rQuality\":15,\"disableRenderFX\":false", SavedPlayerSettings());
             Assert.True(EffectsOn(rig));
 
             Click(Nav + "TitleUI/RenderFXButton");
             Assert.True(PlayerData.instance.GetSettings().disableRenderFX);
-            Assert.Contains("\"disableRenderFX\":true", SavedSettings(prefs));
+            Assert.Contains("\"disableRenderFX\":true", SavedPlayerSettings());
             Assert.False(EffectsOn(rig));
             var fxButton = ScriptRunner.Find(Nav + "TitleUI/RenderFXButton").GetComponent<UnityEngine.UI.Button>();
             Assert.Equal(Color.grey, fxButton.colors.normalColor);
@@ -93,13 +61,12 @@ namespace Game.Tests
             Assert.False(EffectsOn(rig));
             Click(Nav + "TitleUI/RenderFXButton");
             Assert.True(EffectsOn(rig));
-            Assert.Contains("\"disableRenderFX\":false", SavedSettings(prefs));
+            Assert.Contains("\"disableRenderFX\":false", SavedPlayerSettings());
         }
 
         [Fact]
         public void TheQualityTierIsChosenOnceThenReused()
         {
-            FreshPrefs();
             BootToTitle();
             // The stand-in's blits take no time on its clock: the top tier, whatever the machine.
             Assert.Equal(PlatformQualityLevel.Ultra, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
@@ -117,8 +84,7 @@ namespace Game.Tests
         [Fact]
         public void EscapeOnAViewGoesBack()
         {
-            FreshPrefs();
-            BootWithSettings();
+            BootAndRunOneSecond();
             Assert.Equal(GameManager.GameState.Language, State);
             Escape(); // OK on the first launch's language choice
             Assert.Equal(GameManager.GameState.Title, State);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using CUL.UI;
 using Host;
@@ -10,43 +9,9 @@ namespace Game.Tests
 {
     // The start job: boot through the host's boot scene, the front end by clicks, and what a
     // restart (a second boot on the same prefs file) finds.
-    public class StartTests
+    public class StartTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
-        const string Map = Nav + "GalaxyUI/ScrollView/Content/";
-
-        static string FreshPrefs()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N") + ".json");
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", path);
-            return path;
-        }
-
-        static void Click(string path)
-        {
-            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
-            Engine.Step();
-        }
-
-        static GameManager.GameState State => GameManager.instance.GetGameState();
-
-        static ChallengeControl Node(int id) =>
-            UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>().challengeControls[id];
-
-        // Taps through whatever dialogue the map plays on arrival.
-        static void FinishCutscenes()
-        {
-            GameObject view = UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
-            for (int i = 0; i < 40 && view.activeSelf; i++)
-            {
-                Engine.Run(0.5f);
-                GameObject next = GameObject.Find(Nav + "CutsceneUI/ContinueButton");
-                if (next != null) Pointer.Click(next);
-                Engine.Step();
-            }
-            Assert.False(view.activeSelf);
-            Engine.Run(1f);
-        }
+        public StartTests() : base("start") { }
 
         static void FirstLaunchToMap(string language)
         {
@@ -62,13 +27,12 @@ namespace Game.Tests
             Click(Nav + "TitleUI/PlayButton");
             Engine.Run(2f);
             Assert.Equal(GameManager.GameState.GalaxyMap, State);
-            FinishCutscenes();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40);
         }
 
         [Fact]
         public void FirstLaunchPicksALanguageThenGoesThroughTheTitleToTheGalaxyMap()
         {
-            FreshPrefs();
             FirstLaunchToMap("English");
             Assert.Equal("English", PlayerData.instance.GetLanguage());
             Assert.Equal(ChallengeControl.ButtonStateEnum.unlocked, Node(0).buttonState);
@@ -89,7 +53,6 @@ namespace Game.Tests
         [Fact]
         public void ASecondBootStartsAtTheTitleInTheSavedLanguageAndCountsTheSession()
         {
-            string prefs = FreshPrefs();
             FirstLaunchToMap("French");
             Assert.Equal("French", Localization.language);
             Engine.Run(6f); // the delayed save of the map's first visit
@@ -111,7 +74,6 @@ namespace Game.Tests
         [Fact]
         public void ProgressAndSettingsSurviveARestart()
         {
-            FreshPrefs();
             FirstLaunchToMap("English");
             Keys.Press(KeyCode.Escape);
             Engine.Run(1f);
@@ -133,7 +95,7 @@ namespace Game.Tests
 
             Click(Nav + "TitleUI/PlayButton");
             Engine.Run(4f);
-            FinishCutscenes();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40);
             Assert.Equal(ChallengeControl.ButtonStateEnum.completed, Node(0).buttonState);
             Assert.Empty(PlayerData.instance.GetUnlockLineInfo().unhandledAwardedStars);
             Click(Map + "Challenge00Button");
@@ -144,7 +106,6 @@ namespace Game.Tests
         [Fact]
         public void ObfuscatedSavesAreWrittenShiftedAndReadBack()
         {
-            string prefs = FreshPrefs();
             Boot.Start();
             Engine.Run(1f);
             GameManager.instance.obfuscatePlayerDataOnSave = true;
@@ -165,12 +126,8 @@ namespace Game.Tests
         [Fact]
         public void TheTitleLeadsToCreditsAndTheLanguageViewAndBothComeBack()
         {
-            FreshPrefs();
-            Boot.Start();
-            Engine.Run(1f);
-            Click(Nav + "LanguageUI/Buttons/Language_English");
-            Click(Nav + "LanguageUI/OKButton");
-            Engine.Run(1f);
+            BootAndRunOneSecond();
+            PickEnglish();
 
             Click(Nav + "TitleUI/CreditsButton");
             Engine.Run(1f);
@@ -196,7 +153,6 @@ namespace Game.Tests
         [Fact]
         public void StringsTimesAndColourTags()
         {
-            FreshPrefs();
             Boot.Start();
             Assert.Equal(new[] { "English", "French", "German", "Arabic" },
                 GameManager.instance.supportedLanguages.ConvertAll(l => l.languageName).ToArray());
@@ -211,7 +167,6 @@ namespace Game.Tests
         [Fact]
         public void CompletingAChaptersLastChallengeOpensTheNextChapter()
         {
-            FreshPrefs();
             Boot.Start();
             Engine.Run(1f);
             StoryManager.Chapter reached = StoryManager.Chapter.NONE;
@@ -235,7 +190,6 @@ namespace Game.Tests
         [Fact]
         public void ALevelOpenedWithoutTheBootSceneBringsTheManagersAndIsLoadedThroughThem()
         {
-            FreshPrefs();
             Engine.Reset();
             Boot.RegisterScenes();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Level_0");
@@ -250,7 +204,6 @@ namespace Game.Tests
         [Fact]
         public void AFilesContentAssignmentIsSavedOnItsOwn()
         {
-            FreshPrefs();
             Boot.Start();
             Engine.Run(1f);
             Assert.Equal(4, PlayerData.instance.GetFileContentID(6)); // first of bank 1 (files 4-7)

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using CUL.UI;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -11,43 +8,13 @@ namespace Game.Tests
 {
     // The story jobs (7, 8 and 10): cutscenes through the CutsceneUI view, their replay rules,
     // question branches and coin callbacks, the binary quiz, and the tutorial level.
-    public class StoryTests : IDisposable
+    public class StoryTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
         const string Box = Nav + "CutsceneUI/DialogueBox/";
-        const string Hud = Nav + "RacingUI/";
 
-        readonly string prefs = Path.Combine(Path.GetTempPath(), "story-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+        public StoryTests() : base("story") { }
 
-        public StoryTests() { Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs); }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
-            if (File.Exists(prefs)) File.Delete(prefs);
-        }
-
-        static GameObject CutsceneView => UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
         static Typer Typer => ScriptRunner.Find(Box + "Text").GetComponent<Typer>();
-
-        static void Click(string path)
-        {
-            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
-            Engine.Step();
-        }
-
-        static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float end = Engine.Now + seconds; !done(); Engine.Step())
-                Assert.True(Engine.Now < end, "timed out");
-        }
-
-        static void Boot()
-        {
-            Host.Boot.Start();
-            Engine.Run(1f);
-        }
 
         // The next dialogue line, once typed (the cursor and colour tags left out).
         static string NextLine(float within = 10f)
@@ -57,28 +24,14 @@ namespace Game.Tests
             return System.Text.RegularExpressions.Regex.Replace(Typer.GetText(), "<[^>]*>", "").TrimEnd('▒');
         }
 
-        // Taps the dialogue on until the view closes.
-        static void TapThrough()
-        {
-            for (int i = 0; i < 40 && CutsceneView.activeSelf; i++)
-            {
-                Engine.Run(0.4f);
-                if (GameObject.Find(Nav + "CutsceneUI/ContinueButton") is GameObject next) Pointer.Click(next);
-                Engine.Step();
-            }
-            Assert.False(CutsceneView.activeSelf);
-        }
-
         static void Play(string scene) =>
             CutsceneManager.instance.StartCoroutine(CutsceneManager.instance.ForceCutscene(scene));
 
         [Fact]
         public void TheMapWelcomePlaysLineByLineIsSavedAsPlayedAndIsNotReplayedAfterARestart()
         {
-            Boot();
-            Click(Nav + "LanguageUI/Buttons/Language_English");
-            Click(Nav + "LanguageUI/OKButton");
-            Engine.Run(1f);
+            BootAndRunOneSecond();
+            PickEnglish();
             Click(Nav + "TitleUI/PlayButton");
 
             // ChTut_Welcome (replay rule Never): Mother slides in, each line typed, a tap moves on.
@@ -95,7 +48,7 @@ namespace Game.Tests
             Assert.True(PlayerData.instance.GetCutsceneReplayInfo()[5]);
             Engine.Run(6f); // the map's delayed save
 
-            Boot();
+            BootAndRunOneSecond();
             Click(Nav + "TitleUI/PlayButton");
             Engine.Run(6f);
             Assert.Equal(GameManager.GameState.GalaxyMap, GameManager.instance.GetGameState());
@@ -106,7 +59,7 @@ namespace Game.Tests
         [Fact]
         public void AQuestionShowsTwoAnswersAndFollowsTheBranchChosen()
         {
-            Boot();
+            BootAndRunOneSecond();
             var yes = new Cutscene.ActionDialogue(new List<string> { "Tutorial1Outro_00" }) { endAfterThisEvent = true };
             var no = new Cutscene.ActionDialogue(new List<string> { "Tutorial1Outro_01" }) { endAfterThisEvent = true };
             var question = new Cutscene.ActionQuestion(new List<string> { "Tutorial1Intro_00" });
@@ -126,22 +79,22 @@ namespace Game.Tests
 
             Click(Box + "Button2");
             Assert.Equal("Back to the map: the next challenge is open.", NextLine());
-            TapThrough();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40, tapEvery: 0.4f, settle: 0f);
         }
 
         [Fact]
         public void ACoinCallbackRaisesTheTotalWhichTheCounterCountsUpTo()
         {
-            Boot();
+            BootAndRunOneSecond();
             Assert.Equal("0", ScriptRunner.Print(Nav + "CoinUI/Coins"));
             Play("C03_GalaxyUI_OnReturn"); // Mother's line, then 50 coins
             Assert.Equal("That earns you a few more coins.", NextLine());
-            TapThrough();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40, tapEvery: 0.4f, settle: 0f);
             Assert.Equal(50, StoryManager.instance.GetStoryInfo().coins);
             RunUntil(() => ScriptRunner.Print(Nav + "CoinUI/Coins") == "50", 5f);
 
             Engine.Run(6f); // the delayed save
-            Boot();
+            BootAndRunOneSecond();
             Assert.Equal(50, StoryManager.instance.GetStoryInfo().coins);
             Assert.Equal("50", ScriptRunner.Print(Nav + "CoinUI/Coins"));
         }
@@ -149,7 +102,7 @@ namespace Game.Tests
         [Fact]
         public void SolvingABinaryQuizSetsItsBitAndLeavingDoesNot()
         {
-            Boot();
+            BootAndRunOneSecond();
             const string Quiz = Nav + "BinaryUI/";
             BinaryUIController.Mode mode = BinaryUIController.Mode.boolQuiz_XOR_AND;
             CutsceneManager.instance.StartCoroutine(CutsceneManager.instance.RunQuiz(null, (int)mode, null));
@@ -170,14 +123,12 @@ namespace Game.Tests
             Assert.False(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)BinaryUIController.Mode.Hack1));
         }
 
-        static void Hold(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Enter(b); Pointer.Down(b); }
-        static void Let(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Up(b); Pointer.Exit(b); }
         static bool Shown(string path) => GameObject.Find(Hud + "Tutorial/" + path) != null;
 
         [Fact]
         public void TheTutorialGuidesLeftRightAndBrakeThenHintsUntilThePlayerFlysThroughTheExit()
         {
-            Boot();
+            BootAndRunOneSecond();
             PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
             GameManager.instance.RequestLoadChallenge(0);
             RunUntil(() => GameObject.Find(Hud + "ObjectiveUI/Buttons/Begin") is GameObject b && Pointer.Click(b), 10f);
@@ -205,11 +156,11 @@ namespace Game.Tests
             Assert.Equal("Well done. Now find the exit: it sends out rings, so fly toward them.", NextLine());
             Assert.Equal(0f, Time.timeScale);
             Assert.NotNull(GameObject.Find("TutorialExit"));
-            TapThrough();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40, tapEvery: 0.4f, settle: 0f);
 
             // Twenty seconds on, the first hint.
             Assert.Equal("The exit is close. Follow the rings.", NextLine(25f));
-            TapThrough();
+            FinishCutscenes(waitToStart: 0f, maxTaps: 40, tapEvery: 0.4f, settle: 0f);
 
             // Steer for the exit until the challenge ends and the map is back.
             Transform exit = GameObject.Find("TutorialExit").transform;
@@ -218,7 +169,7 @@ namespace Game.Tests
             RunUntil(() =>
             {
                 if (GameManager.instance.GetGameState() != GameManager.GameState.InGame) return true;
-                if (CutsceneView.activeSelf) { TapThrough(); return false; }
+                if (CutsceneView.activeSelf) { FinishCutscenes(waitToStart: 0f, maxTaps: 40, tapEvery: 0.4f, settle: 0f); return false; }
                 if (!exit) return false;
                 Vector2 to = exit.position - GameManager.instance.player.transform.position;
                 float side = body.velocity.x * to.y - body.velocity.y * to.x;

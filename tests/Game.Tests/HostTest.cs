@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using CUL.UI;
+using Host;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // What the tests on the host share: each test gets its own PlayerPrefs file (PLAYERPREFS_PATH set
+    // for the test, then restored and the file deleted), the front end's paths, and the helpers that
+    // click, wait and tap through dialogue the way a player does.
+    public abstract class HostTest : IDisposable
+    {
+        protected const string Nav = "Canvas/Navigation/";
+        protected const string Map = Nav + "GalaxyUI/ScrollView/Content/";
+        protected const string Hud = Nav + "RacingUI/";
+
+        protected readonly string prefs;
+        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+
+        protected HostTest(string name)
+        {
+            prefs = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N") + ".json");
+            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
+        }
+
+        public virtual void Dispose()
+        {
+            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
+            if (File.Exists(prefs)) File.Delete(prefs);
+        }
+
+        // The PlayerSettings string as saved in this test's prefs file.
+        protected string SavedPlayerSettings() =>
+            JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("String").GetProperty("PlayerSettings").GetString();
+
+        protected static GameManager.GameState State => GameManager.instance.GetGameState();
+        protected static GameObject CutsceneView => UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
+        protected static GalaxyUIController GalaxyView => UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
+        protected static ChallengeControl Node(int id) => GalaxyView.challengeControls[id];
+
+        // A boot through the host's boot scene on this test's prefs, then a second of frames.
+        protected static void BootAndRunOneSecond()
+        {
+            Boot.Start();
+            Engine.Run(1f);
+        }
+
+        // On a first launch's language view: English, then OK, and a second for the title to come in.
+        protected static void PickEnglish()
+        {
+            Click(Nav + "LanguageUI/Buttons/Language_English");
+            Click(Nav + "LanguageUI/OKButton");
+            Engine.Run(1f);
+        }
+
+        protected static void Click(string path)
+        {
+            Assert.True(Pointer.Click(ScriptRunner.Find(path)), Pointer.LastReason);
+            Engine.Step();
+        }
+
+        protected static void RunUntil(Func<bool> done, float seconds)
+        {
+            for (float end = Engine.Now + seconds; !done(); Engine.Step())
+                Assert.True(Engine.Now < end, "timed out");
+        }
+
+        // Presses and lets go of a racing button on the HUD, as a finger held on it.
+        protected static void Hold(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Enter(b); Pointer.Down(b); }
+        protected static void Let(string button) { GameObject b = ScriptRunner.Find(Hud + button); Pointer.Up(b); Pointer.Exit(b); }
+
+        // Taps the dialogue on until the view closes: first waits up to waitToStart seconds for one to
+        // start, then taps ContinueButton every tapEvery seconds (at most maxTaps taps), asserts the view
+        // closed, and lets the game run settle seconds.
+        protected static void FinishCutscenes(float waitToStart = 5f, int maxTaps = 80, float tapEvery = 0.5f, float settle = 1f)
+        {
+            for (float end = Engine.Now + waitToStart; !CutsceneView.activeSelf && Engine.Now < end; ) Engine.Step();
+            for (int i = 0; i < maxTaps && CutsceneView.activeSelf; i++)
+            {
+                Engine.Run(tapEvery);
+                if (GameObject.Find(Nav + "CutsceneUI/ContinueButton") is GameObject next) Pointer.Click(next);
+                Engine.Step();
+            }
+            Assert.False(CutsceneView.activeSelf);
+            if (settle > 0f) Engine.Run(settle);
+        }
+    }
+}
