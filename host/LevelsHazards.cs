@@ -79,7 +79,7 @@ namespace Host
             go.tag = "Key";
             var c = go.AddComponent<CircleCollider2D>();
             c.isTrigger = true;
-            c.radius = 1.5f;
+            c.radius = 2.5f; // wide enough for a racer drifting out on the curve to pick it up
             go.AddComponent<MeshRenderer>().sharedMaterial = Mat("Key");
             go.AddComponent<ParticleSystem>();
             var key = go.AddComponent<global::Key>();

@@ -56,6 +56,14 @@ namespace Host
         public static GameObject Find(string path)
         {
             GameObject go = GameObject.Find(path);
+            // GameObject.Find sees active objects only: an inactive one is found under its nearest active ancestor.
+            string[] parts = path.Split('/');
+            for (int i = parts.Length - 1; go == null && i > 0; i--)
+            {
+                GameObject above = GameObject.Find(string.Join("/", parts, 0, i));
+                Transform below = above ? above.transform.Find(string.Join("/", parts, i, parts.Length - i)) : null;
+                if (below) go = below.gameObject;
+            }
             if (go == null) throw new ArgumentException("no object at " + path);
             return go;
         }
