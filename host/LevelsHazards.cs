@@ -49,7 +49,7 @@ namespace Host
 
             Zone(root, "BoostZone", 30f, 8f, "ZoneBoost").AddComponent<BoostZone>();
 
-            GameObject noThrust = Zone(root, "NoThrustZone", 60f, 6f, "ZoneNoThrust");
+            GameObject noThrust = Zone(root, "NoThrustZone", 61f, 8f, "ZoneNoThrust");
             noThrust.AddComponent<MeshRenderer>().sharedMaterial = Mat("NoThrustZone");
             noThrust.AddComponent<NoThrustZone>();
 

@@ -66,6 +66,9 @@ namespace Game.Tests
             Engine.Run(2f);
             Assert.Equal(GameManager.GameState.GalaxyMap, State);
             Assert.False(UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject.activeSelf);
+            Click(Map + "Challenge00Button");
+            Engine.Run(1f);
+            Assert.Equal("Entraînement 1", ScriptRunner.Print(Map + "Challenge00/PopUp(Clone)/LevelPanel/LevelName"));
 
             Engine.Run(125f); // the autosave: every 120 s, written 5 s after it starts
             Assert.Contains("\\u0022sessions\\u0022:2", File.ReadAllText(prefs));
