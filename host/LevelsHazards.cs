@@ -321,10 +321,11 @@ namespace Host
                 p.AddComponent<NavShockwave>().intensity = Curve(0f, 0f, 0.5f, 1f, 1f, 0f);
             });
 
-            GameObject file = At(root, "FilePickup", 30f, Mid);
+            // Out from the middle, on the line a racer drifting out on the curve takes.
+            GameObject file = At(root, "FilePickup", 30f, Mid + 2.5f);
             var fc = file.AddComponent<CircleCollider2D>();
             fc.isTrigger = true;
-            fc.radius = 1.5f;
+            fc.radius = 3.5f;
             file.AddComponent<BoxCollider2D>().isTrigger = true;
             file.AddComponent<MeshRenderer>().sharedMaterial = Mat("FilePickup");
             var ct = file.AddComponent<CutsceneTrigger>();
@@ -373,10 +374,10 @@ namespace Host
 
             GameObject target = At(root, "WormHoleTarget", 225f, Mid);
             target.transform.rotation = Quaternion.Euler(0f, 0f, 225f);
-            GameObject hole = At(root, "WormHole", 160f, Mid);
+            GameObject hole = At(root, "WormHole", 160f, Mid + 2.5f);
             var hc = hole.AddComponent<CircleCollider2D>();
             hc.isTrigger = true;
-            hc.radius = 3f;
+            hc.radius = 4f;
             var wh = hole.AddComponent<WormHole>();
             wh.teleportTarget = target;
             wh.navShockwave = shockwave;
