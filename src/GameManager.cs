@@ -193,6 +193,7 @@ public class GameManager : MonoBehaviour
     {
         Localization.language = languageName;
         isArabic = languageName == arabicLangName;
+        Debug.Log("GameManager: language " + languageName);
     }
 
     bool IsSupported(string languageName)

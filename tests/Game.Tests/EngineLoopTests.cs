@@ -8,8 +8,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class EngineLoopTests
+    public class EngineLoopTests : HostTest
     {
+        public EngineLoopTests() : base("engine-loop") { }
+
         [Fact]
         public void ImageFadeRunsItsCoroutineOnTheHostLoopAndDisablesTheImage()
         {

@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using CUL.UI;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -11,61 +9,25 @@ namespace Game.Tests
 {
     // Hazards, pickups and level scripting (jobs 5 and 6) in the levels host/LevelsHazards.cs
     // furnishes: one run per group through the host, then the rules one at a time.
-    public class HazardTests : IDisposable
+    public class HazardTests : HostTest
     {
-        const string Nav = "Canvas/Navigation/";
-        const string Hud = Nav + "RacingUI/";
-        const string Buttons = Hud + "ObjectiveUI/Buttons/";
+        public HazardTests() : base("hazard") { }
 
-        readonly string prefs = Path.Combine(Path.GetTempPath(), "hazard-tests-" + Guid.NewGuid().ToString("N") + ".json");
-        readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
-
-        public HazardTests() { Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs); }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
-            if (File.Exists(prefs)) File.Delete(prefs);
-        }
-
-        static ChallengeManager Challenge => ChallengeManager.instance;
-        static GameObject Player => GameManager.instance.player;
         static Racer Racer => Player.GetComponent<Racer>();
         // Inactive ones too (GameObject.Find sees only active objects).
         static GameObject Find(string name) => ScriptRunner.Find("Hazards").transform.Find(name).gameObject;
         static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
 
-        static void RunUntil(Func<bool> done, float seconds)
-        {
-            for (float end = Engine.Now + seconds; !done(); Engine.Step())
-                Assert.True(Engine.Now < end, "timed out");
-        }
-
-        static void FinishCutscenes()
-        {
-            GameObject view = UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
-            for (float end = Engine.Now + 3f; !view.activeSelf && Engine.Now < end; ) Engine.Step();
-            for (int i = 0; i < 60 && view.activeSelf; i++)
-            {
-                Engine.Run(0.5f);
-                GameObject next = GameObject.Find(Nav + "CutsceneUI/ContinueButton");
-                if (next != null) Pointer.Click(next);
-                Engine.Step();
-            }
-            Assert.False(view.activeSelf);
-        }
-
         // Boots, loads the level of the challenge as the map's play button does, taps through any
         // intro dialogue and presses Begin.
         static void Race(string scene)
         {
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
             GameManager.instance.RequestLoadChallenge(int.Parse(scene.Substring(6)));
             RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
             Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            FinishCutscenes();
+            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
             RunUntil(() => GameObject.Find(Buttons + "Begin") is GameObject b && Pointer.Click(b), 10f);
             RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
         }
@@ -308,7 +270,7 @@ namespace Game.Tests
             Put(28f, 5f);
             Engine.Run(0.2f);
             Assert.True(PlayerData.instance.GetFileCollected(3));
-            FinishCutscenes(); // the first file ever collected has its cutscene
+            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f); // the first file ever collected has its cutscene
 
             // Unmanaged space themes the level while the racer is inside.
             Put(52f);
@@ -332,10 +294,9 @@ namespace Game.Tests
 
             // Saved: a new start reads the file as collected and shows it so.
             Engine.Run(6f);
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             Assert.True(PlayerData.instance.GetFileCollected(3));
-            Assert.Contains("PlayerData", File.ReadAllText(Environment.GetEnvironmentVariable("PLAYERPREFS_PATH")));
+            Assert.Contains("PlayerData", File.ReadAllText(prefs));
         }
 
         [Fact]
@@ -345,7 +306,7 @@ namespace Game.Tests
             var cutscene = Get<CutsceneTrigger>("FilePickup");
             Find("FilePickup").SendMessage("Trigger"); // CutsceneTrigger has Trigger() and Trigger(GameObject)
             Assert.True(cutscene.fired);
-            FinishCutscenes();
+            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
             float force = Racer.force;
             Find("DummySpawner").SendMessage("Trigger"); // private HackRacerValues.Trigger
             Assert.Equal(force * 1.5f, Racer.force, 3);

@@ -17,6 +17,7 @@ namespace Game.Tests
         protected const string Nav = "Canvas/Navigation/";
         protected const string Map = Nav + "GalaxyUI/ScrollView/Content/";
         protected const string Hud = Nav + "RacingUI/";
+        protected const string Buttons = Hud + "ObjectiveUI/Buttons/";
 
         protected readonly string prefs;
         readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
@@ -38,6 +39,8 @@ namespace Game.Tests
             JsonDocument.Parse(File.ReadAllText(prefs)).RootElement.GetProperty("String").GetProperty("PlayerSettings").GetString();
 
         protected static GameManager.GameState State => GameManager.instance.GetGameState();
+        protected static ChallengeManager Challenge => ChallengeManager.instance;
+        protected static GameObject Player => GameManager.instance.player;
         protected static GameObject CutsceneView => UINavigationController.Instance.CachedUIViews["CutsceneUI"].gameObject;
         protected static GalaxyUIController GalaxyView => UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
         protected static ChallengeControl Node(int id) => GalaxyView.challengeControls[id];

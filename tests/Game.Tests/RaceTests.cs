@@ -13,12 +13,8 @@ namespace Game.Tests
     // map's popup to the results and back; the rest load a challenge directly and check one rule.
     public class RaceTests : HostTest
     {
-        const string Buttons = Hud + "ObjectiveUI/Buttons/";
-
         public RaceTests() : base("race") { }
 
-        static ChallengeManager Challenge => ChallengeManager.instance;
-        static GameObject Player => GameManager.instance.player;
         static ChallengeManager.RacerInfo Info => Challenge.GetRacerInfo(Player);
         // Clicks the button as soon as it is shown and takes input.
         static void ClickWhenReady(string path, float seconds)
