@@ -42,6 +42,7 @@ public class ThemeManager : MonoBehaviour
     public void LerpToTheme(ThemeDefinition theme, float time, bool ignoreTimeScale = false)
     {
         if (!theme) return;
+        Debug.Log("ThemeManager: lerp to " + theme.name + " over " + time + " s");
         if (lerp != null) StopCoroutine(lerp);
         lerp = StartCoroutine(Lerp(currentTheme, theme, time, ignoreTimeScale));
     }
