@@ -8,6 +8,14 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
+        // Local points (plus the offset) in world space, for the edge and polygon shapes.
+        internal Vector2[] ToWorld(Vector2[] local)
+        {
+            var w = new Vector2[local.Length];
+            for (int i = 0; i < w.Length; i++) w[i] = transform.TransformPoint(local[i] + offset);
+            return w;
+        }
+
         internal Collider2D() { Physics2D.registry.Add(this); }
 
         public bool isTrigger { get; set; }
@@ -122,15 +130,7 @@ namespace UnityEngine
     {
         Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = (Vector2[])value.Clone(); m_Chain = null; } }
-        internal Vector2[] worldPoints
-        {
-            get
-            {
-                var w = new Vector2[m_Points.Length];
-                for (int i = 0; i < w.Length; i++) w[i] = transform.TransformPoint(m_Points[i] + offset);
-                return w;
-            }
-        }
+        internal Vector2[] worldPoints => ToWorld(m_Points);
         internal override Vector2[] WorldShape() => worldPoints;
         public override Bounds bounds => BoundsOf(worldPoints);
     }
@@ -139,15 +139,7 @@ namespace UnityEngine
     {
         Vector2[] m_Points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = (Vector2[])value.Clone(); m_Chain = null; } }
-        internal Vector2[] worldPoints
-        {
-            get
-            {
-                var w = new Vector2[m_Points.Length];
-                for (int i = 0; i < w.Length; i++) w[i] = transform.TransformPoint(m_Points[i] + offset);
-                return w;
-            }
-        }
+        internal Vector2[] worldPoints => ToWorld(m_Points);
         internal override Vector2[] WorldShape() => worldPoints;
         public override Bounds bounds => BoundsOf(worldPoints);
     }
