@@ -127,7 +127,8 @@ namespace Host
             rig.screenFader.transitionTime = 0.25f;
         }
 
-        static GameObject Child(GameObject parent, string name)
+        // A plain object under parent, placed at its origin.
+        internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);

@@ -97,7 +97,7 @@ namespace Host
             var main = go.AddComponent<ParticleSystem>().main;
             main.startSpeed = 3f;
 
-            GameObject line = Child(go, "LockLine");
+            GameObject line = Boot.Child(go, "LockLine");
             line.transform.localScale = new Vector3(Width, 1f, 1f);
             line.tag = "SurfaceStandard";
             line.layer = LayerMask.NameToLayer("LevelObject");
@@ -105,17 +105,17 @@ namespace Host
             edge.points = new[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
             for (int i = 0; i < 2; i++)
             {
-                GameObject lr = Child(line, "Line" + i);
+                GameObject lr = Boot.Child(line, "Line" + i);
                 lr.AddComponent<LineRenderer>().sharedMaterial = Mat("LockLine");
                 lr.AddComponent<LockLineFlicker>();
             }
-            GameObject trigger = Child(line, "Trigger");
+            GameObject trigger = Boot.Child(line, "Trigger");
             trigger.tag = "Lock";
             var box = trigger.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(1f, 6f);
 
-            GameObject icon = Child(go, "LockIcon");
+            GameObject icon = Boot.Child(go, "LockIcon");
             icon.transform.localPosition = new Vector3(0f, -1.5f, 0f);
             icon.AddComponent<MeshRenderer>().sharedMaterial = Mat("LockIcon");
 
@@ -139,7 +139,7 @@ namespace Host
         static GameObject Zone(GameObject root, string name, float degrees, float length, string tag)
         {
             GameObject go = At(root, name, degrees, Mid);
-            GameObject trigger = Child(go, "Trigger");
+            GameObject trigger = Boot.Child(go, "Trigger");
             trigger.tag = tag;
             var box = trigger.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
@@ -228,7 +228,7 @@ namespace Host
             collapse.AddComponent<BoxCollider2D>().size = new Vector2(6f, 0.5f);
             for (int i = 0; i < 2; i++)
             {
-                GameObject piece = Child(collapse, "Piece" + i);
+                GameObject piece = Boot.Child(collapse, "Piece" + i);
                 piece.AddComponent<MeshRenderer>().sharedMaterial = Mat("CollapseWall");
                 piece.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(i * 3f - 3f, 0f), new Vector2(i * 3f, 0f) };
             }
@@ -241,7 +241,7 @@ namespace Host
             sb.gravityScale = 0f;
             sb.mass = 5f;
             scourge.AddComponent<CircleCollider2D>();
-            Child(scourge, "Visual").AddComponent<MeshRenderer>().sharedMaterial = Mat("Scourge");
+            Boot.Child(scourge, "Visual").AddComponent<MeshRenderer>().sharedMaterial = Mat("Scourge");
             scourge.AddComponent<Scourge>().startHealth = 2f;
 
             SpeedTrap(root, 240f);
@@ -302,12 +302,12 @@ namespace Host
             go.AddComponent<BoxCollider2D>().isTrigger = true;
             foreach (string part in new[] { "Start", "End", "Delta" })
             {
-                GameObject p = Child(go, part);
+                GameObject p = Boot.Child(go, part);
                 p.transform.localPosition = new Vector3(0f, part == "End" ? 0.5f : -0.5f, 0f);
                 p.AddComponent<LineRenderer>().sharedMaterial = Mat("SpeedTrap");
             }
             go.transform.Find("Delta").gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            Child(go, "Backing").AddComponent<MeshRenderer>().sharedMaterial = Mat("SpeedTrapBacking");
+            Boot.Child(go, "Backing").AddComponent<MeshRenderer>().sharedMaterial = Mat("SpeedTrapBacking");
             go.AddComponent<SpeedTrap>().targetSpeed = 10f;
         }
 
@@ -381,7 +381,7 @@ namespace Host
             var wh = hole.AddComponent<WormHole>();
             wh.teleportTarget = target;
             wh.navShockwave = shockwave;
-            wh.PS = Child(hole, "PS");
+            wh.PS = Boot.Child(hole, "PS");
             wh.PS.AddComponent<ParticleSystem>();
             wh.PS.AddComponent<FollowRacer>();
 
@@ -410,7 +410,7 @@ namespace Host
             bg.transform.SetParent(root.transform, false);
             foreach (string part in new[] { "Back", "Front" })
             {
-                GameObject plane = Child(bg, part);
+                GameObject plane = Boot.Child(bg, part);
                 plane.AddComponent<MeshRenderer>().sharedMaterial = Mat("ResetBackground" + part);
                 plane.SetActive(false);
             }
@@ -423,14 +423,14 @@ namespace Host
             // The prism: hides, slows time, four cutscenes, then completes the challenge silently.
             var prism = new GameObject("Prism");
             prism.transform.SetParent(root.transform, false);
-            GameObject body = Child(prism, "Body");
+            GameObject body = Boot.Child(prism, "Body");
             body.AddComponent<MeshRenderer>().sharedMaterial = Mat("Prism");
-            GameObject counter = Child(prism, "Counter");
+            GameObject counter = Boot.Child(prism, "Counter");
             counter.SetActive(false);
-            GameObject animated = Child(prism, "CounterAnimated");
+            GameObject animated = Boot.Child(prism, "CounterAnimated");
             animated.AddComponent<FeedbackPulse>();
-            GameObject wire = Child(prism, "WireframeFront");
-            Child(wire, "Line0").AddComponent<LineRenderer>().sharedMaterial = Mat("PrismWire");
+            GameObject wire = Boot.Child(prism, "WireframeFront");
+            Boot.Child(wire, "Line0").AddComponent<LineRenderer>().sharedMaterial = Mat("PrismWire");
             prism.AddComponent<HackRacerValues>().forceMulti = 0.5f;
             var pl = prism.AddComponent<PrismLogic>();
             pl.prism = body;
@@ -469,15 +469,8 @@ namespace Host
         {
             var go = new GameObject(name);
             go.transform.SetParent(root.transform, false);
-            for (int i = 0; i < children; i++) Child(go, name + i).AddComponent<MeshRenderer>().sharedMaterial = Mat(name);
+            for (int i = 0; i < children; i++) Boot.Child(go, name + i).AddComponent<MeshRenderer>().sharedMaterial = Mat(name);
             go.AddComponent<ToggleActiveTrigger>().startActive = startActive;
-            return go;
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
             return go;
         }
 

@@ -55,28 +55,28 @@ namespace Host
             if (ghost) go.AddComponent<Ghost>();
             else { go.AddComponent<InputHandler>(); go.tag = "Player"; }
 
-            Child(go, "RacerBody").AddComponent<MeshRenderer>().sharedMaterial = Mat("RacerBody");
+            Boot.Child(go, "RacerBody").AddComponent<MeshRenderer>().sharedMaterial = Mat("RacerBody");
 
-            GameObject thruster = Child(go, "Thruster");
+            GameObject thruster = Boot.Child(go, "Thruster");
             var sparks = thruster.AddComponent<ParticleSystem>();
             var main = sparks.main;
             main.startSize = 0.3f;
             main.startLifetime = 0.5f;
             var rt = thruster.AddComponent<RacerThruster>();
             thruster.AddComponent<RacerThrusterAnimParticles>();
-            Child(thruster, "ParticlesWide").AddComponent<ParticleSystem>();
+            Boot.Child(thruster, "ParticlesWide").AddComponent<ParticleSystem>();
             rt.racerTrailPrefab = fx.trail;
             rt.racerTrailLongPrefab = fx.trailLong;
             rt.thrustStart = Curve(0f, 0f, 0.6f, 1.2f, 1f, 1f);
-            rt.thrustFlame = Child(thruster, "ThrustFlame");
-            rt.thrustFlameVisual = Child(rt.thrustFlame, "Visual");
+            rt.thrustFlame = Boot.Child(thruster, "ThrustFlame");
+            rt.thrustFlameVisual = Boot.Child(rt.thrustFlame, "Visual");
             rt.thrustFlameVisual.AddComponent<MeshRenderer>().sharedMaterial = Mat("ThrustFlame");
-            rt.thrustCone = Child(thruster, "ThrustCone");
-            rt.thrustConeVisual = Child(rt.thrustCone, "Visual");
+            rt.thrustCone = Boot.Child(thruster, "ThrustCone");
+            rt.thrustConeVisual = Boot.Child(rt.thrustCone, "Visual");
             rt.thrustConeVisual.AddComponent<MeshRenderer>().sharedMaterial = Mat("ThrustCone");
 
             if (ghost) return;
-            var sfx = Child(go, "SFX").AddComponent<RacerSFX>();
+            var sfx = Boot.Child(go, "SFX").AddComponent<RacerSFX>();
             sfx.racer = racer;
             sfx.engineSound = "RacerEngine";
             sfx.thrustSound = "RacerThrust";
@@ -124,12 +124,5 @@ namespace Host
         static GameObject Burst(string name) => Prefabs.Build(name, go => go.AddComponent<ParticleSystem>());
 
         static Material Mat(string name) => new Material(Shader.Find("Particles/Additive")) { name = name };
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
     }
 }
