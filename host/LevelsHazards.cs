@@ -50,7 +50,7 @@ namespace Host
             Zone(root, "BoostZone", 30f, 8f, "ZoneBoost").AddComponent<BoostZone>();
 
             GameObject noThrust = Zone(root, "NoThrustZone", 61f, 8f, "ZoneNoThrust");
-            noThrust.AddComponent<MeshRenderer>().sharedMaterial = Mat("NoThrustZone");
+            noThrust.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("NoThrustZone");
             noThrust.AddComponent<NoThrustZone>();
 
             GameObject push = Zone(root, "PushZone", 120f, 10f, "ZonePush");
@@ -62,7 +62,7 @@ namespace Host
             var shock = shocker.AddComponent<CircleCollider2D>();
             shock.isTrigger = true;
             shock.radius = 1.5f;
-            shocker.AddComponent<MeshRenderer>().sharedMaterial = Mat("Shocker");
+            shocker.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Shocker");
             shocker.AddComponent<Shocker>();
 
             // A kill pylon out from the inner wall, short of the middle of the track.
@@ -70,7 +70,7 @@ namespace Host
             kill.tag = "SurfaceKill";
             kill.layer = LayerMask.NameToLayer("LevelObject");
             kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(3f, 0f) };
-            kill.AddComponent<LineRenderer>().sharedMaterial = Mat("KillPylon");
+            kill.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("KillPylon");
         }
 
         static void Key(GameObject root, string name, float degrees, GameObject onCollect)
@@ -80,10 +80,10 @@ namespace Host
             var c = go.AddComponent<CircleCollider2D>();
             c.isTrigger = true;
             c.radius = 2.5f; // wide enough for a racer drifting out on the curve to pick it up
-            go.AddComponent<MeshRenderer>().sharedMaterial = Mat("Key");
+            go.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Key");
             go.AddComponent<ParticleSystem>();
             var key = go.AddComponent<global::Key>();
-            key.collectFX = Burst("FXKeyCollect");
+            key.collectFX = PrefabsRace.Burst("FXKeyCollect");
             key.collectSound = "KeyCollect";
             key.onCollectTrigger = onCollect;
         }
@@ -106,7 +106,7 @@ namespace Host
             for (int i = 0; i < 2; i++)
             {
                 GameObject lr = Boot.Child(line, "Line" + i);
-                lr.AddComponent<LineRenderer>().sharedMaterial = Mat("LockLine");
+                lr.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("LockLine");
                 lr.AddComponent<LockLineFlicker>();
             }
             GameObject trigger = Boot.Child(line, "Trigger");
@@ -117,7 +117,7 @@ namespace Host
 
             GameObject icon = Boot.Child(go, "LockIcon");
             icon.transform.localPosition = new Vector3(0f, -1.5f, 0f);
-            icon.AddComponent<MeshRenderer>().sharedMaterial = Mat("LockIcon");
+            icon.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("LockIcon");
 
             var l = go.AddComponent<global::Lock>();
             l.col = edge;
@@ -126,7 +126,7 @@ namespace Host
             l.unlock = "LockOpen";
             l.lockLineFragment = Prefabs.Build("LockLineFragment", p =>
             {
-                p.AddComponent<MeshRenderer>().sharedMaterial = Mat("LockLineFragment");
+                p.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("LockLineFragment");
                 var f = p.AddComponent<LockLineFragment>();
                 f.pushVel = new Vector3(2f, 4f, 0f);
                 f.drag = 2f;
@@ -210,8 +210,8 @@ namespace Host
             GameObject moving = At(root, "MovingObstacle", 135f, Mid);
             Solid(moving);
             moving.AddComponent<CircleCollider2D>().radius = 1.5f;
-            moving.AddComponent<LineRenderer>().sharedMaterial = Mat("ObstaclePath");
-            moving.AddComponent<MeshRenderer>().sharedMaterial = Mat("ObstacleCentre");
+            moving.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("ObstaclePath");
+            moving.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("ObstacleCentre");
             var mover = moving.AddComponent<MovingObstacleController>();
             mover.movementDirection = MovingObstacleController.MovementDirection.CircularAntiClockwise;
             mover.movementRadius = 3f;
@@ -220,7 +220,7 @@ namespace Host
             GameObject rotating = At(root, "RotatingObstacle", 165f, Mid);
             Solid(rotating);
             rotating.AddComponent<BoxCollider2D>().size = new Vector2(8f, 0.5f);
-            rotating.AddComponent<MeshRenderer>().sharedMaterial = Mat("ObstacleCentre");
+            rotating.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("ObstacleCentre");
             rotating.AddComponent<RotatingObstacleController>();
 
             GameObject collapse = At(root, "CollapseWall", 190f, Mid);
@@ -229,7 +229,7 @@ namespace Host
             for (int i = 0; i < 2; i++)
             {
                 GameObject piece = Boot.Child(collapse, "Piece" + i);
-                piece.AddComponent<MeshRenderer>().sharedMaterial = Mat("CollapseWall");
+                piece.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("CollapseWall");
                 piece.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(i * 3f - 3f, 0f), new Vector2(i * 3f, 0f) };
             }
             collapse.AddComponent<CollapseWall>().initialVelocity = 30f;
@@ -241,7 +241,7 @@ namespace Host
             sb.gravityScale = 0f;
             sb.mass = 5f;
             scourge.AddComponent<CircleCollider2D>();
-            Boot.Child(scourge, "Visual").AddComponent<MeshRenderer>().sharedMaterial = Mat("Scourge");
+            Boot.Child(scourge, "Visual").AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Scourge");
             scourge.AddComponent<Scourge>().startHealth = 2f;
 
             SpeedTrap(root, 240f);
@@ -279,7 +279,7 @@ namespace Host
         {
             GameObject go = At(root, name, degrees, Mid);
             go.layer = LayerMask.NameToLayer("TrackGeometry");
-            go.AddComponent<LineRenderer>().sharedMaterial = Mat("ToggleWall");
+            go.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("ToggleWall");
             go.AddComponent<EdgeCollider2D>().points = new[] { new Vector2(-Width / 2f, 0f), new Vector2(Width / 2f, 0f) };
             go.AddComponent<ToggleWall>();
             return go;
@@ -304,10 +304,10 @@ namespace Host
             {
                 GameObject p = Boot.Child(go, part);
                 p.transform.localPosition = new Vector3(0f, part == "End" ? 0.5f : -0.5f, 0f);
-                p.AddComponent<LineRenderer>().sharedMaterial = Mat("SpeedTrap");
+                p.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("SpeedTrap");
             }
             go.transform.Find("Delta").gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            Boot.Child(go, "Backing").AddComponent<MeshRenderer>().sharedMaterial = Mat("SpeedTrapBacking");
+            Boot.Child(go, "Backing").AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("SpeedTrapBacking");
             go.AddComponent<SpeedTrap>().targetSpeed = 10f;
         }
 
@@ -327,14 +327,14 @@ namespace Host
             fc.isTrigger = true;
             fc.radius = 3.5f;
             file.AddComponent<BoxCollider2D>().isTrigger = true;
-            file.AddComponent<MeshRenderer>().sharedMaterial = Mat("FilePickup");
+            file.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("FilePickup");
             var ct = file.AddComponent<CutsceneTrigger>();
             ct.cutscene = "FirstFileCollected";
             ct.suppressTrigger = true;
             var pickup = file.AddComponent<FilePickup>();
             pickup.index = 3;
-            pickup.collectFX = Burst("FXFileCollect");
-            pickup.hideFX = Burst("FXFileHide");
+            pickup.collectFX = PrefabsRace.Burst("FXFileCollect");
+            pickup.hideFX = PrefabsRace.Burst("FXFileHide");
             pickup.collectSound = "FileCollect";
             pickup.recollectSound = "FileRecollect";
 
@@ -359,7 +359,7 @@ namespace Host
             {
                 var b = p.AddComponent<Rigidbody2D>();
                 b.gravityScale = 0f;
-                p.AddComponent<MeshRenderer>().sharedMaterial = Mat("Dummy");
+                p.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Dummy");
             });
             var spawner = new GameObject("DummySpawner");
             spawner.transform.SetParent(root.transform, false);
@@ -411,7 +411,7 @@ namespace Host
             foreach (string part in new[] { "Back", "Front" })
             {
                 GameObject plane = Boot.Child(bg, part);
-                plane.AddComponent<MeshRenderer>().sharedMaterial = Mat("ResetBackground" + part);
+                plane.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("ResetBackground" + part);
                 plane.SetActive(false);
             }
             var rb = bg.AddComponent<ResetBackground>();
@@ -424,13 +424,13 @@ namespace Host
             var prism = new GameObject("Prism");
             prism.transform.SetParent(root.transform, false);
             GameObject body = Boot.Child(prism, "Body");
-            body.AddComponent<MeshRenderer>().sharedMaterial = Mat("Prism");
+            body.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Prism");
             GameObject counter = Boot.Child(prism, "Counter");
             counter.SetActive(false);
             GameObject animated = Boot.Child(prism, "CounterAnimated");
             animated.AddComponent<FeedbackPulse>();
             GameObject wire = Boot.Child(prism, "WireframeFront");
-            Boot.Child(wire, "Line0").AddComponent<LineRenderer>().sharedMaterial = Mat("PrismWire");
+            Boot.Child(wire, "Line0").AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("PrismWire");
             prism.AddComponent<HackRacerValues>().forceMulti = 0.5f;
             var pl = prism.AddComponent<PrismLogic>();
             pl.prism = body;
@@ -469,13 +469,9 @@ namespace Host
         {
             var go = new GameObject(name);
             go.transform.SetParent(root.transform, false);
-            for (int i = 0; i < children; i++) Boot.Child(go, name + i).AddComponent<MeshRenderer>().sharedMaterial = Mat(name);
+            for (int i = 0; i < children; i++) Boot.Child(go, name + i).AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat(name);
             go.AddComponent<ToggleActiveTrigger>().startActive = startActive;
             return go;
         }
-
-        static GameObject Burst(string name) => Prefabs.Build(name, go => go.AddComponent<ParticleSystem>());
-
-        static Material Mat(string name) => new Material(Shader.Find("Particles/Additive")) { name = name };
     }
 }

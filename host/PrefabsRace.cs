@@ -121,8 +121,8 @@ namespace Host
             trail.accentTimeModifier = 1f;
         });
 
-        static GameObject Burst(string name) => Prefabs.Build(name, go => go.AddComponent<ParticleSystem>());
+        internal static GameObject Burst(string name) => Prefabs.Build(name, go => go.AddComponent<ParticleSystem>());
 
-        static Material Mat(string name) => new Material(Shader.Find("Particles/Additive")) { name = name };
+        internal static Material Mat(string name) => new Material(Shader.Find("Particles/Additive")) { name = name };
     }
 }
