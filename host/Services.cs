@@ -1,4 +1,4 @@
-// The editor's part for the game services: the leaderboards' setup on the stand-in service, and the
+// The editor's part for the game services: the app id and the leaderboards' setup on the stand-in service, and the
 // leaderboard list prefab (LBContent) that the map popup and the racing HUD clone.
 using StandIn;
 using UnityEngine;
@@ -9,10 +9,15 @@ namespace Host
 {
     public static class Services
     {
+        // The Android package name in the player settings, which the rate popup's store link ends with
+        // (the scripts name none; a placeholder under the reserved example domain).
+        public const string AppId = "com.example.racer";
+
         // As the boards are set up on the store consoles: a board sorts larger scores first when its
         // challenge's race format ranks them so (GameServicesManager uses the ids "LB0".."LB9").
         public static void Configure()
         {
+            GameServices.PackageName = AppId;
             foreach (Google2u.ChallengesRow row in Google2u.Challenges.Instance.Rows)
                 if (row._Leaderboard >= 0 && ChallengeManager.GetRaceFormatScoreOrder((ChallengeManager.RaceFormat)row._RaceFormat) == ChallengeManager.ScoreOrdering.LargerIsBetter)
                     GameServices.LargerIsBetter.Add("LB" + row._Leaderboard);

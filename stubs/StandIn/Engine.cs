@@ -79,7 +79,7 @@ namespace StandIn
             timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; inFixed = false;
             Platform = RuntimePlatform.Android;
             ErrorCount = 0; QuitRequested = false;
-            Cloner.ClearCaches(); Input.ResetState(); PlayerPrefs.ResetCache(); Screen.ResetState(); Application.ResetState(); QualitySettings.ResetState();
+            Cloner.ClearCaches(); Input.ResetState(); PlayerPrefs.ResetCache(); GameServices.Unload(); Screen.ResetState(); Application.ResetState(); QualitySettings.ResetState();
             UnityEngine.Physics2D.ResetState();
             Init();
         }

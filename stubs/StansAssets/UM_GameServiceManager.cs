@@ -8,7 +8,7 @@ using Services = StandIn.GameServices;
 
 // Sign-in and game-services client with no network: the connect attempt succeeds or fails per
 // StandIn.GameServices.ConnectSucceeds (as the local stand-in player), scores and achievement
-// progress live in StandIn.GameServices. Every call is logged; answers arrive on the next frame.
+// progress live in StandIn.GameServices (kept in its file). Every call is logged; answers arrive on the next frame.
 public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
 {
     public static event Action OnPlayerConnected;
@@ -128,7 +128,7 @@ public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
         if (Connected)
         {
             Debug.Log("GameServices: submit score " + score + " to " + leaderboardId);
-            Services.Board(leaderboardId).Store(Services.PlayerId, Services.PlayerName, score);
+            if (Services.Board(leaderboardId).Store(Services.PlayerId, Services.PlayerName, score)) Services.Save();
         }
         else
         {
@@ -145,7 +145,7 @@ public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
 
     public float GetAchievementProgress(string achievementId)
     {
-        return Services.achievementProgress.TryGetValue(achievementId, out var p) ? p : 0f;
+        return Services.AchievementProgress.TryGetValue(achievementId, out var p) ? p : 0f;
     }
 
     public void IncrementAchievementByCurrentSteps(UM_Achievement achievement, int steps)
@@ -157,7 +157,8 @@ public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
         }
         float percent = Math.Clamp(steps * 100f / achievement.Steps, 0f, 100f);
         float progress = Math.Max(GetAchievementProgress(achievement.Id), percent);
-        Services.achievementProgress[achievement.Id] = progress;
+        Services.AchievementProgress[achievement.Id] = progress;
+        Services.Save();
         Debug.Log("GameServices: achievement " + achievement.Id + " at " + steps + "/" + achievement.Steps + " steps (" + progress + "%)");
     }
 
@@ -168,13 +169,15 @@ public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
             Debug.Log("GameServices: unlock achievement " + achievementId + " ignored: not connected");
             return;
         }
-        Services.achievementProgress[achievementId] = 100f;
+        Services.AchievementProgress[achievementId] = 100f;
+        Services.Save();
         Debug.Log("GameServices: unlock achievement " + achievementId);
     }
 
     public void ResetAchievements()
     {
         Debug.Log("GameServices: reset achievements");
-        Services.achievementProgress.Clear();
+        Services.AchievementProgress.Clear();
+        Services.Save();
     }
 }

@@ -36,7 +36,10 @@ public class UM_Leaderboard
 
     public string Id { get; }
 
-    internal void Store(string playerId, string name, long score)
+    internal IEnumerable<UM_Score> Entries => entries;
+
+    // Keeps the score if it is the player's first or better than its best; true if it was kept.
+    internal bool Store(string playerId, string name, long score)
     {
         var entry = entries.Find(e => e.Player.PlayerId == playerId);
         if (entry == null)
@@ -46,10 +49,11 @@ public class UM_Leaderboard
         }
         else if (StandIn.GameServices.LargerIsBetter.Contains(Id) ? score <= entry.LongScore : score >= entry.LongScore)
         {
-            return;
+            return false;
         }
         entry.LongScore = score;
         entry.order = nextOrder++;
+        return true;
     }
 
     List<UM_Score> Ranked()

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     // What the tests on the host share: each test gets its own PlayerPrefs file (PLAYERPREFS_PATH set
-    // for the test, then restored and the file deleted), the front end's paths, and the helpers that
+    // for the test, then restored and the file deleted, with the game services' file beside it), the front end's paths, and the helpers that
     // click, wait and tap through dialogue the way a player does.
     public abstract class HostTest : IDisposable
     {
@@ -20,6 +20,8 @@ namespace Game.Tests
         protected const string Buttons = Hud + "ObjectiveUI/Buttons/";
 
         protected readonly string prefs;
+        // The stand-in game services' file beside it (StandIn.GameServices.DataPath's default).
+        protected string services => Path.ChangeExtension(prefs, ".gameservices.json");
         readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
 
         protected HostTest(string name)
@@ -32,6 +34,7 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
             if (File.Exists(prefs)) File.Delete(prefs);
+            if (File.Exists(services)) File.Delete(services);
         }
 
         // The PlayerSettings string as saved in this test's prefs file.

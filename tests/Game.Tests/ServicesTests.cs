@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.Json;
 using CUL.UI;
+using Host;
 using SA.Common.Pattern;
 using StandIn;
 using TMPro;
@@ -32,21 +33,14 @@ namespace Game.Tests
             GameServices.Reset();
         }
 
-        // A start of the game process: the boot scene's managers as host/Boot.cs builds them (the
-        // plugin's achievement settings, the ping at 127.0.0.1), without the front end: GameManager
-        // is disabled (no Start), and skipFrontEnd lets GameServicesManager apply the setting in Awake.
+        // A start of the game process: the boot scene's managers as host/Boot.cs builds them, after
+        // Boot's own fresh-process setup (the plugin's achievement settings, the boards, the app id),
+        // without the front end: GameManager is disabled (no Start), and skipFrontEnd lets
+        // GameServicesManager apply the setting in Awake.
         static GameServicesManager Start()
         {
             Engine.Reset();
-            foreach (Type t in typeof(GameManager).Assembly.GetTypes()) ClearStaticDelegates(t);
-            ClearStaticDelegates(typeof(UM_GameServiceManager));
-            ClearStaticDelegates(typeof(AndroidAppInfoLoader));
-            var achievements = UltimateMobileSettings.Instance.Achievements;
-            achievements.Clear();
-            for (int i = 0; i < 16; i++)
-                achievements.Add(new UM_Achievement { Id = "AC" + i, IsIncremental = i == 9 || i == 10, Steps = i == 9 ? 250 : i == 10 ? 600 : 1 });
-            Host.Services.Configure();
-
+            Boot.RegisterScenes();
             Scenes.Register("ServicesTest", () =>
             {
                 var gm = new GameObject("GameManager").AddComponent<GameManager>();
@@ -66,12 +60,9 @@ namespace Game.Tests
             return GameServicesManager.instance;
         }
 
-        static void ClearStaticDelegates(Type t)
-        {
-            if (t.ContainsGenericParameters) return;
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly) f.SetValue(null, null);
-        }
+        // The services' file as the platform's server holds it: one score row a line.
+        static void Board(params string[] rows) =>
+            File.WriteAllText(GameServices.DataPath, "{\"scores\": [\n" + string.Join(",\n", rows) + "\n]}");
 
         // What the popup's social button does while disconnected; the answer comes on the next frame.
         static GameServicesManager Connected()
@@ -156,7 +147,7 @@ namespace Game.Tests
         public void RankOneShowsTheCrown()
         {
             FreshInstall();
-            GameServices.SeedScore("LB0", "rival", "Rival", 28000);
+            Board("{\"board\": \"LB0\", \"id\": \"rival\", \"name\": \"Rival\", \"score\": 28000}");
             GameServicesManager gsm = Connected();
             gsm.SubmitPlayerScore(0, 30f);
             ChallengeControl node = MapNode(10);
@@ -175,7 +166,7 @@ namespace Game.Tests
         public void ThePopupBoardListsThePlayerWithItsRank()
         {
             FreshInstall();
-            GameServices.SeedScore("LB0", "rival", "Rival", 28000);
+            Board("{\"board\": \"LB0\", \"id\": \"rival\", \"name\": \"Rival\", \"score\": 28000}");
             GameServicesManager gsm = Connected();
             gsm.SubmitPlayerScore(0, 30f);
 
@@ -191,6 +182,47 @@ namespace Game.Tests
             Assert.True(player.Find("Player").gameObject.activeSelf);
             Assert.False(rows.Find("Entry_1").Find("Player").gameObject.activeSelf);
             Assert.False(board.notConnected.activeSelf);
+        }
+
+        // RatingsManager's third moment, from a save where challenge 10 has a star and a slow time
+        // that two others beat on the board: a faster race takes rank 1, and leaving the level
+        // raises the rate prompt for the store link of the app id. The next start reads it back.
+        [Fact]
+        public void ARaceThatBeatsTheOthersOnTheBoardRaisesTheRatePrompt()
+        {
+            Board("{\"board\": \"LB0\", \"id\": \"local\", \"name\": \"Player\", \"score\": 35000}",
+                "{\"board\": \"LB0\", \"id\": \"ada\", \"name\": \"Ada\", \"score\": 25000}",
+                "{\"board\": \"LB0\", \"id\": \"bo\", \"name\": \"Bo\", \"score\": 30000}");
+            Boot.Start();
+            Engine.Run(1f);
+            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
+            PlayerData.instance.SetChallengeCompletion(10, 1, 35f);
+            GameServicesManager gsm = GameServicesManager.instance;
+            gsm.AttemptConnection();
+            Engine.Step();
+            Assert.Equal(3, gsm.GetPlayerRank(0));
+
+            bool prompted = false;
+            RatingsManager.Event_RatingsManager_Prompt3Shown_AfterGoodPerformance += () => prompted = true;
+            GameManager.instance.RequestLoadChallenge(10);
+            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Active, 5f); // a replay: no objective screen
+            Hold("TurnLeft");
+            Hold("TurnRight"); // braking: the racer stays put while the lines are crossed
+            Engine.Run(20f);
+            foreach (string line in new[] { "Checkpoint1", "Checkpoint2", "Checkpoint3", "FinishLine" })
+                Challenge.NotifyRacerProgression(Player, ScriptRunner.Find("Track/" + line).GetComponent<TrackLine>());
+            Assert.Equal(1, gsm.GetPlayerRank(0));
+            Assert.False(prompted);
+
+            RunUntil(() => GameObject.Find(Buttons + "Finish") is GameObject b && StandIn.Pointer.Click(b), 10f);
+            FinishCutscenes(maxTaps: 60, settle: 0f);
+            RunUntil(() => prompted, 10f);
+            Assert.Equal("market://details?id=" + Host.Services.AppId, UnityEngine.Object.FindObjectOfType<AndroidRateUsPopUp>().url);
+
+            Boot.Start();
+            Engine.Run(1f);
+            Assert.Equal(1, GameServicesManager.instance.GetPlayerRank(0));
+            Assert.Equal(20f, GameServicesManager.instance.GetPlayerScore(0), 1);
         }
 
         // ---- connection ----
