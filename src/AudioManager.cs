@@ -9,10 +9,7 @@ public class AudioManager : MonoBehaviour
 {
     public static AudioManager instance { get; private set; }
 
-    // The sound-effect level in use: the setting times the duck (1 = not ducked).
-    public float sfxLevel { get; private set; } = 1f;
-    public string currentPlaylist { get; private set; }
-
+    // The duck of the sound effects (1 = not ducked), times the setting in MasterAudio's master level.
     float duck = 1f;
     Coroutine ducking;
 
@@ -35,14 +32,14 @@ public class AudioManager : MonoBehaviour
     void ApplyVolumes()
     {
         MasterAudio.OnlyPlaylistController.PlaylistVolume = PlayerData.instance.GetMusicVolume();
-        sfxLevel = PlayerData.instance.GetSfxVolume() * duck;
+        MasterAudio.MasterVolumeLevel = PlayerData.instance.GetSfxVolume() * duck;
     }
 
     public void ChangePlaylist(string playlist)
     {
-        if (playlist == currentPlaylist) return;
-        currentPlaylist = playlist;
-        Debug.Log("AudioManager: playlist " + playlist);
+        PlaylistController controller = MasterAudio.OnlyPlaylistController;
+        if (playlist == controller.PlaylistName) return;
+        controller.ChangePlaylist(playlist);
         ApplyVolumes();
     }
 

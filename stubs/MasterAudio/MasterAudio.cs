@@ -1,6 +1,6 @@
 // Stand-in for Dark Tonic's MasterAudio (plain re-implementation for the host; not Dark Tonic's code).
 // Plays nothing: it logs "MasterAudio: play <group>", keeps one hidden object per sound group with
-// reusable variation children, and keeps the volumes it is given.
+// reusable variation children, and keeps the volumes it is given (each sound's own times the master level).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,8 +12,23 @@ namespace DarkTonic.MasterAudio
         static GameObject root;
         static readonly Dictionary<string, MasterAudioGroup> groups = new Dictionary<string, MasterAudioGroup>();
         static PlaylistController playlistController;
+        static float masterVolume = 1f;
 
         public static bool SoundsReady => true;
+
+        // The master sound-effect level: a sound's volume is its own times this, sounds still held included.
+        public static float MasterVolumeLevel
+        {
+            get => masterVolume;
+            set
+            {
+                masterVolume = value;
+                foreach (MasterAudioGroup g in groups.Values)
+                    if (g != null)
+                        foreach (SoundGroupVariation v in g.GetComponentsInChildren<SoundGroupVariation>(true))
+                            if (v.playing) v.AdjustVolume(v.ownVolume);
+            }
+        }
 
         public static PlaylistController OnlyPlaylistController
         {
@@ -53,14 +68,13 @@ namespace DarkTonic.MasterAudio
                 return null;
             }
             Debug.Log("MasterAudio: play " + sType);
-            MasterAudioGroup group = GrabGroup(sType);
-            if (!keep) return new PlaySoundResult { SoundPlayed = true };
-            SoundGroupVariation v = group.FreeVariation();
-            v.playing = true;
-            v.VarAudio.volume = volumePercentage;
+            // A forgotten sound takes a variation too, but does not hold it.
+            SoundGroupVariation v = GrabGroup(sType).FreeVariation();
+            v.playing = keep;
+            v.AdjustVolume(volumePercentage);
             if (pitch.HasValue) v.VarAudio.pitch = pitch.Value;
             if (at != null) v.transform.position = at.position;
-            return new PlaySoundResult { SoundPlayed = true, ActingVariation = v };
+            return new PlaySoundResult { SoundPlayed = true, ActingVariation = keep ? v : null };
         }
 
         public static PlaySoundResult PlaySound(string sType, float volumePercentage = 1f)

@@ -7,6 +7,13 @@ namespace DarkTonic.MasterAudio
     public class PlaylistController : MonoBehaviour
     {
         public float PlaylistVolume { get; set; } = 1f;
+        public string PlaylistName { get; private set; }
+
+        public void ChangePlaylist(string playlistName)
+        {
+            PlaylistName = playlistName;
+            Debug.Log("MasterAudio: playlist " + playlistName);
+        }
 
         // Fades on unscaled time, so a fade still ends while the game is paused.
         public void FadeToVolume(float targetVolume, float fadeTime, Action callback = null)

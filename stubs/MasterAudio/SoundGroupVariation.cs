@@ -6,10 +6,15 @@ namespace DarkTonic.MasterAudio
     public class SoundGroupVariation : MonoBehaviour
     {
         internal bool playing;
+        internal float ownVolume;
 
         public AudioSource VarAudio => GetComponent<AudioSource>();
 
-        public void AdjustVolume(float volumePercentage) => VarAudio.volume = volumePercentage;
+        public void AdjustVolume(float volumePercentage)
+        {
+            ownVolume = volumePercentage;
+            VarAudio.volume = volumePercentage * MasterAudio.MasterVolumeLevel;
+        }
 
         public void Stop(bool stopEndDetection = false, bool skipLinked = false)
         {

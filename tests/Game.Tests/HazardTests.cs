@@ -204,7 +204,7 @@ namespace Game.Tests
             Assert.Equal("SurfaceNoThrust", gate.tag);
             Engine.Run(0.1f);
             Assert.True(Find("Pylons/Pylons0").activeSelf);
-            Assert.Equal("Hazards", AudioManager.instance.currentPlaylist);
+            Assert.Equal("Hazards", DarkTonic.MasterAudio.MasterAudio.OnlyPlaylistController.PlaylistName);
             Assert.Equal(0f, Challenge.gravity);
             Engine.Run(2f);
             Assert.Equal(0.5f, Challenge.gravity, 3);

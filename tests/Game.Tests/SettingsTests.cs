@@ -1,4 +1,5 @@
 using CUL.UI;
+using DarkTonic.MasterAudio;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -79,6 +80,53 @@ namespace Game.Tests
             Assert.Equal(PlatformQualityLevel.Medium, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
             Assert.Equal((int)PlatformQualityLevel.Medium, PlayerPrefs.GetInt(QualityKey));
             Assert.Null(GameObject.Find(Nav + "TitleUI/TitleGlow"));
+        }
+
+        static float Volume(string group) =>
+            MasterAudio.GrabGroup(group).GetComponentInChildren<AudioSource>(true).volume;
+
+        [Fact]
+        public void SoundOffSilencesTheNextSoundAndTheFinalesDuckLowersThenRestoresTheLevel()
+        {
+            BootAndRunOneSecond();
+            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
+            GameManager.instance.RequestLoadChallenge(34);
+            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
+            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
+            RunUntil(() => GameObject.Find(Buttons + "Begin") is GameObject b && Pointer.Click(b), 10f);
+            RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
+            Hold("TurnLeft"); // the racer thrusts: its engine loop fades in
+            Engine.Run(0.5f);
+            Assert.True(Volume("RacerEngine") > 0f);
+
+            Click(Hud + "Pause");
+            Engine.Run(1f);
+            Click(Buttons + "Audio/SfxOff");
+            Assert.Equal(0f, Volume("RacerEngine"));
+            Click(Buttons + "Resume");
+            Player.GetComponent<Racer>().Restart();
+            Engine.Run(0.5f);
+            Assert.Equal(0f, Volume("RacerReset"));
+            Assert.Equal(0f, Volume("RacerEngine"));
+            Click(Hud + "Pause");
+            Engine.Run(1f);
+            Click(Buttons + "Audio/SfxOn");
+            Assert.True(Volume("RacerEngine") > 0f);
+            Click(Buttons + "Resume");
+
+            // Through the background's gate (braking): after its delay the sounds fade out; they come back as the level goes.
+            Hold("TurnRight");
+            Player.GetComponent<Racer>().TeleportRacer(LevelsRace.OnRing(-2f, LevelsRace.MidRadius), Quaternion.Euler(0f, 0f, -2f));
+            Player.GetComponent<Rigidbody2D>().velocity = Quaternion.Euler(0f, 0f, -2f) * Vector3.up * 10f;
+            Engine.Run(4.5f);
+            Assert.InRange(MasterAudio.MasterVolumeLevel, 0.1f, 0.9f);
+            Engine.Run(2f);
+            Assert.Equal(0f, MasterAudio.MasterVolumeLevel);
+            Click(Hud + "Pause");
+            Engine.Run(1f);
+            Click(Buttons + "Quit");
+            RunUntil(() => State == GameManager.GameState.GalaxyMap, 5f);
+            Assert.Equal(1f, MasterAudio.MasterVolumeLevel);
         }
 
         [Fact]

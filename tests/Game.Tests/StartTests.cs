@@ -90,7 +90,7 @@ namespace Game.Tests
             Engine.Run(1f);
             Assert.True(PlayerData.instance.GetSettings().disableRenderFX);
             Assert.Equal(0.25f, PlayerData.instance.GetSfxVolume());
-            Assert.Equal(0.25f, AudioManager.instance.sfxLevel);
+            Assert.Equal(0.25f, DarkTonic.MasterAudio.MasterAudio.MasterVolumeLevel);
             PlayerData.ChallengeDataRecord record = PlayerData.instance.GetChallengeDataRecord(0);
             Assert.Equal(1, record.starsAwarded);
             Assert.Equal(12.5f, record.bestTime);
