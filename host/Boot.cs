@@ -100,8 +100,17 @@ namespace Host
             chase.AddComponent<Camera>();
             rig.chaseCamera = chase.AddComponent<CameraChase>();
             GameObject ui = Child(rigGo, "UICamera");
-            ui.AddComponent<Camera>().orthographic = true;
+            Camera uiCamera = ui.AddComponent<Camera>();
+            uiCamera.orthographic = true;
+            uiCamera.orthographicSize = 540f; // half the canvas height: it sees the whole canvas
             rig.uiCamera = ui.AddComponent<CameraUI>();
+            // An inset camera drawing into the screen area between two corner markers of the UI.
+            var inset = Child(rigGo, "ViewportCamera").AddComponent<UIViewport>();
+            inset.GetComponent<Camera>().orthographic = true;
+            inset.sourceCamera = uiCamera;
+            inset.topLeft = FrontEndUi.Placed("ViewportTopLeft", canvas.transform, new Vector2(192f, 324f), Vector2.zero).transform;
+            inset.bottomRight = FrontEndUi.Placed("ViewportBottomRight", canvas.transform, new Vector2(960f, -324f), Vector2.zero).transform;
+            inset.fullSize = 5f;
             GameObject fx = Child(rigGo, "FXCamera");
             fx.AddComponent<Camera>();
             rig.fxCamera = fx.AddComponent<CameraFX>();

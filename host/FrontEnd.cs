@@ -72,6 +72,10 @@ namespace Host
             fx.gameObject.AddComponent<ToggleButton>();
             var fxToggle = fx.gameObject.AddComponent<DisableRenderFXToggleButton>();
             fx.onClick.AddPersistentListener(fxToggle.Toggle);
+
+            var services = UnityEngine.Object.FindObjectOfType<GameServicesManager>();
+            Button("LeaderboardsButton", view.transform, "Leaderboards", services.ShowLeaderboardsUI);
+            Button("AchievementsButton", view.transform, "Achievements", services.ShowAchievementsUI);
         }
 
         static void BuildCreditsView(Transform nav)

@@ -1,8 +1,8 @@
 // The editor's part for racing: one level scene per SceneName of the challenge table, built in code.
-// Every level is the same ring of track (walls on TrackGeometry, tagged SurfaceStandard) run
-// anticlockwise: the finish line at the bottom, checkpoints First, Second and Third a quarter turn
-// apart, time-extension lines between them in TimeLimit levels. Lap formats start just before the
-// finish line (a rolling start), the others just after it.
+// Every level is the same ring of track (walls on TrackGeometry, tagged SurfaceStandard, drawn as
+// vector lines) run anticlockwise: the finish line at the bottom, checkpoints First, Second and Third
+// a quarter turn apart, time-extension lines between them in TimeLimit levels. Lap formats start
+// just before the finish line (a rolling start), the others just after it.
 using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
@@ -69,6 +69,9 @@ namespace Host
             var points = new List<Vector2>();
             for (int i = 0; i <= WallSegments; i++) points.Add(OnRing(360f * i / WallSegments, radius));
             go.AddComponent<EdgeCollider2D>().points = points.ToArray();
+            var line = go.AddComponent<VectLineRenderer>();
+            line.points = points.ConvertAll(p => (Vector3)p);
+            line.material = PrefabsRace.Mat(name);
         }
 
         // A line across the ring at an angle, from the inner to the outer wall.

@@ -98,7 +98,8 @@ namespace Host
             sfx.thrustPitchVsThrustVisual = Curve(0f, 0.9f, 1f, 1.2f);
         }
 
-        // Two mirrored radial fills on a world-space canvas, shown while a no-thrust countdown runs.
+        // Two mirrored radial fills on a world-space canvas, shown while a no-thrust countdown runs, and a
+        // glow taking the second fill's colour at half alpha.
         static void EvaporateOverlay(GameObject go)
         {
             go.AddComponent<RectTransform>();
@@ -107,6 +108,9 @@ namespace Host
             overlay.image1 = Node("Image1", go.transform, typeof(Image)).GetComponent<Image>();
             overlay.image2 = Node("Image2", go.transform, typeof(Image)).GetComponent<Image>();
             overlay.transparency = Curve(0f, 1f, 1f, 0f);
+            var glow = Node("Glow", go.transform, typeof(Image)).AddComponent<CopyColour>();
+            glow.target = overlay.image2;
+            glow.multiplier = new Color(1f, 1f, 1f, 0.5f);
         }
 
         static GameObject Trail(string name, float time) => Prefabs.Build(name, go =>

@@ -35,7 +35,8 @@ namespace Host
         }
 
         // Canvas/Navigation/CoinUI: the counter (Coins) in a spacer that grows to slide it in, with
-        // its particle bursts. Active from the start, so it hears every new coin total.
+        // its particle bursts. Active from the start, so it hears every new coin total; a persistent
+        // view of the navigation.
         public static void BuildCoinView(Transform nav)
         {
             GameObject view = Node("CoinUI", nav, typeof(UIView), typeof(CanvasGroup));
@@ -51,6 +52,7 @@ namespace Host
             coins.glints = Node("Glints", view.transform).AddComponent<ParticleSystem>();
             coins.particleSpawnCurve = Curve(0f, 0f, 1f, 1f);
             coins.coin = "Coin";
+            nav.GetComponent<UINavigationController>().persistentViews.Add(view.name);
         }
     }
 

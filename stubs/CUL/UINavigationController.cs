@@ -6,12 +6,17 @@ namespace CUL.UI
 {
     // Finds the UIViews under it at Awake (by GameObject name) and navigates between them by name:
     // a stack of pushed views, of which the top one is shown, plus persistent views that stay shown
-    // whatever the stack does. Views keep the active state the scene gave them until navigated.
+    // whatever the stack does (the scene's own ones enabled again after each navigation). Views keep
+    // the active state the scene gave them until navigated.
     public class UINavigationController : MonoBehaviour
     {
         public static UINavigationController Instance { get; private set; }
 
         public Dictionary<string, UIView> CachedUIViews { get; } = new Dictionary<string, UIView>();
+
+        // The scene's persistent views (inspector): kept over the stack, and enabled again each time
+        // a pushed or uncovered view has activated, so that they match it in OnEnable.
+        public List<string> persistentViews = new List<string>();
 
         readonly List<string> stack = new List<string>();
         readonly HashSet<string> persistent = new HashSet<string>();
@@ -19,6 +24,7 @@ namespace CUL.UI
         void Awake()
         {
             Instance = this;
+            persistent.UnionWith(persistentViews);
             foreach (UIView v in GetComponentsInChildren<UIView>(true))
             {
                 CachedUIViews[v.name] = v;
@@ -58,6 +64,18 @@ namespace CUL.UI
             stack.RemoveAt(stack.Count - 1);
             HideUnlessKept(popped);
             if (Top != null) CachedUIViews[Top].Show();
+        }
+
+        internal void ViewDidShow(UIView view)
+        {
+            if (view.name != Top) return;
+            foreach (string name in persistentViews)
+            {
+                GameObject go = CachedUIViews[name].gameObject;
+                if (!go.activeSelf) continue;
+                go.SetActive(false);
+                go.SetActive(true);
+            }
         }
 
         public void AddPersistent(string viewName, bool show)

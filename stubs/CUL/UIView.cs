@@ -5,8 +5,8 @@ using UnityEngine;
 namespace CUL.UI
 {
     // The root of one screen. Show activates it, runs its transition in, then tells its controllers
-    // ViewDidActivate; Hide tells them ViewWillDeactivate, runs the transition out, deactivates it,
-    // then tells them ViewDidDeactivate.
+    // ViewDidActivate and the navigation that it is shown; Hide tells them ViewWillDeactivate, runs
+    // the transition out, deactivates it, then tells them ViewDidDeactivate.
     public class UIView : MonoBehaviour
     {
         internal bool shown;
@@ -64,6 +64,7 @@ namespace CUL.UI
                 c.IsActive = true;
                 c.ViewDidActivate();
             }
+            if (UINavigationController.Instance) UINavigationController.Instance.ViewDidShow(this);
         }
 
         IEnumerator HideRoutine()

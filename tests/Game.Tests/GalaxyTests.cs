@@ -77,6 +77,10 @@ namespace Game.Tests
             Engine.Run(1f);
             Assert.Equal(offset, PlayerData.instance.GetUnlockLineInfo().offset);
             Assert.Equal(10, StoryManager.instance.GetStoryInfo().coins);
+            // Beside the map the counter shows them.
+            Click(Nav + "TitleUI/PlayButton");
+            Engine.Run(2f);
+            Assert.Equal(1f, ScriptRunner.Find(Nav + "CoinUI").GetComponent<CanvasGroup>().alpha);
         }
 
         [Fact]
