@@ -17,11 +17,11 @@ namespace Host
     {
         public const string BootScene = GameManager.bootSceneName;
 
-        public static void Start()
+        public static void Start(string scene = BootScene)
         {
             Engine.Reset();
             RegisterScenes();
-            SceneManager.LoadScene(BootScene);
+            SceneManager.LoadScene(scene);
             Engine.Step();
         }
 

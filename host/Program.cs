@@ -1,4 +1,4 @@
-// The start: plays the Unity player (frame loop), the editor (scenes built in code) and the user (a command script).
+// The start (SCRIPT [SCENE]): plays the Unity player (frame loop), the editor (scenes built in code) and the user (a command script).
 using System;
 using System.IO;
 
@@ -9,7 +9,8 @@ namespace Host
         public static int Main(string[] args)
         {
             TextReader script = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
-            Boot.Start();
+            // A second argument opens that scene alone, as Play in the editor with a level open.
+            Boot.Start(args.Length > 1 ? args[1] : Boot.BootScene);
             return new ScriptRunner(Console.Out).Run(script);
         }
     }
