@@ -348,6 +348,8 @@ namespace Host
             us.targetDark = ThemeDefinition.Find("unmanagedSpaceDark");
             us.intoSound = "UnmanagedIn";
             us.exitSound = "UnmanagedOut";
+            var sm = space.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("UnmanagedSpace");
+            space.AddComponent<UnmanagedSpaceMaterialAnimator>().mat = sm;
 
             GameObject signal = At(root, "MessageSignal", 100f, LevelsRace.OuterRadius + 30f);
             var ms = signal.AddComponent<MessageSignal>();
@@ -355,16 +357,10 @@ namespace Host
             ms.delta = 0.25f;
 
             // A trigger gate: dummies stream past and the racer's thrust is hacked up.
-            var dummy = Prefabs.Build("Dummy", p =>
-            {
-                var b = p.AddComponent<Rigidbody2D>();
-                b.gravityScale = 0f;
-                p.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Dummy");
-            });
             var spawner = new GameObject("DummySpawner");
             spawner.transform.SetParent(root.transform, false);
             var ds = spawner.AddComponent<DummySpawner>();
-            ds.prefab = dummy;
+            ds.prefab = PrefabsRace.Dummy;
             ds.count = 3;
             ds.spawnDelay = 0.5f;
             var hack = spawner.AddComponent<HackRacerValues>();

@@ -9,6 +9,8 @@ namespace Host
 {
     public static class PrefabsRace
     {
+        internal static GameObject Dummy; // the racer DummySpawner sends past the player (Level_26)
+
         public static void Build(GameManager gm)
         {
             var fx = new Effects
@@ -21,6 +23,7 @@ namespace Host
             };
             gm.racerPrefabRef = Prefabs.Build("Racer", go => Racer(go, fx, false));
             gm.racerGhostPrefabRef = Prefabs.Build("RacerGhost", go => Racer(go, fx, true));
+            Dummy = Prefabs.Build("RacerDummy", go => Racer(go, fx, false, true));
             gm.challengeManagerRef = Prefabs.Build("ChallengeManager", go => go.AddComponent<ChallengeManager>().timeExtension = 5f);
             gm.backgroundManagerRef = Prefabs.Build("BackgroundManager", go => go.AddComponent<BackgroundManager>());
             gm.FXShockedPrefabRef = Burst("FXShocked");
@@ -36,7 +39,7 @@ namespace Host
         // The craft: a dynamic circle body steered by torque; the player's (tagged Player, as pickups
         // expect) has its InputHandler and sound, the ghost's its Ghost. Layer Default, so no racer
         // is hit by the track's raycasts.
-        static void Racer(GameObject go, Effects fx, bool ghost)
+        static void Racer(GameObject go, Effects fx, bool ghost, bool dummy = false)
         {
             var body = go.AddComponent<Rigidbody2D>();
             body.mass = 1f;
@@ -53,6 +56,7 @@ namespace Host
             racer.UIEvaporateOverlayRef = fx.evaporate;
             racer.FXPushZoneParticlesRef = fx.pushZone;
             if (ghost) go.AddComponent<Ghost>();
+            else if (dummy) go.AddComponent<DummyInput>();
             else { go.AddComponent<InputHandler>(); go.tag = "Player"; }
 
             Boot.Child(go, "RacerBody").AddComponent<MeshRenderer>().sharedMaterial = Mat("RacerBody");

@@ -74,18 +74,11 @@ namespace Host
             if (space > 0 && arg.IndexOf('.', space) > space)
             {
                 GameObject target = Find(arg.Substring(0, space));
-                string[] parts = arg.Substring(space + 1).Split('.', 2);
-                Component component = target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == parts[0]);
-                if (component == null) throw new ArgumentException("no " + parts[0] + " on " + target.name);
-                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
-                for (Type t = component.GetType(); t != null; t = t.BaseType)
-                {
-                    FieldInfo field = t.GetField(parts[1], flags);
-                    if (field != null) return Show(field.GetValue(component));
-                    PropertyInfo property = t.GetProperty(parts[1], flags);
-                    if (property != null) return Show(property.GetValue(component));
-                }
-                throw new ArgumentException("no member " + parts[1] + " on " + parts[0]);
+                string[] parts = arg.Substring(space + 1).Split('.');
+                object value = target.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == parts[0]);
+                if (value == null) throw new ArgumentException("no " + parts[0] + " on " + target.name);
+                for (int i = 1; i < parts.Length; i++) value = Member(value, parts[i]);
+                return Show(value);
             }
             GameObject go = Find(arg);
             var tmp = go.GetComponent<TMPro.TMP_Text>();
@@ -93,6 +86,21 @@ namespace Host
             var text = go.GetComponent<UnityEngine.UI.Text>();
             if (text != null) return text.text;
             return go.activeInHierarchy ? "active" : "inactive";
+        }
+
+        // A field or property of that name (any access) on the value or its base types.
+        static object Member(object value, string name)
+        {
+            if (value == null) throw new ArgumentException("no member " + name + " on null");
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+            for (Type t = value.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, flags);
+                if (field != null) return field.GetValue(value);
+                PropertyInfo property = t.GetProperty(name, flags);
+                if (property != null) return property.GetValue(value);
+            }
+            throw new ArgumentException("no member " + name + " on " + value.GetType().Name);
         }
 
         static string Show(object value)
