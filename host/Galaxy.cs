@@ -31,9 +31,10 @@ namespace Host
         // Talk k sits above the gap after challenge 7 + 2k; the line reveals it as it passes.
         public static Vector2 TalkPos(int k) => new Vector2(NodePos(7 + 2 * k).x + NodeSpacing / 2f, 330f);
 
-        // The challenge whose level holds file i (its FilePickup index is i); the file node sits beside
-        // that challenge's node, linked to it, and shows once collected.
-        public static int FileParent(int i) => i == FinalFile ? 41 : 7 + 2 * i;
+        // The challenge whose level holds file i (its FilePickup index is i; file 3's is in Level_26,
+        // host/LevelsHazards.cs); the file node sits beside that challenge's node, linked to it, and
+        // shows once collected.
+        public static int FileParent(int i) => i == FinalFile ? 41 : i == 3 ? 26 : 7 + 2 * i;
 
         static Vector2 FilePos(int i) => NodePos(FileParent(i)) + new Vector2(55f, -110f);
 

@@ -65,11 +65,12 @@ namespace Host
             shocker.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Shocker");
             shocker.AddComponent<Shocker>();
 
-            // A kill pylon out from the inner wall, short of the middle of the track.
-            GameObject kill = At(root, "KillPylon", 210f, LevelsRace.InnerRadius);
+            // A kill pylon in from the outer wall, met by a racer drifting out on the curve; a tight
+            // line passes inside it.
+            GameObject kill = At(root, "KillPylon", 190f, LevelsRace.OuterRadius);
             kill.tag = "SurfaceKill";
             kill.layer = LayerMask.NameToLayer("LevelObject");
-            kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(3f, 0f) };
+            kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(-2f, 0f) };
             kill.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("KillPylon");
         }
 

@@ -132,8 +132,8 @@ namespace Game.Tests
             Engine.Run(0.1f);
             Assert.Contains(Player.transform.GetChildren(), t => t.name.StartsWith("FXShocked"));
 
-            // Kill surface: touching the pylon kills.
-            Put(205f, 12f, LevelsRace.InnerRadius + 1.5f);
+            // Kill surface: touching the pylon (in from the outer wall at 190 degrees) kills.
+            Put(185f, 12f, LevelsRace.OuterRadius - 1.5f);
             RunUntil(() => died > 0f, 2f);
         }
 
@@ -272,17 +272,21 @@ namespace Game.Tests
             Assert.True(PlayerData.instance.GetFileCollected(3));
             FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f); // the first file ever collected has its cutscene
 
-            // Unmanaged space themes the level while the racer is inside.
+            // Unmanaged space themes the level while the racer is inside; its material steps on.
+            Material space = Get<UnmanagedSpaceMaterialAnimator>("UnmanagedSpace").mat;
+            Vector2 offset = space.GetTextureOffset("_MainTex");
             Put(52f);
             Engine.Run(1.5f);
             Assert.Equal("unmanagedSpace", ThemeManager.instance.GetCurrentTheme().name);
+            Assert.NotEqual(offset, space.GetTextureOffset("_MainTex"));
 
             // The hack gate: thrust multiplied, dummies streaming past.
             float force = Racer.force;
             Put(118f, 10f);
             Engine.Run(2f);
             Assert.Equal(force * 1.5f, Racer.force, 3);
-            Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Count(b => b.name.StartsWith("Dummy")));
+            Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<DummyInput>().Count(d =>
+                d.GetComponent<Racer>().controls.Accelerate && !d.GetComponent<Rigidbody2D>().isKinematic));
 
             // The wormhole slows time and teleports the racer.
             Put(156f, 10f);

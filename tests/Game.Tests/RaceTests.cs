@@ -276,6 +276,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALevelOpenedAloneBringsUpTheBootSceneAndRacesItsChallengeAtOnce()
+        {
+            Boot.Start("Level_7");
+            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Active, 5f);
+            Assert.Equal(7, Challenge.challengeIndex);
+            Assert.Equal("Level_7", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<RacerStartMarker>());
+        }
+
+        [Fact]
         public void AGhostReplaysItsRunAndTheRecorderWritesThePlayersBestRunInTheSameForm()
         {
             // No ghost data named: the ghost racer stays disabled.
