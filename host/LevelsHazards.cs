@@ -65,11 +65,12 @@ namespace Host
             shocker.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Shocker");
             shocker.AddComponent<Shocker>();
 
-            // A kill pylon out from the inner wall, short of the middle of the track.
-            GameObject kill = At(root, "KillPylon", 210f, LevelsRace.InnerRadius);
+            // A kill pylon in from the outer wall, met by a racer drifting out on the curve; a tight
+            // line passes inside it.
+            GameObject kill = At(root, "KillPylon", 190f, LevelsRace.OuterRadius);
             kill.tag = "SurfaceKill";
             kill.layer = LayerMask.NameToLayer("LevelObject");
-            kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(3f, 0f) };
+            kill.AddComponent<EdgeCollider2D>().points = new[] { Vector2.zero, new Vector2(-2f, 0f) };
             kill.AddComponent<LineRenderer>().sharedMaterial = PrefabsRace.Mat("KillPylon");
         }
 
@@ -348,6 +349,8 @@ namespace Host
             us.targetDark = ThemeDefinition.Find("unmanagedSpaceDark");
             us.intoSound = "UnmanagedIn";
             us.exitSound = "UnmanagedOut";
+            var sm = space.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("UnmanagedSpace");
+            space.AddComponent<UnmanagedSpaceMaterialAnimator>().mat = sm;
 
             GameObject signal = At(root, "MessageSignal", 100f, LevelsRace.OuterRadius + 30f);
             var ms = signal.AddComponent<MessageSignal>();
@@ -355,16 +358,10 @@ namespace Host
             ms.delta = 0.25f;
 
             // A trigger gate: dummies stream past and the racer's thrust is hacked up.
-            var dummy = Prefabs.Build("Dummy", p =>
-            {
-                var b = p.AddComponent<Rigidbody2D>();
-                b.gravityScale = 0f;
-                p.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("Dummy");
-            });
             var spawner = new GameObject("DummySpawner");
             spawner.transform.SetParent(root.transform, false);
             var ds = spawner.AddComponent<DummySpawner>();
-            ds.prefab = dummy;
+            ds.prefab = PrefabsRace.Dummy;
             ds.count = 3;
             ds.spawnDelay = 0.5f;
             var hack = spawner.AddComponent<HackRacerValues>();
