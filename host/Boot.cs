@@ -71,6 +71,7 @@ namespace Host
         {
             var gm = Root("GameManager").AddComponent<GameManager>();
             gm.defaultScreenResolution = new Resolution { width = 1920, height = 1080 };
+            gm.verboseLogBenchmarking = true;
             Race.BuildPrefabs(gm);
 
             Root("PlayerData").AddComponent<PlayerData>();
@@ -113,6 +114,12 @@ namespace Host
             rig.benchmarkCamera = Child(rigGo, "BenchmarkCamera");
             rig.benchmarkCamera.AddComponent<Camera>();
             rig.benchmarkCamera.SetActive(false);
+            // The benchmark track, a loop 10 in front of the benchmark camera, shown with it.
+            GameObject trail = Child(rig.benchmarkCamera, "BenchmarkTrail");
+            trail.AddComponent<TrailRenderer>();
+            Vector3[] loop = { new Vector3(-6, -3, 10), new Vector3(6, -3, 10), new Vector3(6, 3, 10), new Vector3(-6, 3, 10), new Vector3(-6, -3, 10) };
+            trail.AddComponent<BenchmarkTrail>().points = Array.ConvertAll(loop, p =>
+                { Transform t = Child(rig.benchmarkCamera, "TrailPoint").transform; t.localPosition = p; return t; });
             rig.benchmarkUI = Child(rigGo, "BenchmarkUI");
             rig.benchmarkUI.AddComponent<BenchmarkUI>().message = rig.benchmarkUI.AddComponent<Text>();
             rig.benchmarkUI.SetActive(false);

@@ -116,6 +116,14 @@ public class GameManager : MonoBehaviour
             yield break;
         }
 
+        // No render config saved yet: the benchmark picks one before the front end shows; its
+        // screen stays up while the game is InGame.
+        if (PlayerData.instance.GetRenderConfig() == null)
+        {
+            SetGameState(GameState.InGame);
+            yield return StartCoroutine(RenderRigManager.instance.BeginBenchmark(true));
+        }
+
         if (skipFrontEnd) ShowView(galaxyView, GameState.GalaxyMap);
         else if (saved == null) ShowLanguageView(true);
         else ShowView(titleView, GameState.Title);
@@ -250,7 +258,6 @@ public class GameManager : MonoBehaviour
         UINavigationController.Instance.PushView(racingView);
         if (Event_GameManager_NewLevel != null) Event_GameManager_NewLevel();
         StartCoroutine(RenderRigManager.instance.FadeScreen(false));
-        if (PlayerData.instance.GetRenderConfig() == null) StartCoroutine(RenderRigManager.instance.BeginBenchmark(true));
     }
 
     void OnLevelFinished()

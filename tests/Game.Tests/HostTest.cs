@@ -45,10 +45,12 @@ namespace Game.Tests
         protected static GalaxyUIController GalaxyView => UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
         protected static ChallengeControl Node(int id) => GalaxyView.challengeControls[id];
 
-        // A boot through the host's boot scene on this test's prefs, then a second of frames.
+        // A boot through the host's boot scene on this test's prefs, the render benchmark of a fresh
+        // install waited for, then a second of frames.
         protected static void BootAndRunOneSecond()
         {
             Boot.Start();
+            RunUntil(() => PlayerData.instance.GetRenderConfig() != null, 15f);
             Engine.Run(1f);
         }
 

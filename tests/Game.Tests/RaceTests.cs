@@ -29,13 +29,11 @@ namespace Game.Tests
             RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
         }
 
-        // A boot on this test's prefs (a render config saved, so no benchmark holds the first level),
-        // then the challenge loaded as the popup's play button does.
+        // A boot on this test's prefs (the start's benchmark waited for), then the challenge loaded as
+        // the popup's play button does.
         static void Load(int id, bool recordGhost = false)
         {
-            Boot.Start();
-            Engine.Run(1f);
-            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
+            BootAndRunOneSecond();
             GameManager.instance.writeGhostDataToDisk = recordGhost;
             GameManager.instance.RequestLoadChallenge(id);
             RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
@@ -62,8 +60,7 @@ namespace Game.Tests
         {
             // A player who has done the training level (and whose render config is saved) starts
             // the game again and goes to the map.
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             Click(Nav + "LanguageUI/Buttons/Language_English");
             Click(Nav + "LanguageUI/OKButton");
             PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using CUL.UI;
 using Host;
@@ -15,8 +16,7 @@ namespace Game.Tests
 
         static void FirstLaunchToMap(string language)
         {
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             Assert.Equal(GameManager.GameState.Language, State);
             Assert.True(ScriptRunner.Find(Nav + "LanguageUI/OKButton").activeSelf);
             Assert.Null(GameObject.Find(Nav + "LanguageUI/BackButton"));
@@ -28,6 +28,39 @@ namespace Game.Tests
             Engine.Run(2f);
             Assert.Equal(GameManager.GameState.GalaxyMap, State);
             FinishCutscenes(waitToStart: 0f, maxTaps: 40);
+        }
+
+        // A boot with the game states it goes through recorded, and the benchmark's screen and camera.
+        static List<GameManager.GameState> BootRecordingStates(out GameObject screen, out GameObject camera)
+        {
+            Boot.Start();
+            var states = new List<GameManager.GameState>();
+            GameManager.Event_GameManager_GameStateChanged += () => states.Add(State);
+            screen = ScriptRunner.Find("RenderRig/BenchmarkUI");
+            camera = ScriptRunner.Find("RenderRig/BenchmarkCamera");
+            return states;
+        }
+
+        [Fact]
+        public void AFirstLaunchRunsTheRenderBenchmarkBeforeTheLanguageViewAndASecondLaunchRunsNone()
+        {
+            List<GameManager.GameState> states = BootRecordingStates(out GameObject screen, out GameObject camera);
+            Engine.Run(1f);
+            Assert.True(screen.activeSelf && camera.activeSelf);
+            Assert.Null(GameObject.Find(Nav + "LanguageUI"));
+            RunUntil(() => State == GameManager.GameState.Language, 15f);
+            Assert.Equal(new[] { GameManager.GameState.InGame, GameManager.GameState.Language }, states);
+            Assert.Contains("rScale", SavedPlayerSettings());
+            Engine.Run(0.25f); // the language view fades in
+            Assert.False(screen.activeSelf || camera.activeSelf);
+            Engine.Run(1f);
+            PickEnglish();
+            Assert.False(screen.activeSelf || camera.activeSelf);
+
+            states = BootRecordingStates(out screen, out camera);
+            Engine.Run(1f);
+            Assert.Equal(new[] { GameManager.GameState.Title }, states);
+            Assert.False(screen.activeSelf || camera.activeSelf);
         }
 
         [Fact]
@@ -109,8 +142,7 @@ namespace Game.Tests
         [Fact]
         public void ObfuscatedSavesAreWrittenShiftedAndReadBack()
         {
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             GameManager.instance.obfuscatePlayerDataOnSave = true;
             PlayerData.instance.SetChallengeCompletion(0, 1, 9f, true);
             GameManager.instance.RequestChangeLanguage("German");
@@ -170,8 +202,7 @@ namespace Game.Tests
         [Fact]
         public void CompletingAChaptersLastChallengeOpensTheNextChapter()
         {
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             StoryManager.Chapter reached = StoryManager.Chapter.NONE;
             StoryManager.Event_StoryManager_ChapterChange += c => reached = c;
             PlayerData.instance.SetChallengeCompletion(4, 1, 30f, true);
@@ -207,8 +238,7 @@ namespace Game.Tests
         [Fact]
         public void AFilesContentAssignmentIsSavedOnItsOwn()
         {
-            Boot.Start();
-            Engine.Run(1f);
+            BootAndRunOneSecond();
             Assert.Equal(4, PlayerData.instance.GetFileContentID(6)); // first of bank 1 (files 4-7)
             Engine.Run(6f);
 
