@@ -193,9 +193,7 @@ namespace Game.Tests
             Board("{\"board\": \"LB0\", \"id\": \"local\", \"name\": \"Player\", \"score\": 35000}",
                 "{\"board\": \"LB0\", \"id\": \"ada\", \"name\": \"Ada\", \"score\": 25000}",
                 "{\"board\": \"LB0\", \"id\": \"bo\", \"name\": \"Bo\", \"score\": 30000}");
-            Boot.Start();
-            Engine.Run(1f);
-            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
+            BootAndRunOneSecond();
             PlayerData.instance.SetChallengeCompletion(10, 1, 35f);
             GameServicesManager gsm = GameServicesManager.instance;
             gsm.AttemptConnection();
