@@ -15,10 +15,6 @@ namespace Host
     {
         public const float NodeSpacing = 150f;
 
-        // The first challenge of each chapter from Tutorial on (the markers' availableChapter;
-        // the last node of a chapter holds the unlock line). Agrees with StoryManager.ChapterBounds.
-        static readonly int[] ChapterStarts = { 0, 6, 17, 39, 40, 41 };
-
         public const int Talks = 16, Files = 16;
         // Talk 7 is the rogue's talk (its scene is the rogue's); file 15 is the final file.
         public const int RogueTalk = 7, FinalFile = 15;
@@ -94,18 +90,16 @@ namespace Host
         static void BuildChallengeMarkers(Transform content, GalaxyUIController galaxy)
         {
             int rows = Google2u.Challenges.Instance.Rows.Count;
+            var story = UnityEngine.Object.FindObjectOfType<StoryManager>(); // not awake yet: its chapter bounds
             for (int id = 0; id < rows; id++)
             {
                 GameObject m = Placed(string.Format("Marker{0:00}", id), content, NodePos(id), new Vector2(96f, 96f));
                 var marker = m.AddComponent<ChallengeMarker>();
                 marker.challengeNumber = (Google2u.Challenges.rowIds)id;
                 marker.galaxyUIController = galaxy;
-                for (int c = 0; c < ChapterStarts.Length; c++)
-                    if (id >= ChapterStarts[c])
-                    {
-                        marker.availableChapter = StoryManager.Chapter.Tutorial + c;
-                        marker.impedeUnlockline = c + 1 < ChapterStarts.Length ? id == ChapterStarts[c + 1] - 1 : id == rows - 1;
-                    }
+                // The node's chapter; the last node of a chapter holds the unlock line.
+                marker.availableChapter = story.GetChapterOfChallengeID(id);
+                marker.impedeUnlockline = id == story.ChapterBounds[(int)marker.availableChapter, 1];
                 if (id == 16) marker.challengeAppearance = ChallengeControl.ChallengeAppearance.SecurityNexus;
                 if (id == 38) marker.challengeAppearance = ChallengeControl.ChallengeAppearance.ThePrism;
                 // The first node points itself out; the second opens once the first is done.

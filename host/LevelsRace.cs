@@ -31,7 +31,7 @@ namespace Host
             }
         }
 
-        public static bool RollingStart(ChallengeManager.RaceFormat format) =>
+        static bool RollingStart(ChallengeManager.RaceFormat format) =>
             format == ChallengeManager.RaceFormat.UnlimitedLaps || format == ChallengeManager.RaceFormat.XLaps ||
             format == ChallengeManager.RaceFormat.XLapsUnderY || format == ChallengeManager.RaceFormat.Endurance;
 

@@ -366,7 +366,7 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
         }
         else
         {	
-            // Any completion state other than NotComplete satisfies the prerequisite.
+            // Any completion state other than Incomplete satisfies the prerequisite.
             if (prerequisiteChallenge >= 0 && PlayerData.instance.GetChallengeDataRecord(prerequisiteChallenge).completionState == PlayerData.ChallengeDataRecord.CompletionState.Incomplete)
             {
                 newState = ButtonStateEnum.hidden;

@@ -121,8 +121,9 @@ public class FancyLines : MonoBehaviour
                 }
                 else if (delta.sqrMagnitude > maxPossibleDist)
 				{
-                    // Skips a control more than 1000 units away.
-                    continue;
+                    // Stops checking later controls for this i once one is more than 1000 units
+                    // away.
+                    break;
                 }
             }
 		}

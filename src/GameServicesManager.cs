@@ -326,7 +326,7 @@ public class GameServicesManager : MonoBehaviour
 
                 // Returns null when the service is disconnected or the leaderboard isn't loaded
                 // yet. Callers must handle both.
-                RenrovanLeaderboard renrovanLeaderboard = new RenrovanLeaderboard(lbMap[id]);
+                RenrovanLeaderboard renrovanLeaderboard = new RenrovanLeaderboard(this.name);
                 UM_Score playerScore = lb.GetCurrentPlayerScore(timeSpanDefault, collectionDefault);
                 if (playerScore == null)
                 {

@@ -83,7 +83,7 @@ public class LBContentController : MonoBehaviour
             row.SetActive(true);
             rows.Add(row);
         }
-        string listing = "Leaderboard " + board.name + ": " + (shown.Count > 0 ? string.Join(", ", shown) : "no scores");
+        string listing = "Leaderboard " + leaderboardID + ": " + (shown.Count > 0 ? string.Join(", ", shown) : "no scores");
         if (listing != lastListing) Debug.Log(listing);
         lastListing = listing;
     }

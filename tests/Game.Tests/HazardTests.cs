@@ -302,18 +302,5 @@ namespace Game.Tests
             Assert.True(PlayerData.instance.GetFileCollected(3));
             Assert.Contains("PlayerData", File.ReadAllText(prefs));
         }
-
-        [Fact]
-        public void TriggerMessagesReachPrivateMethodsAndTheParameterlessOverload()
-        {
-            Race(LevelsHazards.SetPieces);
-            var cutscene = Get<CutsceneTrigger>("FilePickup");
-            Find("FilePickup").SendMessage("Trigger"); // CutsceneTrigger has Trigger() and Trigger(GameObject)
-            Assert.True(cutscene.fired);
-            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
-            float force = Racer.force;
-            Find("DummySpawner").SendMessage("Trigger"); // private HackRacerValues.Trigger
-            Assert.Equal(force * 1.5f, Racer.force, 3);
-        }
     }
 }

@@ -7,6 +7,8 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
     // What the tests on the host share: each test gets its own PlayerPrefs file (PLAYERPREFS_PATH set

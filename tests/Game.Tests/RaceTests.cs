@@ -132,9 +132,10 @@ namespace Game.Tests
             Hold("TurnLeft");
             Hold("TurnRight");
             Assert.False(Player.GetComponent<Racer>().controls.Accelerate);
-            if (LevelsRace.RollingStart(Challenge.raceFormat))
+            bool rolling = Info.racingState == ChallengeManager.RacerInfo.RacingState.RollingStart; // lap formats
+            Assert.Equal(laps.Length > 1, rolling); // the rows here run lap formats over more than one lap
+            if (rolling)
             {
-                Assert.Equal(ChallengeManager.RacerInfo.RacingState.RollingStart, Info.racingState);
                 Cross("FinishLine");
                 Assert.Equal(ChallengeManager.RacerInfo.RacingState.Racing, Info.racingState);
             }
@@ -149,7 +150,7 @@ namespace Game.Tests
             Assert.Equal(stars, (int)Challenge.successState);
             Assert.Equal(stars, Record(id).starsAwarded);
             float expected = Challenge.raceFormat == ChallengeManager.RaceFormat.TimeLimit ? 90f - laps[0]
-                : LevelsRace.RollingStart(Challenge.raceFormat) && Challenge.raceFormat != ChallengeManager.RaceFormat.UnlimitedLaps ? laps.Sum()
+                : rolling && Challenge.raceFormat != ChallengeManager.RaceFormat.UnlimitedLaps ? laps.Sum()
                 : laps.Min();
             Assert.Equal(expected, Record(id).bestTime, 1);
         }

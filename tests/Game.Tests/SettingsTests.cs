@@ -7,19 +7,12 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Settings and the front end's aids: the render-effects toggle, the device quality tier, the back key.
+    // Settings and the front end's aids: the render-effects toggle, the device quality tier, the sound level.
     public class SettingsTests : HostTest
     {
         const string QualityKey = "m_currentPlatformQuality";
 
         public SettingsTests() : base("settings") { }
-
-        static void Escape()
-        {
-            Keys.Press(KeyCode.Escape);
-            Engine.Step();
-            Engine.Run(1f);
-        }
 
         // Boots to the title (choosing English on a first launch).
         static RenderRigManager BootToTitle()
@@ -127,27 +120,6 @@ namespace Game.Tests
             Click(Buttons + "Quit");
             RunUntil(() => State == GameManager.GameState.GalaxyMap, 5f);
             Assert.Equal(1f, MasterAudio.MasterVolumeLevel);
-        }
-
-        [Fact]
-        public void EscapeOnAViewGoesBack()
-        {
-            BootAndRunOneSecond();
-            Assert.Equal(GameManager.GameState.Language, State);
-            Escape(); // OK on the first launch's language choice
-            Assert.Equal(GameManager.GameState.Title, State);
-
-            Click(Nav + "TitleUI/CreditsButton");
-            Engine.Run(1f);
-            Assert.Equal(GameManager.GameState.Credits, State);
-            Escape();
-            Assert.Equal(GameManager.GameState.Title, State);
-            Assert.False(UINavigationController.Instance.CachedUIViews[GameManager.creditsView].gameObject.activeSelf);
-
-            Click(Nav + "TitleUI/LanguageButton");
-            Engine.Run(1f);
-            Escape();
-            Assert.Equal(GameManager.GameState.Title, State);
         }
     }
 }

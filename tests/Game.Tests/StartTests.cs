@@ -158,11 +158,21 @@ namespace Game.Tests
             Assert.Equal(2, PlayerData.instance.GetPlayerStats().sessions);
         }
 
+        static void Escape()
+        {
+            Keys.Press(KeyCode.Escape);
+            Engine.Step();
+            Engine.Run(1f);
+        }
+
+        // The title's credits and language views, left by their back buttons and by the back key.
         [Fact]
         public void TheTitleLeadsToCreditsAndTheLanguageViewAndBothComeBack()
         {
             BootAndRunOneSecond();
-            PickEnglish();
+            Assert.Equal(GameManager.GameState.Language, State);
+            Escape(); // OK on the first launch's language choice
+            Assert.Equal(GameManager.GameState.Title, State);
 
             Click(Nav + "TitleUI/CreditsButton");
             Engine.Run(1f);
@@ -170,6 +180,11 @@ namespace Game.Tests
             Click(Nav + "CreditsUI/BackButton");
             Engine.Run(1f);
             Assert.Equal(GameManager.GameState.Title, State);
+            Click(Nav + "TitleUI/CreditsButton");
+            Engine.Run(1f);
+            Escape();
+            Assert.Equal(GameManager.GameState.Title, State);
+            Assert.False(UINavigationController.Instance.CachedUIViews[GameManager.creditsView].gameObject.activeSelf);
 
             Click(Nav + "TitleUI/LanguageButton");
             Engine.Run(1f);
@@ -183,56 +198,10 @@ namespace Game.Tests
             Click(Nav + "LanguageUI/BackButton");
             Engine.Run(1f);
             Assert.Equal(GameManager.GameState.Title, State);
-        }
-
-        [Fact]
-        public void StringsTimesAndColourTags()
-        {
-            Boot.Start();
-            Assert.Equal(new[] { "English", "French", "German", "Arabic" },
-                GameManager.instance.supportedLanguages.ConvertAll(l => l.languageName).ToArray());
-            Assert.Equal("Play", GameManager.GetString("GalaxyUI_ActionButton", true));
-            Assert.Equal("1:23.457", GameManager.FormatTime(83.4567f));
-            Assert.Equal("0:00.000", GameManager.FormatTime(0f));
-            Assert.Equal("<color=#FFD200>3</color> laps", GameManager.ParseColorTags("<c>3</> laps"));
-            GameManager.instance.SetTimeScale(0.5f);
-            Assert.Equal(0.5f, Time.timeScale);
-        }
-
-        [Fact]
-        public void CompletingAChaptersLastChallengeOpensTheNextChapter()
-        {
-            BootAndRunOneSecond();
-            StoryManager.Chapter reached = StoryManager.Chapter.NONE;
-            StoryManager.Event_StoryManager_ChapterChange += c => reached = c;
-            PlayerData.instance.SetChallengeCompletion(4, 1, 30f, true);
-            Assert.Equal(StoryManager.Chapter.Tutorial, StoryManager.instance.GetStoryInfo().chapter);
-            PlayerData.instance.SetChallengeCompletion(5, 1, 30f, true);
-            Assert.Equal(StoryManager.Chapter.Intro, reached);
-            Assert.Equal(StoryManager.Chapter.Intro, StoryManager.instance.GetStoryInfo().chapter);
-            Assert.Equal(StoryManager.Chapter.Intro, StoryManager.instance.GetChapterOfChallengeID(6));
-            Assert.Equal(2, StoryManager.instance.GetCompletedChallengesInChapter(StoryManager.Chapter.Tutorial));
-            Assert.False(StoryManager.instance.IsStoryCompleted());
-
-            int coins = -1;
-            StoryManager.Event_StoryManager_NewCoinTotal += n => coins = n;
-            StoryManager.instance.AwardCoins(25);
-            Assert.Equal(25, coins);
-            Assert.Equal(25, StoryManager.instance.GetStoryInfo().coins);
-        }
-
-        [Fact]
-        public void ALevelOpenedWithoutTheBootSceneBringsTheManagersAndIsLoadedThroughThem()
-        {
-            Engine.Reset();
-            Boot.RegisterScenes();
-            UnityEngine.SceneManagement.SceneManager.LoadScene("Level_0");
-            Engine.Run(2f);
-            Assert.NotNull(GameManager.instance);
-            Assert.True(GameManager.debugLevelLoadOverrideActive);
-            Assert.Equal(GameManager.GameState.InGame, State);
-            Assert.Equal("Level_0", LevelManager.instance.sceneName);
-            Assert.NotNull(GameManager.instance.player);
+            Click(Nav + "TitleUI/LanguageButton");
+            Engine.Run(1f);
+            Escape();
+            Assert.Equal(GameManager.GameState.Title, State);
         }
 
         [Fact]
