@@ -2,7 +2,7 @@
 // Reads Localization.csv beside the program (AppContext.BaseDirectory) on first use: the first row
 // is KEY,<language 1>,<language 2>,...; each further row is a key and one cell per language. Cells
 // may be quoted ("" for a quote) and then hold commas and line breaks; a written \n becomes a line
-// break.
+// break. An empty cell falls back to the first language's.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,11 +50,11 @@ public static class Localization
         return table.ContainsKey(key);
     }
 
-    // An unknown key comes back as itself.
+    // An unknown key comes back as itself; an empty cell gives the first language's.
     public static string Get(string key)
     {
         Load();
-        return table.TryGetValue(key, out string[] cells) && current < cells.Length ? cells[current] : key;
+        return table.TryGetValue(key, out string[] cells) && current < cells.Length ? (cells[current].Length > 0 ? cells[current] : cells[0]) : key;
     }
 
     static void Load()
