@@ -20,7 +20,8 @@ public class TutorialLogic : MonoBehaviour
 
     void OnEnable()
     {
-        LevelManager.instance.Event_LevelManager_LoadComplete += OnLoadComplete;
+        // A level opened on its own has no LevelManager yet; the boot scene replaces it.
+        if (LevelManager.instance != null) LevelManager.instance.Event_LevelManager_LoadComplete += OnLoadComplete;
     }
 
     void OnLoadComplete()

@@ -26,6 +26,8 @@ namespace StandIn
         public static Action<string> Output = s => Console.WriteLine(s);
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static int ErrorCount { get; internal set; }
+        // Exceptions logged since the process began (Reset leaves it).
+        public static int ExceptionCount { get; internal set; }
         public static bool QuitRequested { get; internal set; }
         public static float Now => (float)unscaledTime;
 

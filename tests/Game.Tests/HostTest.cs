@@ -10,8 +10,8 @@ using Xunit;
 namespace Game.Tests
 {
     // What the tests on the host share: each test gets its own PlayerPrefs file (PLAYERPREFS_PATH set
-    // for the test, then restored and the file deleted), the front end's paths, and the helpers that
-    // click, wait and tap through dialogue the way a player does.
+    // for the test, then restored and the file deleted) and fails if the game logged an exception, the
+    // front end's paths, and the helpers that click, wait and tap through dialogue the way a player does.
     public abstract class HostTest : IDisposable
     {
         protected const string Nav = "Canvas/Navigation/";
@@ -21,6 +21,7 @@ namespace Game.Tests
 
         protected readonly string prefs;
         readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+        readonly int exceptionsBefore = Engine.ExceptionCount;
 
         protected HostTest(string name)
         {
@@ -32,6 +33,7 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
             if (File.Exists(prefs)) File.Delete(prefs);
+            Assert.True(exceptionsBefore == Engine.ExceptionCount, "the game logged an exception during the test");
         }
 
         // The PlayerSettings string as saved in this test's prefs file.

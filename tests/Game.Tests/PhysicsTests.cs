@@ -11,7 +11,7 @@ namespace Game.Tests
         public Vector2 thrust;
         public readonly List<string> log = new List<string>();
         public Vector2 contactNormal;
-        void FixedUpdate() => GetComponent<Rigidbody2D>().AddForce(thrust);
+        void FixedUpdate() { if (thrust != Vector2.zero) GetComponent<Rigidbody2D>().AddForce(thrust); }
         void OnCollisionEnter2D(Collision2D c) { log.Add("hit " + c.collider.name); contactNormal = c.contacts[0].normal; }
         void OnTriggerEnter2D(Collider2D other) => log.Add("enter " + other.name);
         void OnTriggerExit2D(Collider2D other) => log.Add("exit " + other.name);

@@ -21,7 +21,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) { Engine.ErrorCount++; Write("Error: ", message); }
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) { Engine.ErrorCount++; Write("Exception: ", Describe(exception)); }
+        public static void LogException(Exception exception) { Engine.ErrorCount++; Engine.ExceptionCount++; Write("Exception: ", Describe(exception)); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         // The exception and its stack, less the reflection frames of the message call.
