@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -7,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The story jobs (7, 8 and 10): cutscenes through the CutsceneUI view, their replay rules,
-    // question branches and coin callbacks, the binary quiz, and the tutorial level.
+    // question branches and coin callbacks, the binary quiz, and the tutorial level; every scene has its lines.
     public class StoryTests : HostTest
     {
         const string Box = Nav + "CutsceneUI/DialogueBox/";
@@ -54,6 +55,22 @@ namespace Game.Tests
             Assert.Equal(GameManager.GameState.GalaxyMap, GameManager.instance.GetGameState());
             Assert.False(CutsceneView.activeSelf);
             Assert.True(PlayerData.instance.GetCutsceneReplayInfo()[5]);
+        }
+
+        [Fact]
+        public void EverySceneCutsceneManagerCanBuildHasAllItsLines()
+        {
+            BootAndRunOneSecond();
+            int scenes = 0;
+            foreach (var factory in typeof(CutsceneManager).GetMethods(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+            {
+                if (factory.ReturnType != typeof(Cutscene) || factory.GetParameters().Length > 0) continue;
+                var scene = (Cutscene)factory.Invoke(null, null); // a missing line throws here
+                foreach (var line in scene.events.OfType<Cutscene.ActionDialogue>().SelectMany(d => d.actions).Cast<Cutscene.DialogueElement>())
+                    Assert.True(GameManager.GetString(line.key) != line.key, factory.Name + " shows " + line.key);
+                scenes++;
+            }
+            Assert.True(scenes > 100);
         }
 
         [Fact]
