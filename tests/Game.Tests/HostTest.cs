@@ -12,8 +12,9 @@ using Xunit;
 namespace Game.Tests
 {
     // What the tests on the host share: each test gets its own PlayerPrefs file (PLAYERPREFS_PATH set
-    // for the test, then restored and the file deleted, with the game services' file beside it), the front end's paths, and the helpers that
-    // click, wait and tap through dialogue the way a player does.
+    // for the test, then restored and the file deleted, with the game services' file beside it) and
+    // fails if the game logged an exception; the front end's paths, and the helpers that click, wait
+    // and tap through dialogue the way a player does.
     public abstract class HostTest : IDisposable
     {
         protected const string Nav = "Canvas/Navigation/";
@@ -25,6 +26,7 @@ namespace Game.Tests
         // The stand-in game services' file beside it (StandIn.GameServices.DataPath's default).
         protected string services => Path.ChangeExtension(prefs, ".gameservices.json");
         readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
+        readonly int exceptionsBefore = Engine.ExceptionCount;
 
         protected HostTest(string name)
         {
@@ -37,6 +39,7 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", otherPrefs);
             if (File.Exists(prefs)) File.Delete(prefs);
             if (File.Exists(services)) File.Delete(services);
+            Assert.True(exceptionsBefore == Engine.ExceptionCount, "the game logged an exception during the test");
         }
 
         // The PlayerSettings string as saved in this test's prefs file.
