@@ -45,9 +45,10 @@ public class CutsceneUIController : UIViewController
             yield break;
         }
 
-        while (active)
+        if (active)
         {
-            yield return null;
+            Debug.Log("There is already a cutscene in progress.");
+            yield break;
         }
 
         // Skipping drops all delays and actions but still runs callbacks, so game logic hooked to

@@ -116,8 +116,9 @@ namespace Game.Tests
             Assert.Equal("50", ScriptRunner.Print(Nav + "CoinUI/Coins"));
         }
 
+        // The solve is the rogue node's hack (GalaxyTests).
         [Fact]
-        public void SolvingABinaryQuizSetsItsBitAndLeavingDoesNot()
+        public void AWrongAnswerStartsABinaryQuizOverAndLeavingSetsNoBit()
         {
             BootAndRunOneSecond();
             const string Quiz = Nav + "BinaryUI/";
@@ -129,15 +130,10 @@ namespace Game.Tests
             Assert.Equal("1 XOR 1 = ?", ScriptRunner.Print(Quiz + "Question"));
             Click(Quiz + "Bit1"); // wrong: the quiz starts over
             Assert.Equal("1 AND 1 = ?", ScriptRunner.Print(Quiz + "Question"));
-            foreach (string bit in new[] { "1", "0", "0", "1" }) Click(Quiz + "Bit" + bit);
-            RunUntil(() => GameObject.Find(Quiz + "Question") == null, 1f);
-            Assert.True(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)mode));
 
-            CutsceneManager.instance.StartCoroutine(CutsceneManager.instance.RunQuiz(null, (int)BinaryUIController.Mode.Hack1, null));
-            RunUntil(() => GameObject.Find(Quiz + "QuitButton") != null, 1f);
             Click(Quiz + "QuitButton");
             RunUntil(() => GameObject.Find(Quiz + "Question") == null, 1f);
-            Assert.False(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)BinaryUIController.Mode.Hack1));
+            Assert.False(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)mode));
         }
 
         static bool Shown(string path) => GameObject.Find(Hud + "Tutorial/" + path) != null;
