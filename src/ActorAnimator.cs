@@ -4,13 +4,12 @@ using UnityEngine;
 
 // Plays a cutscene actor's expression (a looping state, kept until the next one) and its gestures
 // (played once over gestureTime of real time, as cutscenes run with time stopped). Draws nothing:
-// state and gesture are what an animator would show.
+// state is what an animator would show.
 public class ActorAnimator : MonoBehaviour
 {
     public float gestureTime = 0.5f;
 
     public string state { get; private set; }
-    public string gesture { get; private set; }
 
     public void Play(string stateName)
     {
@@ -19,8 +18,6 @@ public class ActorAnimator : MonoBehaviour
 
     public IEnumerator PlayOnce(string gestureName)
     {
-        gesture = gestureName;
         yield return new WaitForSecondsRealtime(gestureTime);
-        gesture = null;
     }
 }

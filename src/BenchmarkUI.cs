@@ -7,10 +7,9 @@ using UnityEngine.UI;
 public class BenchmarkUI : MonoBehaviour
 {
     public Text message;
-    public string messageKey = "Benchmark_Message";
 
     public void PrepareVisuals()
     {
-        message.text = GameManager.GetString(messageKey, true);
+        message.text = GameManager.GetString("Benchmark_Message", true);
     }
 }
