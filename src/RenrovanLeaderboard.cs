@@ -13,12 +13,10 @@ public class RenrovanLeaderboard
         public bool isPlayer;
     }
 
-    public string name { get; }
     public List<Score> scores { get; } = new List<Score>();
 
     public RenrovanLeaderboard(string name)
     {
-        this.name = name;
     }
 
     public void AddScore(string playerName, int rank, float score, bool isPlayer)
