@@ -56,16 +56,6 @@ namespace CUL.UI
             CachedUIViews[viewName].Show();
         }
 
-        // Hides the top view and shows the one under it again.
-        public void PopView()
-        {
-            if (stack.Count == 0) return;
-            string popped = Top;
-            stack.RemoveAt(stack.Count - 1);
-            HideUnlessKept(popped);
-            if (Top != null) CachedUIViews[Top].Show();
-        }
-
         internal void ViewDidShow(UIView view)
         {
             if (view.name != Top) return;

@@ -28,7 +28,6 @@ namespace StandIn
         public static int ErrorCount { get; internal set; }
         // Exceptions logged since the process began (Reset leaves it).
         public static int ExceptionCount { get; internal set; }
-        public static bool QuitRequested { get; internal set; }
         public static float Now => (float)unscaledTime;
 
         internal static double time, unscaledTime, fixedTime, deltaTime, unscaledDeltaTime;
@@ -80,7 +79,7 @@ namespace StandIn
             time = unscaledTime = fixedTime = deltaTime = unscaledDeltaTime = 0;
             timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; inFixed = false;
             Platform = RuntimePlatform.Android;
-            ErrorCount = 0; QuitRequested = false;
+            ErrorCount = 0;
             Cloner.ClearCaches(); Input.ResetState(); PlayerPrefs.ResetCache(); GameServices.Unload(); Screen.ResetState(); Application.ResetState(); QualitySettings.ResetState();
             UnityEngine.Physics2D.ResetState();
             Init();
@@ -533,12 +532,11 @@ namespace StandIn
         }
     }
 
-    // Keys and mouse buttons (KeyCode.Mouse0..2) from the host.
+    // Keys from the host.
     public static class Keys
     {
         public static void Press(KeyCode key) => Input.Press(key);
         public static void Hold(KeyCode key) => Input.Hold(key);
         public static void Release(KeyCode key) => Input.Release(key);
-        public static Vector3 MousePosition { get => Input.s_MousePosition; set => Input.s_MousePosition = value; }
     }
 }

@@ -3,8 +3,8 @@ using System.Net;
 
 namespace UnityEngine
 {
-    // Only a loopback address (127.x.x.x, ::1) answers, from the next frame on, in 1 ms; any other
-    // address stays pending (isDone false, time -1), as on an unreachable network.
+    // Only a loopback address (127.x.x.x, ::1) answers, from the next frame on; any other
+    // address stays pending (isDone false), as on an unreachable network.
     public sealed class Ping
     {
         readonly bool loopback;
@@ -20,6 +20,5 @@ namespace UnityEngine
 
         public string ip { get; }
         public bool isDone => loopback && Time.frameCount > startFrame;
-        public int time => isDone ? 1 : -1;
     }
 }

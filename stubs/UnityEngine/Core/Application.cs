@@ -34,19 +34,11 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
-        public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
-
         public static void CaptureScreenshot(string filename, int superSize)
         {
             string file = Path.Combine(persistentDataPath, filename);
             Debug.Log("CaptureScreenshot: " + file + " (" + Screen.width * superSize + "x" + Screen.height * superSize + ", placeholder)");
             File.WriteAllBytes(file, new byte[0]);
-        }
-
-        public static void Quit()
-        {
-            Debug.Log("Application.Quit");
-            Engine.QuitRequested = true;
         }
     }
 
@@ -86,25 +78,6 @@ namespace UnityEngine
             { "TrackGeometry", 8 }, { "TrackLines", 9 }, { "LevelObject", 10 },
         };
 
-        int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
-
         public static int NameToLayer(string layerName) => layers.TryGetValue(layerName, out int l) ? l : -1;
-
-        public static string LayerToName(int layer)
-        {
-            foreach (var kv in layers) if (kv.Value == layer) return kv.Key;
-            return "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 }

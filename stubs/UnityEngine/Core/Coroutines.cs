@@ -71,11 +71,4 @@ namespace UnityEngine
         public WaitUntil(System.Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
     }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly System.Func<bool> m_Predicate;
-        public WaitWhile(System.Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 }

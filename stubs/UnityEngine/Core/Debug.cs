@@ -16,11 +16,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) { Engine.ErrorCount++; Write("Error: ", message); }
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) { Engine.ErrorCount++; Engine.ExceptionCount++; Write("Exception: ", Describe(exception)); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
 

@@ -106,31 +106,19 @@ namespace UnityEngine
         }
 
         public T[] GetComponents<T>() => Cast<T>(Collect(typeof(T), 0, true));
-        public Component[] GetComponents(Type type) => Collect(type, 0, true).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => First<T>(Collect(typeof(T), 1, includeInactive));
-        public Component GetComponentInChildren(Type type) => First<Component>(Collect(type, 1, false));
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Cast<T>(Collect(typeof(T), 1, includeInactive));
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Collect(type, 1, includeInactive).ToArray();
-        public T GetComponentInParent<T>() => First<T>(Collect(typeof(T), -1, false));
-        public Component GetComponentInParent(Type type) => First<Component>(Collect(type, -1, false));
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Cast<T>(Collect(typeof(T), -1, includeInactive));
 
         static T First<T>(List<Component> l) => l.Count > 0 ? (T)(object)l[0] : default;
         static T[] Cast<T>(List<Component> l) { var a = new T[l.Count]; for (int i = 0; i < a.Length; i++) a[i] = (T)(object)l[i]; return a; }
 
-        // dir 0: this object only; 1: this and children (depth first); -1: this and parents.
+        // dir 0: this object only; 1: this and children (depth first).
         internal List<Component> Collect(Type type, int dir, bool includeInactive)
         {
             var list = new List<Component>();
             if (dir == 0) { AddOwn(type, list); return list; }
-            if (dir < 0)
-            {
-                for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                    if (includeInactive || t.gameObject.ActiveChain) t.gameObject.AddOwn(type, list);
-                return list;
-            }
             CollectDown(type, includeInactive, list);
             return list;
         }
@@ -168,7 +156,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) => Engine.SendMessage(this, methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => Engine.SendMessage(this, methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => Engine.SendMessage(this, methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => Engine.SendMessage(this, methodName, value, options);
     }
 }

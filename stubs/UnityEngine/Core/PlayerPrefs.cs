@@ -53,14 +53,10 @@ namespace UnityEngine
         static void Remove(string key) { Data.Int.Remove(key); Data.Float.Remove(key); Data.String.Remove(key); }
 
         public static void SetInt(string key, int value) { Remove(key); Data.Int[key] = value; Write(); }
-        public static void SetFloat(string key, float value) { Remove(key); Data.Float[key] = value; Write(); }
         public static void SetString(string key, string value) { Remove(key); Data.String[key] = value ?? ""; Write(); }
         public static int GetInt(string key, int defaultValue = 0) => Data.Int.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.Float.TryGetValue(key, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.String.TryGetValue(key, out string v) ? v : defaultValue;
         public static bool HasKey(string key) => Data.Int.ContainsKey(key) || Data.Float.ContainsKey(key) || Data.String.ContainsKey(key);
-        public static void DeleteKey(string key) { Remove(key); Write(); }
-        public static void DeleteAll() { Data.Int.Clear(); Data.Float.Clear(); Data.String.Clear(); Write(); }
         public static void Save() => Write();
     }
 }

@@ -14,10 +14,7 @@ namespace UnityEngine.SceneManagement
 
         public string name => m_Data?.name;
         public bool isLoaded => m_Data != null && m_Data.loaded;
-        public bool IsValid() => m_Data != null;
 
-        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
-        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public override bool Equals(object o) => o is Scene s && s.m_Data == m_Data;
         public override int GetHashCode() => m_Data?.GetHashCode() ?? 0;
     }

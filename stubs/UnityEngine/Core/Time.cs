@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)Engine.unscaledTime;
         public static float unscaledDeltaTime => (float)Engine.unscaledDeltaTime;
         public static float realtimeSinceStartup => (float)Engine.unscaledTime;
-        public static float fixedTime => (float)Engine.fixedTime;
         public static float fixedDeltaTime { get => Engine.fixedDeltaTime; set => Engine.fixedDeltaTime = Mathf.Max(value, 0.0001f); }
         public static int frameCount => Engine.frameCount;
 

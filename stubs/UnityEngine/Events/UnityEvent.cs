@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Events.UnityAction / UnityEvent (plain re-implementation for the host; not Unity's code).
 // Persistent calls (the inspector's wiring: a target object, a method name, an optional argument) are
-// serialized, so Instantiate copies them with the target remapped into the clone; runtime listeners
-// (AddListener) are not serialized, as in Unity.
+// serialized, so Instantiate copies them with the target remapped into the clone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,33 +36,21 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        [NonSerialized] List<Delegate> m_Runtime;
 
         internal List<PersistentCall> PersistentCalls => m_PersistentCalls ??= new List<PersistentCall>();
-        internal List<Delegate> Runtime => m_Runtime ??= new List<Delegate>();
-
-        public void RemoveAllListeners() { Runtime.Clear(); }
 
         protected void InvokePersistent()
         {
             foreach (PersistentCall call in PersistentCalls.ToArray()) call.Invoke();
         }
-
-        protected static bool TargetAlive(Delegate d) { return !(d.Target is UnityEngine.Object o) || o; }
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) { Runtime.Add(call); }
-
-        public void RemoveListener(UnityAction call) { Runtime.Remove(call); }
-
         public void Invoke()
         {
             InvokePersistent();
-            foreach (UnityAction call in Runtime.ToArray())
-                if (TargetAlive(call)) call();
         }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        // Local points (plus the offset) in world space, for the edge and polygon shapes.
+        // Local points (plus the offset) in world space, for the edge shape.
         internal Vector2[] ToWorld(Vector2[] local)
         {
             var w = new Vector2[local.Length];
@@ -35,19 +35,9 @@ namespace UnityEngine
             }
         }
 
-        public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
-
         internal float worldScale
         {
             get { Vector3 s = transform.lossyScale; return Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); }
-        }
-
-        internal static Bounds BoundsOf(Vector2[] world)
-        {
-            if (world.Length == 0) return new Bounds();
-            var b = new Bounds(world[0], Vector3.zero);
-            foreach (var p in world) b.Encapsulate(p);
-            return b;
         }
 
         // ---- world shape for Physics2D: circle = centre + radius; others = outline points (closed unless edge) ----
@@ -101,9 +91,7 @@ namespace UnityEngine
     {
         float m_R = 0.5f;
         public float radius { get => m_R; set { m_R = value; m_Chain = null; } }
-        internal Vector2 worldCenter => transform.TransformPoint(offset);
         internal float worldRadius => radius * worldScale;
-        public override Bounds bounds { get { float r = worldRadius * 2f; return new Bounds(worldCenter, new Vector3(r, r, 0f)); } }
     }
 
     public class BoxCollider2D : Collider2D
@@ -123,7 +111,6 @@ namespace UnityEngine
             }
         }
         internal override Vector2[] WorldShape() => worldCorners;
-        public override Bounds bounds => BoundsOf(worldCorners);
     }
 
     public class EdgeCollider2D : Collider2D
@@ -132,15 +119,5 @@ namespace UnityEngine
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = (Vector2[])value.Clone(); m_Chain = null; } }
         internal Vector2[] worldPoints => ToWorld(m_Points);
         internal override Vector2[] WorldShape() => worldPoints;
-        public override Bounds bounds => BoundsOf(worldPoints);
-    }
-
-    public class PolygonCollider2D : Collider2D
-    {
-        Vector2[] m_Points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
-        public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = (Vector2[])value.Clone(); m_Chain = null; } }
-        internal Vector2[] worldPoints => ToWorld(m_Points);
-        internal override Vector2[] WorldShape() => worldPoints;
-        public override Bounds bounds => BoundsOf(worldPoints);
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider2D collider { get; internal set; }
         public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public struct ContactPoint2D
@@ -41,9 +39,7 @@ namespace UnityEngine
         public Collider2D otherCollider { get; }
         public ContactPoint2D[] contacts { get; }
         public Vector2 relativeVelocity { get; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static partial class Physics2D
@@ -51,7 +47,7 @@ namespace UnityEngine
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
         // Nearest hit along the ray among live colliders on the masked layers (triggers too). A ray that starts
-        // inside a circle, box or polygon hits it at the origin (Unity's queriesStartInColliders).
+        // inside a circle or box hits it at the origin (Unity's queriesStartInColliders).
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             var best = default(RaycastHit2D);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Camera (plain re-implementation for the host; not Unity's code).
-// Draws nothing; keeps its settings and maps points between world, viewport and screen.
+// Draws nothing; keeps its settings and maps world points to the viewport and the screen.
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -47,20 +47,10 @@ namespace UnityEngine
             return new Vector3(0.5f + 0.5f * l.x / e.x, 0.5f + 0.5f * l.y / e.y, l.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            Vector2 e = HalfExtents(v.z);
-            var l = new Vector3((v.x - 0.5f) * 2f * e.x, (v.y - 0.5f) * 2f * e.y, v.z);
-            return transform.position + transform.rotation * l;
-        }
-
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             Vector3 v = WorldToViewportPoint(p);
             return new Vector3(pixelOrigin.x + v.x * pixelWidth, pixelOrigin.y + v.y * pixelHeight, v.z);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 s) =>
-            ViewportToWorldPoint(new Vector3((s.x - pixelOrigin.x) / pixelWidth, (s.y - pixelOrigin.y) / pixelHeight, s.z));
     }
 }

@@ -38,7 +38,6 @@ namespace UnityEngine
         // Unset colours read as white, unset tiling as (1, 1).
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
         public void SetFloat(string name, float value) => floats[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetTexture(string name, Texture value) => textures[name] = value;

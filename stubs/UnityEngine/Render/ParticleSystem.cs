@@ -12,9 +12,7 @@ namespace UnityEngine
         {
             float m_ConstantMin, m_ConstantMax;
             public MinMaxCurve(float constant) { m_ConstantMin = constant; m_ConstantMax = constant; }
-            public MinMaxCurve(float min, float max) { m_ConstantMin = min; m_ConstantMax = max; }
             public float constant { get => m_ConstantMax; set { m_ConstantMin = value; m_ConstantMax = value; } }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
             public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -32,13 +30,10 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public float duration { get => ps.m_Duration; set => ps.m_Duration = value; }
-            public bool loop { get => ps.m_Loop; set => ps.m_Loop = value; }
             public MinMaxCurve startLifetime { get => ps.m_StartLifetime; set => ps.m_StartLifetime = value; }
             public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
             public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
             public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
-            public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = value; }
         }
 
         public struct EmissionModule
@@ -89,7 +84,6 @@ namespace UnityEngine
 
         [field: NonSerialized] public float time { get; set; }
         public uint randomSeed { get => m_RandomSeed; set => m_RandomSeed = value; }
-        public bool isPlaying => m_Playing;
         public int particleCount => particles.Count;
 
         [Obsolete] public float duration => m_Duration;
@@ -99,9 +93,7 @@ namespace UnityEngine
         [Obsolete] public Color startColor { get => m_StartColor.color; set => m_StartColor = value; }
         [Obsolete] public int maxParticles { get => m_MaxParticles; set => m_MaxParticles = value; }
 
-        public void Play() => m_Playing = true;
         public void Stop() => m_Playing = false;
-        public void Clear() => particles.Clear();
 
         public void Emit(int count) => Emit(new EmitParams(), count);
         public void Emit(EmitParams p, int count)

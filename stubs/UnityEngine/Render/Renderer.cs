@@ -32,13 +32,10 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
@@ -49,7 +46,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
 
         public int positionCount
@@ -58,7 +54,6 @@ namespace UnityEngine
             set { var p = new Vector3[value]; System.Array.Copy(m_Positions, p, System.Math.Min(value, m_Positions.Length)); m_Positions = p; }
         }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
 
         [System.Obsolete] public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         [System.Obsolete] public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
