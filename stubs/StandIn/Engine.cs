@@ -25,7 +25,6 @@ namespace StandIn
         public const float FrameTime = 1f / 60f;
         public static Action<string> Output = s => Console.WriteLine(s);
         public static RuntimePlatform Platform = RuntimePlatform.Android;
-        public static int ErrorCount { get; internal set; }
         // Exceptions logged since the process began (Reset leaves it).
         public static int ExceptionCount { get; internal set; }
         public static float Now => (float)unscaledTime;
@@ -79,7 +78,6 @@ namespace StandIn
             time = unscaledTime = fixedTime = deltaTime = unscaledDeltaTime = 0;
             timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; inFixed = false;
             Platform = RuntimePlatform.Android;
-            ErrorCount = 0;
             Cloner.ClearCaches(); Input.ResetState(); PlayerPrefs.ResetCache(); GameServices.Unload(); Screen.ResetState(); Application.ResetState(); QualitySettings.ResetState();
             UnityEngine.Physics2D.ResetState();
             Init();

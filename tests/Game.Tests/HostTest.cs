@@ -23,8 +23,7 @@ namespace Game.Tests
         protected const string Buttons = Hud + "ObjectiveUI/Buttons/";
 
         protected readonly string prefs;
-        // The stand-in game services' file beside it (StandIn.GameServices.DataPath's default).
-        protected string services => Path.ChangeExtension(prefs, ".gameservices.json");
+        readonly string services; // the stand-in game services' file for these prefs
         readonly string otherPrefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH");
         readonly int exceptionsBefore = Engine.ExceptionCount;
 
@@ -32,6 +31,7 @@ namespace Game.Tests
         {
             prefs = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N") + ".json");
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
+            services = GameServices.DataPath;
         }
 
         public virtual void Dispose()

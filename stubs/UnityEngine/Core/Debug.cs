@@ -17,8 +17,8 @@ namespace UnityEngine
 
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
-        public static void LogError(object message) { Engine.ErrorCount++; Write("Error: ", message); }
-        public static void LogException(Exception exception) { Engine.ErrorCount++; Engine.ExceptionCount++; Write("Exception: ", Describe(exception)); }
+        public static void LogError(object message) => Write("Error: ", message);
+        public static void LogException(Exception exception) { Engine.ExceptionCount++; Write("Exception: ", Describe(exception)); }
         public static void LogException(Exception exception, Object context) => LogException(exception);
 
         // The exception and its stack, less the reflection frames of the message call.
