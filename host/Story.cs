@@ -15,7 +15,7 @@ namespace Host
     public static class Story
     {
         // Canvas/Navigation/BinaryUI: the question, the progress, the bit buttons Bit0 and Bit1, and
-        // QuitButton. Inactive until a quiz shows it.
+        // QuitButton (shown by the controller for rogue hacks only). Inactive until a quiz shows it.
         public static void BuildBinaryView(Transform nav)
         {
             GameObject view = Node("BinaryUI", nav, typeof(UIView));
@@ -30,7 +30,7 @@ namespace Host
             quiz.wrongFeedback.targetColour = new Color(1f, 0f, 0f, 0.5f);
             Button<int>("Bit0", view.transform, "0", quiz.Answer, 0);
             Button<int>("Bit1", view.transform, "1", quiz.Answer, 1);
-            Button("QuitButton", view.transform, "Leave", quiz.Leave);
+            quiz.quitButton = Button("QuitButton", view.transform, "Leave", quiz.Leave).gameObject;
             view.SetActive(false);
         }
 

@@ -5,7 +5,8 @@ using UnityEngine;
 
 // The binary quiz screen ("BinaryUI" view). Each Mode is a quiz of logic-gate questions on bits;
 // the player answers each with 0 or 1 (Answer, from the two bit buttons). A wrong answer starts the
-// quiz over; Leave (the quit button) gives up. Solving the quiz sets the Mode's bit in the story's
+// quiz over; Leave (the quit button, shown only for the map's rogue hacks, whose callers read the
+// bit afterwards) gives up. Solving the quiz sets the Mode's bit in the story's
 // quizCompletion, which has one bit per Mode value.
 public class BinaryUIController : MonoBehaviour
 {
@@ -28,6 +29,7 @@ public class BinaryUIController : MonoBehaviour
     public TextMeshProUGUI question;
     public TextMeshProUGUI progress;
     public FeedbackPulse wrongFeedback;
+    public GameObject quitButton;
 
     // Per Mode value. NOT applies to the bit after it; the other gates run left to right.
     static readonly string[][] quizzes =
@@ -53,6 +55,7 @@ public class BinaryUIController : MonoBehaviour
         string[] quiz = quizzes[(int)mode];
         running = true;
         left = false;
+        quitButton.SetActive(mode >= Mode.Hack1 && mode <= Mode.Hack5);
         int step = 0;
         while (step < quiz.Length && !left)
         {

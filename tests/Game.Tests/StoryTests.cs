@@ -116,9 +116,10 @@ namespace Game.Tests
             Assert.Equal("50", ScriptRunner.Print(Nav + "CoinUI/Coins"));
         }
 
-        // The solve is the rogue node's hack (GalaxyTests).
+        // A story quiz offers no Leave and ends only when solved; a rogue hack from the map can be
+        // left, which sets no bit (its solve is GalaxyTests').
         [Fact]
-        public void AWrongAnswerStartsABinaryQuizOverAndLeavingSetsNoBit()
+        public void AStoryQuizEndsOnlyWhenSolvedAndARogueHackCanBeLeftWithNoBit()
         {
             BootAndRunOneSecond();
             const string Quiz = Nav + "BinaryUI/";
@@ -130,10 +131,21 @@ namespace Game.Tests
             Assert.Equal("1 XOR 1 = ?", ScriptRunner.Print(Quiz + "Question"));
             Click(Quiz + "Bit1"); // wrong: the quiz starts over
             Assert.Equal("1 AND 1 = ?", ScriptRunner.Print(Quiz + "Question"));
+            Assert.False(Pointer.Click(ScriptRunner.Find(Quiz + "QuitButton")));
+            foreach (int bit in new[] { 1, 0, 0, 1 })
+                Click(Quiz + "Bit" + bit);
+            RunUntil(() => GameObject.Find(Quiz + "Question") == null, 1f);
+            Assert.True(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)mode));
 
+            PickEnglish();
+            Click(Nav + "TitleUI/PlayButton");
+            FinishCutscenes(); // the map's welcome
+            GalaxyUIController galaxy = Object.FindObjectOfType<GalaxyUIController>();
+            galaxy.StartCoroutine(galaxy.DisplayQuiz(BinaryUIController.Mode.Hack1));
+            RunUntil(() => GameObject.Find(Quiz + "Question") != null, 1f);
             Click(Quiz + "QuitButton");
             RunUntil(() => GameObject.Find(Quiz + "Question") == null, 1f);
-            Assert.False(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)mode));
+            Assert.False(StoryManager.instance.GetStoryInfo().quizCompletion.Get((int)BinaryUIController.Mode.Hack1));
         }
 
         static bool Shown(string path) => GameObject.Find(Hud + "Tutorial/" + path) != null;
