@@ -62,17 +62,18 @@ namespace Game.Tests
         public void TheQualityTierIsChosenOnceThenReused()
         {
             BootToTitle();
-            // The stand-in's blits take no time on its clock: the top tier, whatever the machine.
-            Assert.Equal(PlatformQualityLevel.Ultra, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
-            Assert.Equal((int)PlatformQualityLevel.Ultra, PlayerPrefs.GetInt(QualityKey));
-            Assert.True(ScriptRunner.Find(Nav + "TitleUI/TitleGlow").activeSelf);
+            // Measured on this machine: any tier, but the one saved, and the glow shows from High up.
+            PlatformQualityLevel chosen = MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality;
+            Assert.Equal((int)chosen, PlayerPrefs.GetInt(QualityKey));
+            Assert.Equal(chosen >= PlatformQualityLevel.High, GameObject.Find(Nav + "TitleUI/TitleGlow") != null);
 
-            // As if an earlier launch on a slower device had chosen Medium: it is not measured again.
-            PlayerPrefs.SetInt(QualityKey, (int)PlatformQualityLevel.Medium);
+            // As if an earlier launch had chosen a tier on the glow's other side: it is not measured again.
+            PlatformQualityLevel saved = chosen >= PlatformQualityLevel.High ? PlatformQualityLevel.Medium : PlatformQualityLevel.Ultra;
+            PlayerPrefs.SetInt(QualityKey, (int)saved);
             BootToTitle();
-            Assert.Equal(PlatformQualityLevel.Medium, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
-            Assert.Equal((int)PlatformQualityLevel.Medium, PlayerPrefs.GetInt(QualityKey));
-            Assert.Null(GameObject.Find(Nav + "TitleUI/TitleGlow"));
+            Assert.Equal(saved, MonoSingleton<PlatformQualityManager>.Instance.CurrentPlatformQuality);
+            Assert.Equal((int)saved, PlayerPrefs.GetInt(QualityKey));
+            Assert.Equal(saved >= PlatformQualityLevel.High, GameObject.Find(Nav + "TitleUI/TitleGlow") != null);
         }
 
         static float Volume(string group) =>
