@@ -24,8 +24,6 @@ public class AndroidAppInfoLoader : Singleton<AndroidAppInfoLoader>
 
     bool loading;
 
-    internal static void ClearEvents() { ActionPacakgeInfoLoaded = null; }
-
     public void LoadPackageInfo()
     {
         Debug.Log("GameServices: load package info");

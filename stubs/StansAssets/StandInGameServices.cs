@@ -96,13 +96,12 @@ namespace StandIn
         // Forgets what was read, so the next start reads the file again.
         internal static void Unload() { boards = null; achievements = null; }
 
-        // A fresh process with the default settings: the data is read again from the file, and the
-        // plugin's static event subscribers are dropped. The connection state belongs to the
-        // UM_GameServiceManager object, which StandIn.Engine.Reset removes.
+        // A fresh process with the default settings: the data is read again from the file. The
+        // plugin's static event subscribers are dropped by the host's boot (Boot.RegisterScenes), and
+        // the connection state belongs to the UM_GameServiceManager object, which StandIn.Engine.Reset
+        // removes.
         public static void Reset()
         {
-            UM_GameServiceManager.ClearEvents();
-            AndroidAppInfoLoader.ClearEvents();
             Unload();
             LargerIsBetter.Clear();
             ConnectSucceeds = true;

@@ -19,17 +19,6 @@ public class UM_GameServiceManager : Singleton<UM_GameServiceManager>
     public static event Action<UM_LeaderboardResult> ActionScoreSubmitted;
     public static event Action<UM_Result> ActionAchievementsInfoLoaded;
 
-    internal static void ClearEvents()
-    {
-        OnPlayerConnected = null;
-        OnPlayerDisconnected = null;
-        OnConnectionStateChnaged = null;
-        ActionLeaderboardsInfoLoaded = null;
-        ActionScoresListLoaded = null;
-        ActionScoreSubmitted = null;
-        ActionAchievementsInfoLoaded = null;
-    }
-
     UM_ConnectionState state = UM_ConnectionState.DISCONNECTED;
     readonly List<Action> pending = new List<Action>();
 
