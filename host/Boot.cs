@@ -83,9 +83,9 @@ namespace Host
             Root("RatingsManager").AddComponent<RatingsManager>();
             Root("LevelManager").AddComponent<LevelManager>();
             var quality = Root("PlatformQualityManager").AddComponent<PlatformQualityManager>();
-            typeof(PlatformQualityManager).GetField("m_runOnlyOnFirstLaunch", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(quality, true);
+            FrontEndUi.Set(quality, "m_runOnlyOnFirstLaunch", true);
             // The benchmark shader asset is missing art: a blank placeholder under the shader's name.
-            typeof(PlatformQualityManager).GetField("m_benchmarkShader", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(quality, new Shader { name = "Hidden/Quality/BenchmarkShader" });
+            FrontEndUi.Set(quality, "m_benchmarkShader", new Shader { name = "Hidden/Quality/BenchmarkShader" });
 
             var eventSystem = Root("EventSystem").AddComponent<EventSystem>();
             Canvas canvas = FrontEnd.BuildCanvas(gm);

@@ -74,5 +74,9 @@ namespace Host
             for (int i = 0; i < count; i++) s[i] = Sprite(name + i);
             return s;
         }
+
+        // An inspector field the component keeps private ([SerializeField]).
+        public static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

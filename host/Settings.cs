@@ -61,8 +61,5 @@ namespace Host
             toggler.android = android;
             toggler.iOS = iOS;
         }
-
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }
