@@ -28,7 +28,7 @@ namespace Game.Tests
             RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
             Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
-            RunUntil(() => GameObject.Find(Buttons + "Begin") is GameObject b && Pointer.Click(b), 10f);
+            ClickWhenReady(Buttons + "Begin", 10f);
             RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
         }
 

@@ -76,6 +76,12 @@ namespace Game.Tests
             Engine.Step();
         }
 
+        // Clicks the button as soon as it is shown and takes input.
+        protected static void ClickWhenReady(string path, float seconds)
+        {
+            RunUntil(() => GameObject.Find(path) is GameObject b && Pointer.Click(b), seconds);
+        }
+
         protected static void RunUntil(Func<bool> done, float seconds)
         {
             for (float end = Engine.Now + seconds; !done(); Engine.Step())

@@ -16,12 +16,6 @@ namespace Game.Tests
         public RaceTests() : base("race") { }
 
         static ChallengeManager.RacerInfo Info => Challenge.GetRacerInfo(Player);
-        // Clicks the button as soon as it is shown and takes input.
-        static void ClickWhenReady(string path, float seconds)
-        {
-            RunUntil(() => GameObject.Find(path) is GameObject b && Pointer.Click(b), seconds);
-        }
-
         // Presses Begin on the intro's objective screen.
         static void Begin()
         {

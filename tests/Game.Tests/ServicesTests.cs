@@ -212,7 +212,7 @@ namespace Game.Tests
             Assert.Equal(1, gsm.GetPlayerRank(0));
             Assert.False(prompted);
 
-            RunUntil(() => GameObject.Find(Buttons + "Finish") is GameObject b && StandIn.Pointer.Click(b), 10f);
+            ClickWhenReady(Buttons + "Finish", 10f);
             FinishCutscenes(maxTaps: 60, settle: 0f);
             RunUntil(() => prompted, 10f);
             Assert.Equal("market://details?id=" + Host.Services.AppId, UnityEngine.Object.FindObjectOfType<AndroidRateUsPopUp>().url);

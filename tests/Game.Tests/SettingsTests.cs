@@ -87,7 +87,7 @@ namespace Game.Tests
             GameManager.instance.RequestLoadChallenge(34);
             RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
             FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
-            RunUntil(() => GameObject.Find(Buttons + "Begin") is GameObject b && Pointer.Click(b), 10f);
+            ClickWhenReady(Buttons + "Begin", 10f);
             RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
             Hold("TurnLeft"); // the racer thrusts: its engine loop fades in
             Engine.Run(0.5f);

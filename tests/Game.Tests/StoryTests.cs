@@ -156,7 +156,7 @@ namespace Game.Tests
             BootAndRunOneSecond();
             PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
             GameManager.instance.RequestLoadChallenge(0);
-            RunUntil(() => GameObject.Find(Hud + "ObjectiveUI/Buttons/Begin") is GameObject b && Pointer.Click(b), 10f);
+            ClickWhenReady(Hud + "ObjectiveUI/Buttons/Begin", 10f);
             Assert.Null(GameObject.Find("Track"));
 
             // Materialise, then the left and right panes: each side held 0.9 s with thrust.
