@@ -18,20 +18,6 @@ namespace Game.Tests
         static GameObject Find(string name) => ScriptRunner.Find("Hazards").transform.Find(name).gameObject;
         static T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
 
-        // Boots, loads the level of the challenge as the map's play button does, taps through any
-        // intro dialogue and presses Begin.
-        static void Race(string scene)
-        {
-            BootAndRunOneSecond();
-            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
-            GameManager.instance.RequestLoadChallenge(int.Parse(scene.Substring(6)));
-            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
-            Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
-            ClickWhenReady(Buttons + "Begin", 10f);
-            RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
-        }
-
         // The racer put on the ring at that angle, facing along the track, moving at that speed.
         static void Put(float degrees, float speed = 0f, float radius = LevelsRace.MidRadius)
         {

@@ -76,6 +76,20 @@ namespace Game.Tests
             Engine.Step();
         }
 
+        // Boots, loads the level of the challenge as the map's play button does, taps through any
+        // intro dialogue and presses Begin.
+        protected static void Race(string scene)
+        {
+            BootAndRunOneSecond();
+            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
+            GameManager.instance.RequestLoadChallenge(int.Parse(scene.Substring(6)));
+            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
+            Assert.Equal(scene, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
+            ClickWhenReady(Buttons + "Begin", 10f);
+            RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
+        }
+
         // Clicks the button as soon as it is shown and takes input.
         protected static void ClickWhenReady(string path, float seconds)
         {

@@ -82,13 +82,7 @@ namespace Game.Tests
         [Fact]
         public void SoundOffSilencesTheNextSoundAndTheFinalesDuckLowersThenRestoresTheLevel()
         {
-            BootAndRunOneSecond();
-            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
-            GameManager.instance.RequestLoadChallenge(34);
-            RunUntil(() => Challenge && Challenge.challengeState == ChallengeManager.ChallengeState.Intro, 5f);
-            FinishCutscenes(waitToStart: 3f, maxTaps: 60, settle: 0f);
-            ClickWhenReady(Buttons + "Begin", 10f);
-            RunUntil(() => Challenge.challengeState == ChallengeManager.ChallengeState.Active, 2f);
+            Race("Level_34");
             Hold("TurnLeft"); // the racer thrusts: its engine loop fades in
             Engine.Run(0.5f);
             Assert.True(Volume("RacerEngine") > 0f);
