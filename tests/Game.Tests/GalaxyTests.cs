@@ -20,22 +20,6 @@ namespace Game.Tests
         static float LineOffset => ((RectTransform)GalaxyView.unlockLineRef.transform).anchoredPosition.x;
         static bool Interactable(string path) => ScriptRunner.Find(path).GetComponent<Button>().interactable;
 
-        // A first start (the language picked) with the given progress, saved; after a restart the
-        // title's Play opens the map and its arrival plays out.
-        static void MapWith(Action<PlayerData> progress)
-        {
-            BootAndRunOneSecond();
-            PickEnglish();
-            progress(PlayerData.instance);
-            Engine.Run(6f);
-            Boot.Start();
-            Engine.Run(1f);
-            Click(Nav + "TitleUI/PlayButton");
-            Engine.Run(2f);
-            FinishCutscenes();
-            FinishCutscenes();
-        }
-
         static void Reach(PlayerData data, StoryManager.Chapter chapter, int lastDone, float offset)
         {
             for (int id = 0; id <= lastDone; id++) data.SetChallengeCompletion(id, 1, 30f);

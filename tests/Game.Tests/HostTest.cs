@@ -76,6 +76,22 @@ namespace Game.Tests
             Engine.Step();
         }
 
+        // A first start (the language picked) with the given progress, saved; after a restart the
+        // title's Play opens the map and its arrival plays out.
+        protected static void MapWith(Action<PlayerData> progress)
+        {
+            BootAndRunOneSecond();
+            PickEnglish();
+            progress(PlayerData.instance);
+            Engine.Run(6f);
+            Boot.Start();
+            Engine.Run(1f);
+            Click(Nav + "TitleUI/PlayButton");
+            Engine.Run(2f);
+            FinishCutscenes();
+            FinishCutscenes();
+        }
+
         // Boots, loads the level of the challenge as the map's play button does, taps through any
         // intro dialogue and presses Begin.
         protected static void Race(string scene)

@@ -54,18 +54,7 @@ namespace Game.Tests
         {
             // A player who has done the training level (and whose render config is saved) starts
             // the game again and goes to the map.
-            BootAndRunOneSecond();
-            Click(Nav + "LanguageUI/Buttons/Language_English");
-            Click(Nav + "LanguageUI/OKButton");
-            PlayerData.instance.SetRenderConfig(renrovan.RenderSettings.GetDefaultRenderConfig());
-            PlayerData.instance.SetChallengeCompletion(0, 1, 20f);
-            Engine.Run(6f);
-            Boot.Start();
-            Engine.Run(1f);
-            Click(Nav + "TitleUI/PlayButton");
-            Engine.Run(2f);
-            FinishCutscenes(maxTaps: 60, settle: 0f);
-            FinishCutscenes(maxTaps: 60, settle: 0f);
+            MapWith(data => data.SetChallengeCompletion(0, 1, 20f));
 
             Click(Map + "Challenge01Button");
             Engine.Run(1f);
