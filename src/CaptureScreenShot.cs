@@ -12,10 +12,8 @@ public class CaptureScreenshot : MonoBehaviour
 	{
 		if(Input.GetKeyDown(KeyCode.F2))
 		{
-			// Names are random, so a later capture can overwrite an earlier file with the same
-			// four digits.
-			int i = Random.Range(0, 9999);
-			string filename = "Screenshot" + i.ToString("0000") + ".png";
+			// Named by the time of the capture, so a later capture never overwrites an earlier one.
+			string filename = "Screenshot" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".png";
 			Debug.Log("saving: "+ filename);
 			Application.CaptureScreenshot(filename, superSample);
 		}

@@ -179,6 +179,13 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
             GameServicesManager.GSManager_LeaderboardDataChanged -= OnLeaderboardDataChanged;
         }
 
+        // An appear cut short by the disable leaves the node at full size and ready.
+        if (busyAnimating)
+        {
+            busyAnimating = false;
+            buttonContainer.GetComponent<RectTransform>().localScale = Vector3.one;
+        }
+
         // Clearing the field lets RefreshVisuals start a fresh hint loop on the next OnEnable.
         if (showInteractionHint && interactionHintCo != null)
         {

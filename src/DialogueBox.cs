@@ -194,6 +194,11 @@ public class DialogueBox : MonoBehaviour
         // recorded as the answer.
         if(dialogueIsSkippable && typer.active)
         {
+            // A press just after the line starts typing is ignored.
+            if(Time.realtimeSinceStartup - typingStarted < ignoreInputAfterTypingStarts)
+            {
+                return;
+            }
             typer.StopTyper();
             playerDismissedTyper = true;
         }

@@ -148,7 +148,7 @@ public class FilePickup : MonoBehaviour
 
         // The check runs before this file is recorded, so the cutscene plays only for the very
         // first file ever collected.
-        if (!PlayerData.instance.GetAnyFileCollected())
+        if (PlayerData.instance != null && !PlayerData.instance.GetAnyFileCollected())
             StartCoroutine(CollectedCutscene());
 
         if (index > -1 && PlayerData.instance != null)

@@ -59,6 +59,9 @@ public class Key : MonoBehaviour
     {
         if (!!LevelManager.instance)
             LevelManager.instance.Event_LevelManager_LoadComplete += SubscribeEvents;
+        // Enabled again after the load, whose event has been sent: subscribe at once.
+        if (!!LevelManager.instance && LevelManager.instance.levelState == LevelManager.LevelState.Ready)
+            SubscribeEvents();
     }
     void SubscribeEvents()
     {
@@ -85,6 +88,8 @@ public class Key : MonoBehaviour
     }
     void OnDisable()
     {
+        if (!!LevelManager.instance)
+            LevelManager.instance.Event_LevelManager_LoadComplete -= SubscribeEvents;
         if (!!ChallengeManager.instance)
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= Reset;
     }

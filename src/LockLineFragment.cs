@@ -40,7 +40,7 @@ public class LockLineFragment : MonoBehaviour
         mr.material.color = c;
         // Velocity is in the spawn rotation's frame, so the spin below does not change the travel
         // direction.
-        transform.Translate(originalRot * vel * Time.deltaTime);
+        transform.position += originalRot * vel * Time.deltaTime;
         // Drag is frame rate dependent and reverses velocity if drag times delta time exceeds one.
         vel *= (1.0f - drag * Time.deltaTime);
         transform.Rotate(0.0f, 0.0f, rot * Time.deltaTime);

@@ -427,9 +427,11 @@ public class PopUpController : MonoBehaviour
 
     #region Push In and Push Out
 
+    Coroutine animateIn;
+
     public void TransitionIn()
     {
-        StartCoroutine(AnimateIn());
+        animateIn = StartCoroutine(AnimateIn());
     }
 
     private IEnumerator AnimateIn()
@@ -466,8 +468,9 @@ public class PopUpController : MonoBehaviour
 
     private IEnumerator AnimateOut()
     {
-        // Any running tween on this object is cancelled first, so an unfinished AnimateIn cannot
-        // fight the shrink.
+        // An unfinished AnimateIn and any running tween on this object are stopped first, so
+        // neither can fight the shrink or turn input back on.
+        if (animateIn != null) StopCoroutine(animateIn);
         LeanTween.cancel(gameObject);
         MasterAudio.PlaySound3DAtTransformAndForget(downSound, transform);
 

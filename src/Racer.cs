@@ -217,6 +217,7 @@ public class Racer : MonoBehaviour
 	
 	private void UnsubscribeEvents()
 	{
+		if (LevelManager.instance) LevelManager.instance.Event_LevelManager_LoadComplete -= OnLevelManagerLoadComplete;
 		if (ChallengeManager.instance) {
 			ChallengeManager.instance.Event_ChallengeManager_ChallengeActive -= OnChallengeActive;
 			if (!ghostMode) {

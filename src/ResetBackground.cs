@@ -59,6 +59,7 @@ public class ResetBackground : MonoBehaviour
     {
         UnhackScreenFader();
         AudioManager.instance.ForceUnDuckSfx(0f);
+        if (ChallengeManager.instance) ChallengeManager.instance.Event_ChallengeManager_ChallengeFinished -= SlowFadeDownMusic;
     }
 
     void Update()
@@ -98,6 +99,8 @@ public class ResetBackground : MonoBehaviour
         {
             SlowFadeBackgroundToBlack();
             HackScreenFader();
+            // Subscribed once, however many later Triggers come.
+            ChallengeManager.instance.Event_ChallengeManager_ChallengeFinished -= SlowFadeDownMusic;
             ChallengeManager.instance.Event_ChallengeManager_ChallengeFinished += SlowFadeDownMusic;
         }
     }
@@ -137,9 +140,8 @@ public class ResetBackground : MonoBehaviour
         Camera.main.backgroundColor = Color.white;
         
         var bgManager = FindObjectOfType<BackgroundManager>();
-        // Assumes a BackgroundManager exists in the scene; it is removed so the camera background
-        // colour shows.
-        Destroy(bgManager.gameObject);
+        // The BackgroundManager, if still there, is removed so the camera background colour shows.
+        if (bgManager) Destroy(bgManager.gameObject);
 
         LeanTween.value(gameObject, 0, 1, fadeOutTime).setOnUpdate((float v) =>
         {

@@ -15,6 +15,7 @@ public class Restart : MonoBehaviour {
 
     void OnDestroy() {
 		UnsubscribeEvents();
+		if (ChallengeManager.instance) OnExitingLevel();
     }
 	
 	void SubscribeEvents() {

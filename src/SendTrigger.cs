@@ -28,6 +28,9 @@ public class SendTrigger : MonoBehaviour {
     }
 
     private void OnDestroy() {
+        if (LevelManager.instance) {
+            LevelManager.instance.Event_LevelManager_LoadComplete -= OnLevelManagerLoadComplete;
+        }
         if (ChallengeManager.instance) {
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= Reset;
         }

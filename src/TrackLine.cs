@@ -200,7 +200,7 @@ public class TrackLine : MonoBehaviour
 
 		// Pause colour cycle and set to solid white
 		cycleColours 				= false;
-		mat.color 					= Color.white;
+		if (mat) mat.color 			= Color.white;
 		lineRenderer.SetColors(Color.white, Color.white);
 
 		// FX

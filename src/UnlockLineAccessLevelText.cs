@@ -26,10 +26,10 @@ public class UnlockLineAccessLevelText : MonoBehaviour { // Attached to it's own
         feedbackPulse = GetComponent<FeedbackPulse>();
         controller = UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
         unlockLine = controller.unlockLineRef.GetComponent<UnlockLine>();
-        StartCoroutine(GetPrismOffset());
-        SubscribeEvents();
         // Forces text to level 99 before the Prism offset is known.
         Reset();
+        StartCoroutine(GetPrismOffset());
+        SubscribeEvents();
     }
     /// <summary>
     /// Start subscribes the first time; before that unlockLine is null and this does nothing.

@@ -35,7 +35,7 @@ public class VectLineRenderer : MonoBehaviour {
     }
 
     public void RefreshLine() {
-	if (points.Count < 3) {
+	if (points.Count < 2) {
 	    return;
 	}
 	if (RenderRigManager.instance == null) {
