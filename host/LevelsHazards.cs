@@ -223,6 +223,16 @@ namespace Host
             rotating.AddComponent<BoxCollider2D>().size = new Vector2(8f, 0.5f);
             rotating.AddComponent<MeshRenderer>().sharedMaterial = PrefabsRace.Mat("ObstacleCentre");
             rotating.AddComponent<RotatingObstacleController>();
+            // A light circling near the bar's end as the bar turns: a moving obstacle under a
+            // moving body, with no drawn path and no centre mesh.
+            GameObject light = Boot.Child(rotating, "ArmLight");
+            light.transform.localPosition = new Vector3(3f, 0f, 0f);
+            light.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            light.AddComponent<LineRenderer>();
+            var circling = light.AddComponent<MovingObstacleController>();
+            circling.movementDirection = MovingObstacleController.MovementDirection.CircularClockwise;
+            circling.movementRadius = 0.5f;
+            circling.pathSettings = new MovingObstacleController.PathSettings { showPath = false };
 
             GameObject collapse = At(root, "CollapseWall", 190f, Mid);
             Solid(collapse);

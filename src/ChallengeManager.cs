@@ -1350,8 +1350,10 @@ public class ChallengeManager : MonoBehaviour
 		{
 			ClearProgressNodes();
 			
-			// if this is a timed event, clear the previous attempts
-			if (challengeManager.raceFormat == RaceFormat.Endurance)
+			// on lap formats, clear the laps of the abandoned attempt
+			if (challengeManager.raceFormat == RaceFormat.Endurance ||
+				challengeManager.raceFormat == RaceFormat.XLaps ||
+				challengeManager.raceFormat == RaceFormat.XLapsUnderY)
 			{
 				ClearLapTimes();
 			}
@@ -1379,6 +1381,8 @@ public class ChallengeManager : MonoBehaviour
 		private void ClearLapTimes()
 		{
 			lapTimes.Clear();
+			currentLap = 0;
+			validLaps = 0;
 			// Reset sets eventStartTime again straight after, so this zero does not last.
 			eventStartTime = 0.0f;
 		}

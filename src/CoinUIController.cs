@@ -139,9 +139,10 @@ public class CoinUIController : UIViewController
 
     private void OnNewCoinTotal(int i)
     {
-        // A new total cancels any count or slide still running; the new counter starts from
-        // whatever coinCount was last reached.
+        // A new total cancels any count or slide still running, tweens included; the new counter
+        // starts from whatever coinCount was last reached.
         StopAllCoroutines();
+        LeanTween.cancel(gameObject);
         StartCoroutine(HandleNewCoinTotal(i));
     }
 

@@ -66,10 +66,10 @@ public class CutsceneUIController : UIViewController
 
         yield return StartCoroutine(HandleCutsceneSetup(c));
 
-        // Throws when the event list is empty.
-        Cutscene.BaseEvent currentEvent = c.events[0];
+        // An empty event list plays nothing and goes straight to the end.
+        Cutscene.BaseEvent currentEvent = c.events.Count > 0 ? c.events[0] : null;
 
-        while (true)
+        while (currentEvent != null)
         {
             if (!skip) yield return new WaitForSecondsRealtime(currentEvent.delayBefore);
 

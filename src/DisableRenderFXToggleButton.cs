@@ -6,10 +6,14 @@ public class DisableRenderFXToggleButton : MonoBehaviour
 
     public void Awake()
     {
-        // Subscribed to a static event and never removed, so the handler outlives a destroyed
-        // button.
+        // Subscribed to a static event for the button's lifetime; removed in OnDestroy.
         PlayerData.Event_PlayerData_SettingsChanged += OnSettingsChanged;
         toggleButton = GetComponent<ToggleButton>();
+    }
+
+    private void OnDestroy()
+    {
+        PlayerData.Event_PlayerData_SettingsChanged -= OnSettingsChanged;
     }
 
     public void Start()

@@ -121,9 +121,9 @@ public class FancyLines : MonoBehaviour
                 }
                 else if (delta.sqrMagnitude > maxPossibleDist)
 				{
-                    // Stops checking later controls for this i once one is more than 1000 units
-                    // away.
-                    break;
+                    // Skips a control more than 1000 units away; the controls are in hierarchy
+                    // order, not by distance, so later ones are still checked.
+                    continue;
                 }
             }
 		}

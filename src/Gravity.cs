@@ -225,7 +225,7 @@ public class Gravity : MonoBehaviour
 	{
 		fadingState = FadingState.FadingIn;
 
-		int val = LeanTween.value(cg.alpha, 1, immediate ? 0 : fadeInDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
+		int val = LeanTween.value(gameObject, cg.alpha, 1, immediate ? 0 : fadeInDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 		{
 			SetAlpha(v);
 		}).id;
@@ -238,7 +238,7 @@ public class Gravity : MonoBehaviour
 	{
 		fadingState = FadingState.FadingOut;
 
-		int val = LeanTween.value(cg.alpha, 0, immediate ? 0 : fadeOutDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
+		int val = LeanTween.value(gameObject, cg.alpha, 0, immediate ? 0 : fadeOutDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 		{
 			SetAlpha(v);
 		}).id;

@@ -160,7 +160,7 @@ public class MovingObstacleController : MonoBehaviour {
             CreateStandAlonePath();
         } else {
             // Hide built in path
-            GetComponent<MeshRenderer>().enabled = false;
+            GetComponent<LineRenderer>().enabled = false;
         }
 
         // Always turn off the game object's LineRenderer!
@@ -222,12 +222,13 @@ public class MovingObstacleController : MonoBehaviour {
             // Add the values to the previous values so the rotation is being continued
             // Should an object be part of a moving hierarchy, apply its parents rotation
             // rotation for any relative offset
-            rbody.MovePosition(parentRbody.position + offset);
+            rbody.MovePosition(transform.parent.TransformPoint(originalPosition + offset));
             rbody.MoveRotation(parentRbody.rotation);
         } else {
-            // Just perform according to the moving obstacle settings
-            rbody.MovePosition(originalPosition + offset);
-            rbody.MoveRotation(originalRotation);
+            // Just perform according to the moving obstacle settings, in the parent's space if any
+            Vector2 position = originalPosition + offset;
+            rbody.MovePosition(transform.parent ? (Vector2)transform.parent.TransformPoint(position) : position);
+            rbody.MoveRotation(originalRotation + (transform.parent ? transform.parent.eulerAngles.z : 0f));
         }
     }
 

@@ -880,8 +880,7 @@ public class PlayerData : MonoBehaviour {
 	public int GetTotalFilesCollected(){
 		int count = 0;
 		if( fileAndTalkInfo.filesCollected != null ){
-			// The loop stops one short of Length, so the last file index is never counted.
-			for( int i=0; i<fileAndTalkInfo.filesCollected.Length-1; ++i ){
+			for( int i=0; i<fileAndTalkInfo.filesCollected.Length; ++i ){
 				if( fileAndTalkInfo.filesCollected[i] )
 					count++;
 			}

@@ -148,15 +148,25 @@ public class RacerSFX : MonoBehaviour {
         MasterAudio.PlaySoundAndForget(tracklineLap);
     }
 
-    /// <summary>
-    /// Only the ObjectiveUIController handlers are removed here; the racer and ChallengeManager
-    /// handlers added in SubscribeEvents stay attached.
-    /// </summary>
     private void UnsubscribeEvents() {
         ObjectiveUIController.Event_ObjectiveUI_Paused -= OnPaused;
         ObjectiveUIController.Event_ObjectiveUI_UnPaused -= OnUnpaused;
         ObjectiveUIController.Event_ObjectiveUI_ResultsShown -= OnPaused;   // better timing for pressing the next button
         ObjectiveUIController.Event_ObjectiveUI_ResulstHidden -= OnUnpaused;
+
+        racer.Event_Racer_Death -= OnDeath;
+        racer.Event_Racer_Collision -= OnCollision;
+        racer.Event_Racer_IntoNoThrustZone -= OnIntoNoThrustZone;
+        racer.Event_Racer_IntoPushZone -= OnIntoPushZone;
+        racer.Event_Racer_ExitPushZone -= OnExitPushZone;
+        racer.Event_Racer_IntoBoostZone -= OnIntoBoostZone;
+        if(ChallengeManager.instance) {
+            ChallengeManager.instance.Event_ChallengeManager_ChallengePassed -= OnPassed;
+            ChallengeManager.instance.Event_ChallengeManager_PlayerTimeExtended -= OnTimeExtended;
+            ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= OnReset;
+            ChallengeManager.instance.Event_ChallengeManager_PlayerFailed -= OnFailed;
+            ChallengeManager.instance.Event_ChallengeManager_PlayerNewLap -= OnNewLap;
+        }
     }
 #endregion
 
@@ -226,11 +236,11 @@ public class RacerSFX : MonoBehaviour {
         if(!isDummy || isDummy && Time.frameCount % dummyUpdateFrequency == dummyUpdateFrame) {
             UpdateEngine();
             UpdateThrust();
-        }
 
-        // This is stored on every frame, so a dummy whose change falls on a skipped frame never
-        // sees the edge and misses that fade.
-        wasAccelerating = racerAccelerating;
+            // Stored only on frames that update, so a dummy whose change falls on a skipped frame
+            // still sees the edge on its next update.
+            wasAccelerating = racerAccelerating;
+        }
     }
 
     private void UpdateEngine() {
@@ -335,12 +345,13 @@ public class RacerSFX : MonoBehaviour {
 
     private void IntoPushZone() {
 
-        // Each entry starts a new push sound; if an earlier one is still held it is not stopped
-        // here.
+        // Each entry starts a new push sound; an earlier one still held fades out first.
+        ExitPushZone();
         pushZoneVol = 0f;
-        // PlaySound is called without checking SoundPlayed, so ActingVariation is assumed to be
-        // present.
-        pushZoneVar = MasterAudio.PlaySound(pushZone, pushZoneVol).ActingVariation;
+        // A group that fails to play leaves pushZoneVar null, and no fade is started.
+        var result = MasterAudio.PlaySound(pushZone, pushZoneVol);
+        if(!result.SoundPlayed) return;
+        pushZoneVar = result.ActingVariation;
 
         pushZoneTween = LeanTween.value(gameObject, pushZoneVol, 1f, pushZoneFadeUpTime)
             .setEase(LeanTweenType.easeInOutSine)

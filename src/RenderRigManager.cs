@@ -435,7 +435,7 @@ public class RenderRigManager : MonoBehaviour
         SetRenderConfig(configs[i, j], true);
         System.GC.Collect(); //try to not need it yet
         //wait until the player starts driving
-        while (!(ChallengeManager.instance == null) && ChallengeManager.instance.challengeState == ChallengeManager.ChallengeState.Active)
+        while (!(ChallengeManager.instance == null) && ChallengeManager.instance.challengeState != ChallengeManager.ChallengeState.Active)
         {
             yield return null;
         }

@@ -12,9 +12,13 @@ public class ResizeUIForiPhoneX : MonoBehaviour
 
     private void Awake()
     {
-        // The handler is added here and never removed, so a destroyed instance stays subscribed to
-        // the static event.
+        // The handler is added here and removed in OnDestroy, for the object's whole lifetime.
         RenderRigManager.Event_RenderRigManager_RenderConfigChanged += Refresh;
+    }
+
+    private void OnDestroy()
+    {
+        RenderRigManager.Event_RenderRigManager_RenderConfigChanged -= Refresh;
     }
 
     private void Refresh()

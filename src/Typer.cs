@@ -151,6 +151,8 @@ public class Typer : MonoBehaviour
     public void ForceUpdateText(string s)
     {
         fullText = s;
+        // The cursor blink redraws from the backup, so it takes the new text too.
+        fullTextBackup = s;
 
         // Redraws at once only when typing has finished and text is on screen; while typing, the
         // new text is picked up by Update.
@@ -197,11 +199,13 @@ public class Typer : MonoBehaviour
             StartCoroutine(BlinkCursor());
         }
 
-        if(finishedCallback != null)
-        {
-            finishedCallback();
-        }
+        // Cleared before the call, so a callback that starts the next line keeps that line's own.
+        Action callback = finishedCallback;
         finishedCallback = null;
+        if(callback != null)
+        {
+            callback();
+        }
     }
 
     IEnumerator BlinkCursor()

@@ -157,6 +157,11 @@ namespace Game.Tests
             Assert.NotEqual(moving, Find("MovingObstacle").transform.position);
             Assert.True(Vector3.Distance(moving, Find("MovingObstacle").transform.position) < 7f);
             Assert.NotEqual(angle, Find("RotatingObstacle").transform.eulerAngles.z);
+            // The light on the turning bar circles its spot 3 out from the bar's centre.
+            Vector3 light = Find("RotatingObstacle/ArmLight").transform.position;
+            Engine.Run(0.5f);
+            Assert.NotEqual(light, Find("RotatingObstacle/ArmLight").transform.position);
+            Assert.InRange(Vector3.Distance(Find("RotatingObstacle").transform.position, Find("RotatingObstacle/ArmLight").transform.position), 2.4f, 3.6f);
 
             // The collapsing wall spins, and breaks up when hit.
             Assert.NotEqual(190f, Find("CollapseWall").transform.eulerAngles.z);
@@ -197,6 +202,13 @@ namespace Game.Tests
             Assert.Equal(-5f, Physics2D.gravity.y, 3);
             Engine.Run(1f);
             Assert.Equal("magenta", ThemeManager.instance.GetCurrentTheme().name);
+
+            // Gravity back on while its display fades out for a zero: the display comes back in full.
+            Challenge.SetGravity(0f);
+            Engine.Run(0.6f);
+            Challenge.SetGravity(1f);
+            Engine.Run(2f);
+            Assert.Equal(1f, ScriptRunner.Find(Hud + "Gravity").GetComponent<Gravity>().cg.alpha);
 
             // Sent once per attempt: a second pass changes nothing.
             Find("GateWall").SendMessage("TriggerBool", true);
@@ -273,6 +285,9 @@ namespace Game.Tests
             Assert.Equal(force * 1.5f, Racer.force, 3);
             Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<DummyInput>().Count(d =>
                 d.GetComponent<Racer>().controls.Accelerate && !d.GetComponent<Rigidbody2D>().isKinematic));
+            // Each dummy's engine, its sound updated one frame in four, fades in.
+            var engineVol = typeof(RacerSFX).GetField("engineVol", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.All(UnityEngine.Object.FindObjectsOfType<DummyInput>(), d => Assert.True((float)engineVol.GetValue(d.GetComponentInChildren<RacerSFX>()) > 0f));
 
             // The wormhole slows time and teleports the racer.
             Put(156f, 10f);

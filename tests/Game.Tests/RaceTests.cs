@@ -156,6 +156,38 @@ namespace Game.Tests
             Assert.Equal(10f, Info.lapTimes.Single(), 1);
         }
 
+        // On a lap count (challenge 11: 3 laps), a restart drops the laps of the run it ends and plays
+        // the reset sound once, though the racer's sounds were switched off and on.
+        [Fact]
+        public void ARestartMidRunCountsTheLapsAgainAndSoundsOnce()
+        {
+            Load(11);
+            Begin();
+            Hold("TurnLeft");
+            Hold("TurnRight");
+            RacerSFX sfx = Player.GetComponentInChildren<RacerSFX>();
+            sfx.enabled = false;
+            sfx.enabled = true;
+            Cross("FinishLine");
+            Lap(20f);
+            Lap(20f);
+            var log = new System.Collections.Generic.List<string>();
+            Action<string> output = Engine.Output;
+            Engine.Output = log.Add;
+            try { Click(Hud + "Restart"); }
+            finally { Engine.Output = output; }
+            Assert.Single(log, l => l.EndsWith("MasterAudio: play RacerReset"));
+            Assert.Empty(Info.lapTimes);
+
+            Cross("FinishLine");
+            Lap(20f);
+            Assert.Single(Info.lapTimes);
+            Assert.Equal(ChallengeManager.SuccessState.NotYetPassed, Challenge.successState);
+            Lap(20f);
+            Lap(20f);
+            Assert.Equal(60f, Info.GetBestAttempt().Value, 1);
+        }
+
         [Fact]
         public void TimeExtensionLinesAddTimeOnceAndComeBackOnRestart()
         {

@@ -215,6 +215,10 @@ namespace Game.Tests
             Engine.Run(1f);
             Assert.Equal(5, PlayerData.instance.GetFileContentID(5));
             Assert.Equal(4, PlayerData.instance.GetFileContentID(6));
+
+            // The last of the 16 files counts in the total collected.
+            PlayerData.instance.SetFileCollected(15);
+            Assert.Equal(1, PlayerData.instance.GetTotalFilesCollected());
         }
     }
 }

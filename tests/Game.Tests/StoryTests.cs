@@ -77,6 +77,11 @@ namespace Game.Tests
         public void AQuestionShowsTwoAnswersAndFollowsTheBranchChosen()
         {
             BootAndRunOneSecond();
+            // A scene with no events opens and closes the view; the next scene still plays.
+            var ui = CutsceneView.GetComponent<CutsceneUIController>();
+            CutsceneManager.instance.StartCoroutine(ui.StartCutscene(new Cutscene()));
+            RunUntil(() => !CutsceneView.activeSelf, 2f);
+
             var yes = new Cutscene.ActionDialogue(new List<string> { "Tutorial1Outro_00" }) { endAfterThisEvent = true };
             var no = new Cutscene.ActionDialogue(new List<string> { "Tutorial1Outro_01" }) { endAfterThisEvent = true };
             var question = new Cutscene.ActionQuestion(new List<string> { "Tutorial1Intro_00" });
@@ -84,7 +89,6 @@ namespace Game.Tests
             var scene = new Cutscene();
             scene.setup.actors.Add(new Cutscene.ActorInfo(Cutscene.ActorId.Mother, Cutscene.ActorPos.Left, Cutscene.ActorExpression.Happy));
             scene.events.AddRange(new Cutscene.BaseEvent[] { question, yes, no });
-            var ui = CutsceneView.GetComponent<CutsceneUIController>();
             CutsceneManager.instance.StartCoroutine(ui.StartCutscene(scene));
 
             Assert.Equal("This is your first race.", NextLine());
@@ -114,6 +118,34 @@ namespace Game.Tests
             BootAndRunOneSecond();
             Assert.Equal(50, StoryManager.instance.GetStoryInfo().coins);
             Assert.Equal("50", ScriptRunner.Print(Nav + "CoinUI/Coins"));
+
+            // A new total while the count still runs: the counter ends on the newer one.
+            StoryManager.instance.AwardCoins(2000);
+            Engine.Run(1.5f);
+            StoryManager.instance.AwardCoins(10);
+            Engine.Run(8f);
+            Assert.Equal("2060", ScriptRunner.Print(Nav + "CoinUI/Coins"));
+        }
+
+        // The typer alone: a finished line's callback may start the next line with its own
+        // callback, which is reported too, at the normal speed again after a slow line; text forced
+        // after the typing stays under the blinking cursor.
+        [Fact]
+        public void ATypersCallbackCanStartTheNextLineAndForcedTextStays()
+        {
+            BootAndRunOneSecond();
+            var go = new GameObject("Typer");
+            var text = go.AddComponent<TMPro.TextMeshProUGUI>();
+            var typer = go.AddComponent<Typer>();
+            bool second = false;
+            typer.StartTyper("Slow.", Cutscene.DialogueDeliverySpeed.Slow,
+                () => typer.StartTyper("Next.", Cutscene.DialogueDeliverySpeed.Normal, () => second = true));
+            RunUntil(() => second, 5f);
+            Assert.Equal(20, typer.charsPerSecond);
+
+            typer.ForceUpdateText("Forced.");
+            Engine.Run(1f);
+            Assert.StartsWith("Forced.", text.text);
         }
 
         // A story quiz offers no Leave and ends only when solved; a rogue hack from the map can be
