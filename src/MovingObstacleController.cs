@@ -218,16 +218,19 @@ public class MovingObstacleController : MonoBehaviour {
         Vector2 offset =
             CalculateOffset((float) challengeManager.GetCurrentLapTime());
 
+        // The placed spot plus the offset, in the parent's space if there is a parent
+        Vector2 position = originalPosition + offset;
+        if (transform.parent) position = transform.parent.TransformPoint(position);
+
         if (parentRbody) {
             // Add the values to the previous values so the rotation is being continued
             // Should an object be part of a moving hierarchy, apply its parents rotation
             // rotation for any relative offset
-            rbody.MovePosition(transform.parent.TransformPoint(originalPosition + offset));
+            rbody.MovePosition(position);
             rbody.MoveRotation(parentRbody.rotation);
         } else {
-            // Just perform according to the moving obstacle settings, in the parent's space if any
-            Vector2 position = originalPosition + offset;
-            rbody.MovePosition(transform.parent ? (Vector2)transform.parent.TransformPoint(position) : position);
+            // Just perform according to the moving obstacle settings
+            rbody.MovePosition(position);
             rbody.MoveRotation(originalRotation + (transform.parent ? transform.parent.eulerAngles.z : 0f));
         }
     }

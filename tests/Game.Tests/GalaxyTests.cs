@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Host;
@@ -131,15 +130,11 @@ namespace Game.Tests
             Assert.Equal(MiscControl.State.unlocked, talk.state);
             Assert.Equal(MiscControl.State.hidden, Misc(MiscControl.ControlType.TalkNode, 1).state);
 
-            var log = new List<string>();
-            Action<string> output = Engine.Output;
-            Engine.Output = s => { log.Add(s); output(s); };
-            try
+            List<string> log = Logged(() =>
             {
                 Click(Map + "Talk00/Button");
                 FinishCutscenes();
-            }
-            finally { Engine.Output = output; }
+            });
 
             Assert.Contains(log, line => line.Contains("Mother: "));
             Assert.True(PlayerData.instance.GetTalkUsed(0));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 using CUL.UI;
@@ -110,6 +111,17 @@ namespace Game.Tests
         protected static void ClickWhenReady(string path, float seconds)
         {
             RunUntil(() => GameObject.Find(path) is GameObject b && Pointer.Click(b), seconds);
+        }
+
+        // The lines the game logged while the action ran (still passed on to the output).
+        protected static List<string> Logged(Action action)
+        {
+            var log = new List<string>();
+            Action<string> output = Engine.Output;
+            Engine.Output = s => { log.Add(s); output?.Invoke(s); };
+            try { action(); }
+            finally { Engine.Output = output; }
+            return log;
         }
 
         protected static void RunUntil(Func<bool> done, float seconds)

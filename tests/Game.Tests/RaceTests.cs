@@ -171,12 +171,7 @@ namespace Game.Tests
             Cross("FinishLine");
             Lap(20f);
             Lap(20f);
-            var log = new System.Collections.Generic.List<string>();
-            Action<string> output = Engine.Output;
-            Engine.Output = log.Add;
-            try { Click(Hud + "Restart"); }
-            finally { Engine.Output = output; }
-            Assert.Single(log, l => l.EndsWith("MasterAudio: play RacerReset"));
+            Assert.Single(Logged(() => Click(Hud + "Restart")), l => l.EndsWith("MasterAudio: play RacerReset"));
             Assert.Empty(Info.lapTimes);
 
             Cross("FinishLine");

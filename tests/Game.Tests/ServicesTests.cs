@@ -127,16 +127,12 @@ namespace Game.Tests
         {
             FreshInstall();
             GameServicesManager gsm = Connected();
-            var log = new List<string>();
-            Action<string> output = Engine.Output;
-            Engine.Output = log.Add;
-            try
+            List<string> log = Logged(() =>
             {
                 gsm.SubmitPlayerScore(0, 30f);
                 gsm.SubmitPlayerScore(0, 35f);
                 gsm.SubmitPlayerScore(0, 25f);
-            }
-            finally { Engine.Output = output; }
+            });
 
             Assert.Equal(new[] { "submit score 30000 to LB0", "submit score 25000 to LB0" },
                 log.FindAll(l => l.Contains("submit score")).ConvertAll(l => l.Substring(l.IndexOf("submit score"))));
