@@ -22,10 +22,10 @@ public class ChangeThemeTrigger : MonoBehaviour
         }
         else //fall back on level default
         {
-            var flap = ChallengeManager.instance.challenge._Theme;
+            var themeName = ChallengeManager.instance.challenge._Theme;
             // An empty challenge theme name falls back to the _default theme.
-            if (flap == string.Empty) flap = "_default";
-            ThemeManager.instance.LerpToTheme(flap, transTime, false);
+            if (themeName == string.Empty) themeName = "_default";
+            ThemeManager.instance.LerpToTheme(themeName, transTime, false);
         }
     }
 }

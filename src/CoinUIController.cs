@@ -137,13 +137,13 @@ public class CoinUIController : UIViewController
         StoryManager.Event_StoryManager_NewCoinTotal -= OnNewCoinTotal;
     }
 
-    private void OnNewCoinTotal(int i)
+    private void OnNewCoinTotal(int newTotal)
     {
         // A new total cancels any count or slide still running, tweens included; the new counter
         // starts from whatever coinCount was last reached.
         StopAllCoroutines();
         LeanTween.cancel(gameObject);
-        StartCoroutine(HandleNewCoinTotal(i));
+        StartCoroutine(HandleNewCoinTotal(newTotal));
     }
 
     private void MatchGalaxyUI()
@@ -176,13 +176,13 @@ public class CoinUIController : UIViewController
         transitionState = TransitionState.Out;
     }
 
-    private IEnumerator HandleNewCoinTotal(int i)
+    private IEnumerator HandleNewCoinTotal(int newTotal)
     {
         MoveCoinUIToDrawOnTop();
 
         yield return StartCoroutine(TransTo(TransitionState.In));
 
-        yield return StartCoroutine(UpdateCounter(i));
+        yield return StartCoroutine(UpdateCounter(newTotal));
 
         // The counter stays shown while the galaxy UI is active and only slides out in game.
         if (!galaxyUIActive)
@@ -242,12 +242,12 @@ public class CoinUIController : UIViewController
         transitionState = target;
     }
 
-    private IEnumerator UpdateCounter(int i)
+    private IEnumerator UpdateCounter(int targetTotal)
     {
         yield return new WaitForSecondsRealtime(delayBefore);
             
         int start = coinCount;
-        int delta = i - coinCount;
+        int delta = targetTotal - coinCount;
 
         float totalTime = countTimer;
         // Each coin past 100 adds countTimerFudge/100 seconds; e.g. delta 600 gives 1.0 + 5 * 0.2
@@ -258,14 +258,14 @@ public class CoinUIController : UIViewController
         }
 
         // A negative target total counts three times slower.
-        if (i < 0)
+        if (targetTotal < 0)
         {
             totalTime *= 3.0f;
         }
 
         totalTime = Mathf.Min(totalTime, countTimerMAX);
 
-        LTDescr lt = LeanTween.value(this.gameObject, start, i, totalTime)
+        LTDescr lt = LeanTween.value(this.gameObject, start, targetTotal, totalTime)
             .setOnUpdate(v =>
             {
                 SetCoinCount(Mathf.RoundToInt(v));
@@ -315,7 +315,7 @@ public class CoinUIController : UIViewController
     private void SetCoinCount(int c, bool immediate = false)
     {
         // Red text is used when the total falls or was already negative.
-        bool clipping = coinCount < 0 || c < coinCount;
+        bool showAsLoss = coinCount < 0 || c < coinCount;
 
         coinCount = c;
 
@@ -323,7 +323,7 @@ public class CoinUIController : UIViewController
         // that color is never reset below the threshold.
         if (coinCount < coinBreakThreshold)
         {
-            if (!clipping)
+            if (!showAsLoss)
             {
                 coinText.text = coinCount.ToString();
             }

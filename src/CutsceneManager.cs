@@ -203,25 +203,25 @@ public class CutsceneManager : MonoBehaviour
     /// scene to end, and names that don't match a factory are skipped, so one cue can play zero or
     /// several scenes in this order. arg is a challenge ID; -1 means none.
     /// </summary>
-    public IEnumerator OnCutsceneCue(CutsceneCue d, int arg = -1)
+    public IEnumerator OnCutsceneCue(CutsceneCue cue, int arg = -1)
     {
         if (GameManager.instance.verboseLogCutscenes)
         {
-            Debug.Log("Cutscene cue: " + d + (arg == -1 ? string.Empty : " Arg: " + arg));
+            Debug.Log("Cutscene cue: " + cue + (arg == -1 ? string.Empty : " Arg: " + arg));
         }
 
         if (arg >= 0)
         {
             // Builds names such as "C05_GalaxyUI_UnlockLineImpeded" from the challenge ID (padded
             // to two digits) and the cue.
-            yield return StartCoroutine(Play("C" + arg.ToString("00") + '_' + d));
+            yield return StartCoroutine(Play("C" + arg.ToString("00") + '_' + cue));
         }
 
         StoryManager.StoryInfo storyInfo = StoryManager.instance.GetStoryInfo();
 
         // Indexed by StoryManager.Chapter value, so this must keep the same order and length as
         // that enum; index 0 is a placeholder.
-        string[] chaps = {
+        string[] chapterPrefixes = {
             "NONE_",
             "ChTut_",
             "ChInt_",
@@ -240,41 +240,41 @@ public class CutsceneManager : MonoBehaviour
                 if (arg == StoryManager.instance.ChapterBounds[i, 1])
                 {
                     // Last challenge of a chapter
-                    if (d == CutsceneCue.GalaxyUI_OnCompleted)
+                    if (cue == CutsceneCue.GalaxyUI_OnCompleted)
                     {
-                        yield return StartCoroutine(Play(chaps[i] + "End"));
+                        yield return StartCoroutine(Play(chapterPrefixes[i] + "End"));
                         // continue carries on checking other chapters, so the same ID may also
                         // match the last challenge of a later chapter.
                         continue;
                     }
-                    else if (d == CutsceneCue.GalaxyUI_OnRefreshChallenges)
+                    else if (cue == CutsceneCue.GalaxyUI_OnRefreshChallenges)
                     {
-                        yield return StartCoroutine(Play(chaps[i] + "LvlUnlock"));
+                        yield return StartCoroutine(Play(chapterPrefixes[i] + "LvlUnlock"));
                         continue;
                     }
-                    else if (d == CutsceneCue.GalaxyUI_OnPopup)
+                    else if (cue == CutsceneCue.GalaxyUI_OnPopup)
                     {
-                        yield return StartCoroutine(Play(chaps[i] + "ObjReached"));
+                        yield return StartCoroutine(Play(chapterPrefixes[i] + "ObjReached"));
                         continue;
                     }
                 }
             }
         }
 
-        if (d == CutsceneCue.GalaxyUI_BeforePlayerControl)
+        if (cue == CutsceneCue.GalaxyUI_BeforePlayerControl)
         {
-            yield return StartCoroutine(Play(chaps[(int)storyInfo.chapter] + "Welcome"));
+            yield return StartCoroutine(Play(chapterPrefixes[(int)storyInfo.chapter] + "Welcome"));
         }
 
         // Chapter 2 and above only; the impeded cue is left out so it never plays the
         // per-challenge chats.
-        if (((int)storyInfo.chapter >= 2 && arg > -1) && d != CutsceneCue.GalaxyUI_UnlockLineImpeded)
+        if (((int)storyInfo.chapter >= 2 && arg > -1) && cue != CutsceneCue.GalaxyUI_UnlockLineImpeded)
         {
             StoryManager.Chapter chapterContext = StoryManager.instance.GetChapterOfChallengeID(arg);
 
             float chapterProgress = PlayerData.instance.GetUnlockLineInfo().progressChapter;
             // Only the selection cue asks StoryManager to recalculate the completion counts.
-            bool forceRecalc = d == CutsceneCue.GalaxyUI_OnSelection;
+            bool forceRecalc = cue == CutsceneCue.GalaxyUI_OnSelection;
             int completeMotherChallenges = StoryManager.instance.GetCompletedMotherChallengesInChapter(chapterContext, forceRecalc);
             int completeRogueChallenges = StoryManager.instance.GetCompletedRogueChallengesInChapter(chapterContext, forceRecalc);
             bool challengeComplete = StoryManager.instance.GetCurrentChallengeCompletion(arg, forceRecalc);
@@ -292,14 +292,14 @@ public class CutsceneManager : MonoBehaviour
                     // The counter is the number of completed mother challenges so far. For
                     // example, with 2 done in the Intro chapter the name is "ChInt_M02_" plus the
                     // cue, which matches ChInt_M02_Challenge_Outro.
-                    yield return StartCoroutine(Play(chaps[(int)chapterContext] + 'M' + completeMotherChallenges.ToString("00") + '_' + d));
+                    yield return StartCoroutine(Play(chapterPrefixes[(int)chapterContext] + 'M' + completeMotherChallenges.ToString("00") + '_' + cue));
                 }
                 else
                 {
-                    yield return StartCoroutine(Play(chaps[(int)chapterContext] + 'R' + completeRogueChallenges.ToString("00") + '_' + d));
+                    yield return StartCoroutine(Play(chapterPrefixes[(int)chapterContext] + 'R' + completeRogueChallenges.ToString("00") + '_' + cue));
                 }
 
-                if (d == CutsceneCue.GalaxyUI_OnCompleted)
+                if (cue == CutsceneCue.GalaxyUI_OnCompleted)
                 {
                     // Checked from the highest threshold down, so one completion can trigger
                     // several chats. Each is listed as Never in the cutscenes array, so it plays
@@ -341,25 +341,25 @@ public class CutsceneManager : MonoBehaviour
                 {
                     System.Collections.BitArray quizCompletion = StoryManager.instance.GetStoryInfo().quizCompletion;
                     // Quiz bits are indexed from 1, matching the mode passed to RunQuiz.
-                    if (d == CutsceneCue.Challenge_Intro && !quizCompletion.Get(1) && completeMotherChallenges >= 1)
+                    if (cue == CutsceneCue.Challenge_Intro && !quizCompletion.Get(1) && completeMotherChallenges >= 1)
                         yield return StartCoroutine(RunQuiz("Quiz1Intro", 1, "Quiz1Outro"));
 
-                    if (d == CutsceneCue.Challenge_Intro && !quizCompletion.Get(2) && completeMotherChallenges >= 3)
+                    if (cue == CutsceneCue.Challenge_Intro && !quizCompletion.Get(2) && completeMotherChallenges >= 3)
                         yield return StartCoroutine(RunQuiz("Quiz2Intro", 2, "Quiz2Outro"));
 
-                    if (d == CutsceneCue.Challenge_Intro && !quizCompletion.Get(3) && completeMotherChallenges >= 5)
+                    if (cue == CutsceneCue.Challenge_Intro && !quizCompletion.Get(3) && completeMotherChallenges >= 5)
                         yield return StartCoroutine(RunQuiz("Quiz3Intro", 3, "Quiz3Outro"));
 
                     // The extra outro plays only once quiz 3 is done, and only on a challenge
                     // outro.
-                    if (d == CutsceneCue.Challenge_Outro && quizCompletion.Get(3) && completeMotherChallenges >= 4)
+                    if (cue == CutsceneCue.Challenge_Outro && quizCompletion.Get(3) && completeMotherChallenges >= 4)
                         yield return StartCoroutine(Play("Quiz3OutroExtra"));
                 }
 
             }
         }
 
-        if (arg >= 0 && d == CutsceneCue.GalaxyUI_OnPopup)
+        if (arg >= 0 && cue == CutsceneCue.GalaxyUI_OnPopup)
         {
             if (GameManager.instance.challenges.Rows[arg]._Leaderboard >= 0)
             {
@@ -370,7 +370,7 @@ public class CutsceneManager : MonoBehaviour
         // Runs on every BeforePlayerControl cue once two Intro challenges are complete. It relies
         // on the Never replay mode to play only once.
         if(storyInfo.chapter == StoryManager.Chapter.Intro
-            && d == CutsceneCue.GalaxyUI_BeforePlayerControl
+            && cue == CutsceneCue.GalaxyUI_BeforePlayerControl
             && StoryManager.instance.GetCompletedChallengesInChapter(storyInfo.chapter) >= 2
             )
         {
@@ -378,7 +378,7 @@ public class CutsceneManager : MonoBehaviour
         }
 
         if(storyInfo.chapter == StoryManager.Chapter.Expansion
-            && d == CutsceneCue.GalaxyUI_OnSelection
+            && cue == CutsceneCue.GalaxyUI_OnSelection
             )
         {
             yield return StartCoroutine(Play("ChExp_RogueIntro"));
@@ -572,15 +572,15 @@ public class CutsceneManager : MonoBehaviour
     {
         Cutscene c = MotherCutsceneDefault("Tutorial2OnCompleted_00");
         c.events.Add(new Cutscene.Callback(instance.AwardCoinsAndDelay(50, 1f)));
-        Cutscene.ActionDialogue da = new Cutscene.ActionDialogue(GetKeyList("Tutorial2OnCompleted2_00"), 0);
-        da.actions[0].expression = Cutscene.ActorExpression.Happy;
-        c.events.Add(da);
-        Cutscene.ActionElement aee = new Cutscene.ActionElement();
-        aee.expression = Cutscene.ActorExpression.Idle;
-        aee.delayAfter = 0.3f;
-        Cutscene.Action aa = new Cutscene.Action();
-        aa.actions.Add(aee);
-        c.events.Add(aa);
+        Cutscene.ActionDialogue dialogue = new Cutscene.ActionDialogue(GetKeyList("Tutorial2OnCompleted2_00"), 0);
+        dialogue.actions[0].expression = Cutscene.ActorExpression.Happy;
+        c.events.Add(dialogue);
+        Cutscene.ActionElement idleElement = new Cutscene.ActionElement();
+        idleElement.expression = Cutscene.ActorExpression.Idle;
+        idleElement.delayAfter = 0.3f;
+        Cutscene.Action idleAction = new Cutscene.Action();
+        idleAction.actions.Add(idleElement);
+        c.events.Add(idleAction);
 
         return c;
     }
@@ -1101,14 +1101,14 @@ public class CutsceneManager : MonoBehaviour
         Cutscene c = RogueCutsceneDefault("ChSys_Welcome_00");
         c.setup.actors[0].pos = Cutscene.ActorPos.OffRight;
         c.setup.actors[0].expression = Cutscene.ActorExpression.Sad;
-        Cutscene.ActionElement aee = new Cutscene.ActionElement();
-        aee.delayBefore = 1.25f;
-        aee.posAfter = Cutscene.ActorPos.Right;
-        Cutscene.Action a_e = new Cutscene.Action();
-        a_e.actions.Add(aee);
+        Cutscene.ActionElement walkInElement = new Cutscene.ActionElement();
+        walkInElement.delayBefore = 1.25f;
+        walkInElement.posAfter = Cutscene.ActorPos.Right;
+        Cutscene.Action walkIn = new Cutscene.Action();
+        walkIn.actions.Add(walkInElement);
         // A walk-in step is inserted first: Rogue starts off right and moves to the right after
         // 1.25 seconds. The dialogue is now events[1].
-        c.events.Insert(0, a_e);
+        c.events.Insert(0, walkIn);
         ((c.events[1] as Cutscene.ActionDialogue).actions[0] as Cutscene.DialogueElement).speed = Cutscene.DialogueDeliverySpeed.Fast;
         (c.events[1] as Cutscene.ActionDialogue).actions[0].delayAfter = 0.5f;
         (c.events[1] as Cutscene.ActionDialogue).actions[1].expression = Cutscene.ActorExpression.IdleThinking;
@@ -1199,7 +1199,7 @@ public class CutsceneManager : MonoBehaviour
         yield return StartCoroutine(Play(outro));
     }
 
-    static IEnumerator InitQuiz(int i)
+    static IEnumerator InitQuiz(int mode)
     {
         CUL.UI.UIView view = CUL.UI.UINavigationController.Instance.CachedUIViews["BinaryUI"];
         // The quiz view is marked persistent while the quiz runs, then released afterwards.
@@ -1207,7 +1207,7 @@ public class CutsceneManager : MonoBehaviour
 
         // The int is cast straight to BinaryUIController.Mode, so quiz numbers must match that
         // enum's values.
-        yield return instance.StartCoroutine(view.GetComponent<BinaryUIController>().RunScreen((BinaryUIController.Mode)i));
+        yield return instance.StartCoroutine(view.GetComponent<BinaryUIController>().RunScreen((BinaryUIController.Mode)mode));
 
         CUL.UI.UINavigationController.Instance.RemovePersistent(view.name);
     }
@@ -1251,13 +1251,13 @@ public class CutsceneManager : MonoBehaviour
         (c.events[0] as Cutscene.ActionDialogue).actions[1].expression = Cutscene.ActorExpression.IdleThinking;
         (c.events[0] as Cutscene.ActionDialogue).actions[2].expression = Cutscene.ActorExpression.Idle;
         c.setup.actors[0].pos = Cutscene.ActorPos.OffLeft;
-        Cutscene.ActionElement aee = new Cutscene.ActionElement();
-        aee.delayBefore = 0.5f;
-        aee.posAfter = Cutscene.ActorPos.Left;
-        Cutscene.Action a_e = new Cutscene.Action();
-        a_e.actions.Add(aee);
+        Cutscene.ActionElement walkInElement = new Cutscene.ActionElement();
+        walkInElement.delayBefore = 0.5f;
+        walkInElement.posAfter = Cutscene.ActorPos.Left;
+        Cutscene.Action walkIn = new Cutscene.Action();
+        walkIn.actions.Add(walkInElement);
         // The mother slides in from off left before the dialogue, which moves to events[1].
-        c.events.Insert(0, a_e);
+        c.events.Insert(0, walkIn);
 
         return c;
     }
@@ -1266,14 +1266,14 @@ public class CutsceneManager : MonoBehaviour
     {
         Cutscene c = MotherCutsceneDefault("Tutorial_QuitLevel_00");
 
-        RacingUIController racUIController = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+        RacingUIController racingUI = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
 
-        System.Action callback1 = () => racUIController.Tutorial_QuitLevel(true);
-        System.Action callback2 = () => racUIController.Tutorial_QuitLevel(false);
+        System.Action showQuitTutorial = () => racingUI.Tutorial_QuitLevel(true);
+        System.Action hideQuitTutorial = () => racingUI.Tutorial_QuitLevel(false);
         // The racing UI's quit tutorial state is switched on before the dialogue and off after it,
         // so the dialogue is now at events[1].
-        c.events.Insert(0, new Cutscene.Callback(callback1));
-        c.events.Add(new Cutscene.Callback(callback2));
+        c.events.Insert(0, new Cutscene.Callback(showQuitTutorial));
+        c.events.Add(new Cutscene.Callback(hideQuitTutorial));
 
         (c.events[1] as Cutscene.ActionDialogue).actions[0].delayBefore = 1.5f;
 
@@ -1593,12 +1593,12 @@ public class CutsceneManager : MonoBehaviour
         string end = key.Substring(key.Length - 3, 3);
         if (end == "_00")
         {
-            var id = key.Substring(0, key.Length - 3);
+            var keyStem = key.Substring(0, key.Length - 3);
             int counter = 0;
             while (true)
             {
                 counter += 1;
-                string detectedKey = id + string.Format("_{0:00}", counter);
+                string detectedKey = keyStem + string.Format("_{0:00}", counter);
                 if (Localization.Exists(detectedKey))
                 {
                     keys.Add(detectedKey);

@@ -20,8 +20,8 @@ public class CutsceneTrigger : MonoBehaviour
         // code.
         if (suppressTrigger)
         {
-            var b = GetComponent<BoxCollider2D>();
-            if (b) b.enabled = false;
+            var boxCollider = GetComponent<BoxCollider2D>();
+            if (boxCollider) boxCollider.enabled = false;
         }
     }
 

@@ -217,23 +217,23 @@ public class CutsceneUIController : UIViewController
             yield return new WaitForSecondsRealtime(ae.delayAfter);
         }
     }
-    private IEnumerator HandleCutsceneCallback(Cutscene.Callback c)
+    private IEnumerator HandleCutsceneCallback(Cutscene.Callback callback)
     {
-        if (c.callbackCoroutine != null)
+        if (callback.callbackCoroutine != null)
         {
-            if (!c.coroutineSpent)
+            if (!callback.coroutineSpent)
             {
-                yield return StartCoroutine(c.callbackCoroutine);
-                c.coroutineSpent = true;
+                yield return StartCoroutine(callback.callbackCoroutine);
+                callback.coroutineSpent = true;
             }
             else
             {
                 Debug.LogWarning("Warning: callback coroutine has already been called once and wont work. Skipping.");
             }
         }
-        if (c.callbackAction != null)
+        if (callback.callbackAction != null)
         {
-            c.callbackAction();
+            callback.callbackAction();
         }
 
         yield return null;
@@ -270,10 +270,10 @@ public class CutsceneUIController : UIViewController
         yield return new WaitForSecondsRealtime(0.2f);
     }
 
-    private IEnumerator HandleBackgroundFade(bool p)
+    private IEnumerator HandleBackgroundFade(bool fadeIn)
     {
         var bg = transform.Find("Background").GetComponent<ImageFadeInOut>();
-        bg.Fade(p);
+        bg.Fade(fadeIn);
 
         yield return null;
     }
@@ -298,11 +298,11 @@ public class CutsceneUIController : UIViewController
             yield break;
         }
 
-        var guy = LeanTween.move(actor, target.position, time)
+        var tween = LeanTween.move(actor, target.position, time)
             .setEase(movement)
             .setIgnoreTimeScale(true);
 
-        yield return StartCoroutine(guy.id.WaitForLeanTween());
+        yield return StartCoroutine(tween.id.WaitForLeanTween());
     }
 
     private IEnumerator ActorSetExpression(GameObject actor, Cutscene.ActorExpression expression)
@@ -312,23 +312,23 @@ public class CutsceneUIController : UIViewController
             // NoChange re-applies the actor's last expression, or does nothing if it has none.
             if (expression == Cutscene.ActorExpression.NoChange)
             {
-                if (lastExpression.TryGetValue(actor, out Cutscene.ActorExpression val))
+                if (lastExpression.TryGetValue(actor, out Cutscene.ActorExpression previousExpression))
                 {
-                    expression = val;
+                    expression = previousExpression;
                 }
             }
 
             if (expression != Cutscene.ActorExpression.NoChange)
             {
-                ActorAnimator a = actor.GetComponent<ActorAnimator>();
+                ActorAnimator actorAnimator = actor.GetComponent<ActorAnimator>();
 
-                if (a == null)
+                if (actorAnimator == null)
                 {
                     Debug.LogError("Actor is missing ActorAnimator component: name " + actor.name);
                     yield break;
                 }
 
-                a.Play(expression.ToString());
+                actorAnimator.Play(expression.ToString());
 
                 lastExpression.Remove(actor);
                 lastExpression[actor] = expression;
@@ -354,9 +354,9 @@ public class CutsceneUIController : UIViewController
         yield return StartCoroutine(actorAnimator.PlayOnce(gesture.ToString()));
     }
 
-    private void SetVisible(bool p)
+    private void SetVisible(bool visible)
     {
-        active = p;
+        active = visible;
 
         if (active)
         {

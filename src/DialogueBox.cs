@@ -95,7 +95,7 @@ public class DialogueBox : MonoBehaviour
         yield return null;
     }
 
-    public IEnumerator DisplayDialogue(Cutscene.DialogueElement d)
+    public IEnumerator DisplayDialogue(Cutscene.DialogueElement line)
     {
         Reset();
         ignoreFullscreenButton = false;
@@ -103,7 +103,7 @@ public class DialogueBox : MonoBehaviour
         playerDismissedTyper = false;
         // Reset above has already cleared playerInput, so presses made before this line cannot
         // carry over into it.
-        typer.StartTyper(GameManager.GetString(d.key, rtl), d.speed);
+        typer.StartTyper(GameManager.GetString(line.key, rtl), line.speed);
         typingStarted = Time.realtimeSinceStartup;
 
         while(typer.active)
@@ -125,19 +125,19 @@ public class DialogueBox : MonoBehaviour
         }
     }
 
-    public IEnumerator HandlePlayerInput(Cutscene.Action d, Cutscene.DialogueElement de)
+    public IEnumerator HandlePlayerInput(Cutscene.Action action, Cutscene.DialogueElement line)
     {
         // Buttons appear only after the last dialogue element of a question action; earlier
         // elements just wait for a dismiss.
-        if(de == d.actions[d.actions.Count-1] && d is Cutscene.ActionQuestion)
+        if(line == action.actions[action.actions.Count-1] && action is Cutscene.ActionQuestion)
         {
-            yield return StartCoroutine(DisplayQuestionButtons(d as Cutscene.ActionQuestion));
+            yield return StartCoroutine(DisplayQuestionButtons(action as Cutscene.ActionQuestion));
 
             yield return StartCoroutine(WaitForPlayerInput());
 
-            Cutscene.ActionQuestion q = d as Cutscene.ActionQuestion;
+            Cutscene.ActionQuestion q = action as Cutscene.ActionQuestion;
             // Any value other than 1, including 0 when it gets through, selects the second branch.
-            d.nextEvent = playerInput != 1 ? q.button2Next : q.button1Next;
+            action.nextEvent = playerInput != 1 ? q.button2Next : q.button1Next;
             Reset();
         }
         else
@@ -147,12 +147,12 @@ public class DialogueBox : MonoBehaviour
         }
     }
 
-    IEnumerator DisplayQuestionButtons(Cutscene.ActionQuestion d)
+    IEnumerator DisplayQuestionButtons(Cutscene.ActionQuestion question)
     {
         button1.gameObject.SetActive(true);
         button2.gameObject.SetActive(true);
-        button1.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text = GameManager.GetString(d.button1Key, true);
-        button2.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text = GameManager.GetString(d.button2Key, true);
+        button1.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text = GameManager.GetString(question.button1Key, true);
+        button2.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text = GameManager.GetString(question.button2Key, true);
         ignoreFullscreenButton = true;
 
         // Reset leaves the group non-interactive, so the buttons cannot be clicked until this
@@ -219,9 +219,9 @@ public class DialogueBox : MonoBehaviour
         yield return null;
     }
 
-    void SetVisible(bool p)
+    void SetVisible(bool visible)
     {
-        active = p;
+        active = visible;
         GetComponent<CanvasGroup>().alpha = active ? 1f : 0f;
 
         Reset();

@@ -62,10 +62,10 @@ public static class Extensions {
     }
 
     // Perform an action at the end of the current frame. Used predominately for calling any final reset actions.
-    public static IEnumerator InvokeActionOnEndOfFrame(Action a) {
+    public static IEnumerator InvokeActionOnEndOfFrame(Action action) {
         // Must be run as a coroutine on an active MonoBehaviour; the action runs after rendering
         // of this frame.
         yield return new WaitForEndOfFrame();
-        a();
+        action();
     }
 }

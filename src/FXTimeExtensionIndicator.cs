@@ -24,7 +24,7 @@ public class FXTimeExtensionIndicator : MonoBehaviour
 		begin = text.color;
 		end = begin.OverrideAlpha(0f);
 		GetComponent<Rigidbody2D>().velocity = Vector2.up * moveSpeed;
-		LeanTween.value(gameObject, 0f, 1f, duration).setEase(LeanTweenType.linear).setIgnoreTimeScale(true).setOnUpdate((Action<float>)delegate(float v)
+		LeanTween.value(gameObject, 0f, 1f, duration).setEase(LeanTweenType.linear).setIgnoreTimeScale(true).setOnUpdate(delegate(float v)
 		{
 			Set(v);
 		})
@@ -35,13 +35,13 @@ public class FXTimeExtensionIndicator : MonoBehaviour
 	{
 		// Lerp runs from end to begin, so a fade curve value of 1 gives the full starting colour
 		// and 0 gives transparent.
-		Color b = Color.Lerp(end, begin, fade.Evaluate(v));
+		Color colour = Color.Lerp(end, begin, fade.Evaluate(v));
 		// Two frames out of every four drop alpha to 65%, which makes the label flicker.
 		if (Time.frameCount % 4 < 2)
 		{
-			b = b.OverrideAlpha(b.a * 0.65f);
+			colour = colour.OverrideAlpha(colour.a * 0.65f);
 		}
-		text.color = b;
+		text.color = colour;
 	}
 
 	private void Destroy()

@@ -40,9 +40,9 @@ public class FeedbackAnimateColour : MonoBehaviour
             .setOnUpdate((float v) => { SetCol(v); return; });
     }
 
-    void SetCol(float c)
+    void SetCol(float t)
     {
-        image.color = Color.Lerp(startCol, targetCol, c);
+        image.color = Color.Lerp(startCol, targetCol, t);
     }
 
     void StopTween()

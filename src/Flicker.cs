@@ -13,7 +13,7 @@ public class Flicker : MonoBehaviour
     private CanvasGroup canvasGroup;
     private Text text;
     private Image image;
-    private float newRand;
+    private float alpha;
 
     private int wait;
 
@@ -40,11 +40,11 @@ public class Flicker : MonoBehaviour
 		}
 		// The float overload of Random.Range includes both ends, so alpha falls in randMin to
 		// randMax.
-		newRand = Random.Range(randMin, randMax);
+		alpha = Random.Range(randMin, randMax);
         // Each enabled target assumes its component was found in Awake.
-        if (applyToCanvasGroup) canvasGroup.alpha = newRand;
-        if (applyToTextAlpha) text.color = text.color.OverrideAlpha(newRand);
-        if (applyToImageAlpha) image.color = image.color.OverrideAlpha(newRand);
+        if (applyToCanvasGroup) canvasGroup.alpha = alpha;
+        if (applyToTextAlpha) text.color = text.color.OverrideAlpha(alpha);
+        if (applyToImageAlpha) image.color = image.color.OverrideAlpha(alpha);
 		wait = refreshInterval;
     }
 }

@@ -50,21 +50,21 @@ public class ImageFadeInOut : MonoBehaviour
     /// <summary>
     /// The object is activated first, because coroutines cannot start on an inactive object.
     /// </summary>
-    public void Fade(bool v, bool force=false)
+    public void Fade(bool show, bool force=false)
     {
-        if (!force && visible == v) return;
+        if (!force && visible == show) return;
         gameObject.SetActive(true);
         StopAllCoroutines();
         // Clears the flag the stopped coroutine may have left set, which would otherwise stall the
         // new one.
         working = false;
-        StartCoroutine(FadeCo(v, force));
+        StartCoroutine(FadeCo(show, force));
     }
 
-    public IEnumerator FadeCo (bool v, bool force=false)
+    public IEnumerator FadeCo (bool show, bool force=false)
     {
-        if (!force && visible == v) yield break;
-        visible = v;
+        if (!force && visible == show) yield break;
+        visible = show;
         // Force starts from the fully opposite state so the whole fade plays.
         if (force) alpha = visible? 0 : 1;
         while (working)
@@ -74,12 +74,12 @@ public class ImageFadeInOut : MonoBehaviour
         working = true;
         // Time left is scaled to the fade already done: fading in from alpha 0.3 has 0.7 of
         // transitionTime left.
-        float time = !visible ? alpha : 1-alpha;
+        float remaining = !visible ? alpha : 1-alpha;
         // A transitionTime of zero skips straight to the end state.
-        while (time >= 0 && transitionTime > 0)
+        while (remaining >= 0 && transitionTime > 0)
         {
-            time -= Time.unscaledDeltaTime / transitionTime;
-            alpha = !visible ? time : 1 - time;
+            remaining -= Time.unscaledDeltaTime / transitionTime;
+            alpha = !visible ? remaining : 1 - remaining;
             yield return null;
         }
         alpha = visible ? 1 : 0;

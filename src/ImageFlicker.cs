@@ -26,9 +26,9 @@ public class ImageFlicker : MonoBehaviour
         }
     }
 
-    private void Set(bool f)
+    private void Set(bool dimmed)
     {
-        flicker = f;
+        flicker = dimmed;
         if (flicker) {
             // Dimmed alpha is relative to the original, so origCol.a 1 with multiplier 0.5 gives
             // 0.5.

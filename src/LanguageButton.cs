@@ -16,12 +16,12 @@ public class LanguageButton : MonoBehaviour {
 
     public void Init(int id, GameManager.SupportedLanguage lang) {
         buttonID = id;
-        var str = Localization.Get("UI_" + lang.languageName);
+        var label = Localization.Get("UI_" + lang.languageName);
         // Arabic labels are flagged right-to-left so TextMeshPro lays them out in reading order.
         if(lang.languageName == GameManager.arabicLangName) {
             text.isRightToLeftText = true;
         }
-        text.text = str;
+        text.text = label;
     }
 
     public void SetToggle(bool val) {

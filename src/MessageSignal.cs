@@ -45,7 +45,7 @@ public class MessageSignal : MonoBehaviour
 
     private void Update()
     {
-        if (!!player)
+        if (player)
             UpdatePosition();
     }
 
@@ -60,9 +60,9 @@ public class MessageSignal : MonoBehaviour
     {
         while (true)
         {
-            GameObject s = Instantiate(navShockwave);
-            s.transform.position = this.transform.position;
-            s.transform.parent = this.transform;
+            GameObject shockwave = Instantiate(navShockwave);
+            shockwave.transform.position = this.transform.position;
+            shockwave.transform.parent = this.transform;
             
             // Realtime waits keep the shockwave rate steady even while the time scale is slowed.
             yield return new WaitForSecondsRealtime(shockwaveFrequency);

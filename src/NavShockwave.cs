@@ -24,7 +24,7 @@ public class NavShockwave : MonoBehaviour
 	private void Start()
 	{
 		lr = GetComponent<LineRenderer>();
-		LeanTween.value(gameObject, 1f, 0f, maxLife).setEase(LeanTweenType.easeOutCubic).setOnUpdate((Action<float>)delegate(float s)
+		LeanTween.value(gameObject, 1f, 0f, maxLife).setEase(LeanTweenType.easeOutCubic).setOnUpdate(delegate(float s)
 		{
 			Refresh(s);
 		})
@@ -37,25 +37,25 @@ public class NavShockwave : MonoBehaviour
 
 	private void Refresh(float s)
 	{
-		float num = intensity.Evaluate(s);
+		float strength = intensity.Evaluate(s);
 		// On odd frames alpha is halved, so the ring flickers every other frame.
-		float a = ((Time.frameCount % 2 != 0) ? (num * 0.5f) : num);
-		UpdateLineRenderer(sides, s * maxSize, lineWidth * num, col.OverrideAlpha(col.a * a));
+		float alpha = ((Time.frameCount % 2 != 0) ? (strength * 0.5f) : strength);
+		UpdateLineRenderer(sides, s * maxSize, lineWidth * strength, col.OverrideAlpha(col.a * alpha));
 	}
 
-	private void UpdateLineRenderer(int sides, float scale, float width, Color col)
+	private void UpdateLineRenderer(int sides, float scale, float width, Color colour)
 	{
 		lr.SetWidth(width, width);
-		lr.SetColors(col, col);
+		lr.SetColors(colour, colour);
 		// One vertex more than sides makes the last point land back on the first and close the
 		// ring. With 16 sides that is 17 points set 22.5 degrees apart.
 		lr.SetVertexCount(sides + 1);
-		float num = 360f / (float)sides;
-		Vector2 val = Vector2.up * scale;
+		float stepDegrees = 360f / sides;
+		Vector2 point = Vector2.up * scale;
 		for (int i = 0; i <= sides; i++)
 		{
-			lr.SetPosition(i, val);
-			val = Quaternion.Euler(0f, 0f, num) * val;
+			lr.SetPosition(i, point);
+			point = Quaternion.Euler(0f, 0f, stepDegrees) * point;
 		}
 	}
 

@@ -18,14 +18,14 @@ public class OverrideBackgroundRandomSeed : MonoBehaviour {
     }
 
     void SetSeed(int s) {
-        StartCoroutine(ugh(s));
+        StartCoroutine(ApplySeedWhenReady(s));
     }
 
     /// <summary>
     /// Polls once a frame until a BackgroundManager exists. Once it is cached, the seed is applied
     /// at once, without waiting a frame.
     /// </summary>
-    IEnumerator ugh(int s) {
+    IEnumerator ApplySeedWhenReady(int s) {
 		while (bkg == null) {
 			bkg = FindObjectOfType<BackgroundManager> ();
 			yield return null;

@@ -24,14 +24,14 @@ public class PrismLogic : MonoBehaviour
 
     public void Trigger()
     {
-        StartCoroutine(Co());
+        StartCoroutine(PrismSequence());
     }
 
     /// <summary>
     /// Scripted sequence: hide the prism, slow time, run four cutscenes with alarms between them,
     /// then finish the challenge without the usual exit.
     /// </summary>
-    IEnumerator Co()
+    IEnumerator PrismSequence()
     {
         foreach (GameObject g in disableList)
             g.SetActive(false);

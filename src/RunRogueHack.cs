@@ -6,14 +6,14 @@ public class RunRogueHack : MonoBehaviour
 {
     void Trigger()
     {
-        StartCoroutine(co());
+        StartCoroutine(RunEscapeHackQuiz());
     }
-    IEnumerator co()
+    IEnumerator RunEscapeHackQuiz()
     {
         GameManager.instance.SetTimeScale(0.0f);
         // Time stays frozen for the whole quiz and is restored to 1 only after RunQuiz finishes,
         // so any earlier time scale is not kept.
-        yield return StartCoroutine(CutsceneManager.instance.RunQuiz("Escape_HackIntro", 9, "Escape_HackOutro"));
+        yield return StartCoroutine(CutsceneManager.instance.RunQuiz("Escape_HackIntro", (int)BinaryUIController.Mode.EscapeHack, "Escape_HackOutro"));
         GameManager.instance.SetTimeScale(1.0f);
     }
 }

@@ -16,7 +16,7 @@ public class Typer : MonoBehaviour
     bool initCompleted = false;
     TextMeshProUGUI text;
     int currentOffset = 0;
-    float nextChar = 0f;
+    float nextCharTime = 0f;
 
     const string cursorVisible = "▒";
     /// <summary>
@@ -79,14 +79,14 @@ public class Typer : MonoBehaviour
         initCompleted = true;
     }
 
-    public void StartTyper(string text, Cutscene.DialogueDeliverySpeed s, Action c = null)
+    public void StartTyper(string line, Cutscene.DialogueDeliverySpeed speed, Action onFinished = null)
     {
         // Stops a cursor blink that StopTyper may have started for the previous line.
         StopAllCoroutines();
 
         // Kept without the cursor; BlinkCursor adds its own cursor to this copy.
-        fullTextBackup = text;
-        fullText = text;
+        fullTextBackup = line;
+        fullText = line;
 
         if(insertCursor && !GameManager.isArabic)
         {
@@ -95,16 +95,16 @@ public class Typer : MonoBehaviour
 
         sb = new StringBuilder(fullText.Length);
 
-        SetTyperSpeed(s);
+        SetTyperSpeed(speed);
 
-        finishedCallback = c;
+        finishedCallback = onFinished;
         StartTyper();
     }
 
-    void SetTyperSpeed(Cutscene.DialogueDeliverySpeed s)
+    void SetTyperSpeed(Cutscene.DialogueDeliverySpeed speed)
     {
         // NoChange keeps whatever speed is set now.
-        if(s == Cutscene.DialogueDeliverySpeed.NoChange)
+        if(speed == Cutscene.DialogueDeliverySpeed.NoChange)
         {
             return;
         }
@@ -113,7 +113,7 @@ public class Typer : MonoBehaviour
         float appearMultiplier = 1f;
         float breakMultiplier = 1f;
 
-        switch(s)
+        switch(speed)
         {
             case Cutscene.DialogueDeliverySpeed.Fast:
                 charMultiplier = 1.5f;
@@ -210,13 +210,13 @@ public class Typer : MonoBehaviour
 
     IEnumerator BlinkCursor()
     {
-        bool b = true;
+        bool showCursor = true;
 
         // Runs until StopAllCoroutines in StartTyper; ResetTyper does not stop it.
         while(true)
         {
-            SetText(fullTextBackup + (b ? cursorVisible : cursorInvisible));
-            b = !b;
+            SetText(fullTextBackup + (showCursor ? cursorVisible : cursorInvisible));
+            showCursor = !showCursor;
             yield return new WaitForSecondsRealtime(0.25f);
         }
     }
@@ -246,7 +246,7 @@ public class Typer : MonoBehaviour
     {
         fades.Clear();
         currentOffset = 0;
-        nextChar = 0f;
+        nextCharTime = 0f;
     }
 
     void Update()
@@ -258,7 +258,7 @@ public class Typer : MonoBehaviour
 
         // More than one character can be revealed per frame when the frame time covers several
         // delays.
-        while(currentOffset < fullText.Length && RealTime.time >= nextChar)
+        while(currentOffset < fullText.Length && RealTime.time >= nextCharTime)
         {
             int charOffsetInFullText = currentOffset;
 
@@ -355,8 +355,8 @@ public class Typer : MonoBehaviour
 
             // The first character is timed from now, so a gap since the typer was idle does not
             // reveal a burst of characters at once.
-            if(nextChar == 0f) nextChar = RealTime.time;
-            nextChar += delay;
+            if(nextCharTime == 0f) nextCharTime = RealTime.time;
+            nextCharTime += delay;
 
             FadeEntry ent = new FadeEntry();
             string substr = fullText.Substring(charOffsetInFullText, currentOffset - charOffsetInFullText);
@@ -374,7 +374,7 @@ public class Typer : MonoBehaviour
 
         if(fades.Count != 0)
         {
-            bool finish = true;
+            bool allFadedIn = true;
 
             for(int i = 0; i < fades.Count; ++i)
             {
@@ -382,7 +382,7 @@ public class Typer : MonoBehaviour
                 // With fadeInTime 0.1 and 60 fps each entry gains about 0.17 per frame and is
                 // fully shown after roughly six frames.
                 fe.alpha = Mathf.Clamp01(fe.alpha + RealTime.deltaTime / fadeInTime);
-                if(fe.alpha < 1f) finish = false;
+                if(fe.alpha < 1f) allFadedIn = false;
                 fades[i] = fe;
             }
 
@@ -390,7 +390,7 @@ public class Typer : MonoBehaviour
             {
                 // The entries are dropped only after every character is fully visible, so the
                 // string below is drawn in full and the next frame calls StopTyper.
-                if(finish) { fades.Clear(); }
+                if(allFadedIn) { fades.Clear(); }
             }
 
             sb.Length = 0;
@@ -471,30 +471,30 @@ public class Typer : MonoBehaviour
     /// Strips text between '&lt;' and the next '&gt;'. A '&lt;' with no closing '&gt;' cuts off
     /// everything that follows it.
     /// </summary>
-    string SanitiseRichText(string p)
+    string SanitiseRichText(string richText)
     {
-        StringBuilder sb = new StringBuilder(p.Length);
+        StringBuilder sb = new StringBuilder(richText.Length);
         int start = 0;
         int begin = 0;
         int end = 0;
-        bool end_of_loop = false;
+        bool reachedEnd = false;
         while(true)
         {
             start = end;
-            if((begin = p.IndexOf('<', start)) == -1)
+            if((begin = richText.IndexOf('<', start)) == -1)
             {
-                begin = p.Length;
-                end_of_loop = true;
+                begin = richText.Length;
+                reachedEnd = true;
             }
-            sb.Append(p.Substring(start, begin - start));
-            if(end_of_loop) break;
-            if((end = p.IndexOf('>', begin + 1)) == -1)
+            sb.Append(richText.Substring(start, begin - start));
+            if(reachedEnd) break;
+            if((end = richText.IndexOf('>', begin + 1)) == -1)
             {
-                Debug.Log("Misformed rich text in string: " + p);
+                Debug.Log("Misformed rich text in string: " + richText);
                 break;
             }
             end++;
-            if(end >= p.Length) break;
+            if(end >= richText.Length) break;
         }
         return sb.ToString();
     }

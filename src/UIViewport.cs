@@ -35,10 +35,10 @@ public class UIViewport : MonoBehaviour
 
             // Scales the orthographic size with the rect height so content keeps the same
             // on-screen size as the region changes.
-            float os = fullSize * rect.height;
+            float orthoSize = fullSize * rect.height;
 
             if (rect != mCam.rect) mCam.rect = rect;
-            if (mCam.orthographicSize != os) mCam.orthographicSize = os;
+            if (mCam.orthographicSize != orthoSize) mCam.orthographicSize = orthoSize;
         }
     }
 }
