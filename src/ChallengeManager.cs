@@ -286,9 +286,9 @@ public class ChallengeManager : MonoBehaviour
 		
 		// g is a multiplier on gravityStrength, so g = 1 gives (0, -10) and 0 turns gravity off.
 		// Both the 2D and 3D physics engines are set.
-		var g2 = new Vector2(0.0f, gravity * gravityStrength);
-		Physics2D.gravity = g2;
-		Physics.gravity = g2;
+		var gravityVector = new Vector2(0.0f, gravity * gravityStrength);
+		Physics2D.gravity = gravityVector;
+		Physics.gravity = gravityVector;
 		
 		// broadcast
 		if (Event_ChallengeManager_GravityChanged != null)
@@ -700,7 +700,7 @@ public class ChallengeManager : MonoBehaviour
 			
 			if (player.GetCurrentAttempt() != null)
 			{
-				// write to NoLeftDogTurn stat
+				// write to NoLeftTurnAttempt stat
 				PlayerData.instance.SetNoLeftTurnAttemptStat(player.racer.neverTurnedLeft);
 				
 				if (raceFormat == RaceFormat.XLaps ||
@@ -765,8 +765,7 @@ public class ChallengeManager : MonoBehaviour
 			}
 			else
 			{
-				float? currentAttempt = player.GetCurrentAttempt();
-				if (currentAttempt != null)
+				if (player.GetCurrentAttempt() != null)
 				{
 					// process passed state based on "how many laps are completed in XX time" (for X-laps under Y)
 					newState = SuccessState.Passed;
@@ -775,8 +774,7 @@ public class ChallengeManager : MonoBehaviour
 		}
 		else if (raceFormat == RaceFormat.Endurance)
 		{
-			float? currentAttempt = player.GetCurrentAttempt();
-			if (currentAttempt != null)
+			if (player.GetCurrentAttempt() != null)
 			{
 				float? totalEventTime = player.GetBestAttempt();
 				
@@ -813,7 +811,7 @@ public class ChallengeManager : MonoBehaviour
 	private void SetSuccessState(SuccessState newState)
 	{
 		// if run completed...
-		if (newState > 0)
+		if (newState > SuccessState.NotYetPassed)
 		{
 			UpdateScoring();
 			SaveChallengeCompletion(newState);
@@ -1007,8 +1005,7 @@ public class ChallengeManager : MonoBehaviour
 	
 	public void RegisterRacer(Racer racer)
 	{
-		RacerInfo rInfo = new RacerInfo(this, racer);
-		racers.Add(rInfo);
+		racers.Add(new RacerInfo(this, racer));
 	}
 	
 	public RacerInfo GetRacerInfo(GameObject racer)
@@ -1264,8 +1261,7 @@ public class ChallengeManager : MonoBehaviour
 				if (challengeManager.Event_ChallengeManager_PlayerLapDataUpdated != null)
 					challengeManager.Event_ChallengeManager_PlayerLapDataUpdated();
 				
-				ChallengeManager.RaceFormat rf = challengeManager.raceFormat;
-				switch (rf)
+				switch (challengeManager.raceFormat)
 				{
 					case RaceFormat.UnlimitedLaps:
 					case RaceFormat.Endurance:
@@ -1439,8 +1435,7 @@ public class ChallengeManager : MonoBehaviour
 		{
 			if (attemptTimes.Count == 0) return null;
 			
-			var order = GetRaceFormatScoreOrder(challengeManager.raceFormat);
-			switch (order)
+			switch (GetRaceFormatScoreOrder(challengeManager.raceFormat))
 			{
 				case ScoreOrdering.LargerIsBetter:
 					return attemptTimes.Max();
@@ -1479,7 +1474,7 @@ public class ChallengeManager : MonoBehaviour
 		{
 			// The leaderboard id comes from the challenge row. A value of -1 means not a
 			// leaderboard, and UpdateScoring checks for that first.
-			GameServicesManager.instance.SubmitPlayerScore((int)challenge._Leaderboard, score);
+			GameServicesManager.instance.SubmitPlayerScore(challenge._Leaderboard, score);
 		}
 	}
 

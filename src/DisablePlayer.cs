@@ -51,8 +51,7 @@ public class DisablePlayer : MonoBehaviour {
     private IEnumerator DisablePlayerCo() {
         var racer = GameManager.instance.player.GetComponent<Racer>();
         var playerInput = racer.GetComponent<InputHandler>();
-        var ui = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"];
-        var c = ui.GetComponent<RacingUIController>();
+        var racingUI = CUL.UI.UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
         
         playerInput.SetIgnoreInput(true);
         playerInput.SetInputState(disableThrusters, disableThrusters);
@@ -62,7 +61,7 @@ public class DisablePlayer : MonoBehaviour {
         // but racer can cause forces to the player still
         racer.force = 0f;
         racer.forceWallThrust = 0f;
-        c.SetIgnoreInput(true);
+        racingUI.SetIgnoreInput(true);
 
         // wait for a frame before zeroing velocity - this is so other OnEnable functions can run their updates first and it doesn't have any leftover forces attached to it (looking at you gravity wells)
         yield return null;
@@ -70,8 +69,8 @@ public class DisablePlayer : MonoBehaviour {
         racer.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
 
         if (forceOverlaysToDraw) {
-            c.turnButtonLeft.visual.GetComponent<CanvasGroup>().alpha = 1f;
-            c.turnButtonRight.visual.GetComponent<CanvasGroup>().alpha = 1f;
+            racingUI.turnButtonLeft.visual.GetComponent<CanvasGroup>().alpha = 1f;
+            racingUI.turnButtonRight.visual.GetComponent<CanvasGroup>().alpha = 1f;
         }
     }
 }

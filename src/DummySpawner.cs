@@ -28,15 +28,15 @@ public class DummySpawner : MonoBehaviour
 
     IEnumerator SpawnDummy()
     {
-        GameObject p = GameManager.instance.player;
+        GameObject player = GameManager.instance.player;
 
         // Spawns 80 units behind the player along its up axis, with a random depth so dummies
         // layer in front and behind.
-        Vector3 spawnPos = p.transform.position - p.transform.up * 80;
+        Vector3 spawnPos = player.transform.position - player.transform.up * 80;
         spawnPos.z = Random.Range(-10f, 20f);
 
-        GameObject dummy = Instantiate(prefab, spawnPos, p.transform.rotation);
-        dummy.transform.parent = p.transform.parent;
+        GameObject dummy = Instantiate(prefab, spawnPos, player.transform.rotation);
+        dummy.transform.parent = player.transform.parent;
 
         // Waits two frames after instantiation before setting velocity so the dummy's own startup
         // does not overwrite it.
@@ -44,6 +44,6 @@ public class DummySpawner : MonoBehaviour
         yield return null;
 
         // Five times the player's velocity sends the dummy racing past from behind.
-        dummy.GetComponent<Rigidbody2D>().velocity = p.GetComponent<Rigidbody2D>().velocity * 5;
+        dummy.GetComponent<Rigidbody2D>().velocity = player.GetComponent<Rigidbody2D>().velocity * 5;
     }
 }

@@ -113,9 +113,9 @@ public class Ghost : MonoBehaviour
         }
         foreach (string line in File.ReadAllLines(path))
         {
-            string[] v = line.Split(',');
-            if (v.Length < 5 || line == header) continue;
-            replay.Add(new Sample { time = Parse(v[0]), x = Parse(v[1]), y = Parse(v[2]), rotation = Parse(v[3]), accelerate = v[4].Trim() == "1" });
+            string[] fields = line.Split(',');
+            if (fields.Length < 5 || line == header) continue;
+            replay.Add(new Sample { time = Parse(fields[0]), x = Parse(fields[1]), y = Parse(fields[2]), rotation = Parse(fields[3]), accelerate = fields[4].Trim() == "1" });
         }
     }
 
@@ -124,13 +124,13 @@ public class Ghost : MonoBehaviour
     void Save()
     {
         if (recorder != this || record.Count == 0) return;
-        var text = new StringBuilder(header + "\n");
+        var csv = new StringBuilder(header + "\n");
         foreach (Sample s in record)
-            text.Append(string.Format(CultureInfo.InvariantCulture, "{0:0.###},{1:0.####},{2:0.####},{3:0.###},{4}\n",
+            csv.Append(string.Format(CultureInfo.InvariantCulture, "{0:0.###},{1:0.####},{2:0.####},{3:0.###},{4}\n",
                 s.time, s.x, s.y, s.rotation, s.accelerate ? 1 : 0));
         string path = FilePath("Ghost_" + challengeManager.challengeIndex);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, text.ToString());
+        File.WriteAllText(path, csv.ToString());
         Debug.Log("Ghost: wrote " + record.Count + " steps to " + path);
     }
 }

@@ -175,12 +175,11 @@ public class Gravity : MonoBehaviour
 	{
 		scalingState = ScalingState.ScalingUp;
 
-		int val = LeanTween.scale(rect, Vector3.one, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).id;
+		int tweenId = LeanTween.scale(rect, Vector3.one, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).id;
 
 		// both text and label fade in
 		{
-			Color baseCol = text.color;
-			LeanTween.value(baseCol.a, 1, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).
+			LeanTween.value(text.color.a, 1, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).
 				setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 				{
 					text.color = text.color.OverrideAlpha(v);
@@ -192,7 +191,7 @@ public class Gravity : MonoBehaviour
 				label.color = label.color.OverrideAlpha(v);
 			});
 
-		yield return StartCoroutine(val.WaitForLeanTween());
+		yield return StartCoroutine(tweenId.WaitForLeanTween());
 		scalingState = ScalingState.FullScale;
 	}
 
@@ -200,14 +199,13 @@ public class Gravity : MonoBehaviour
 	{
 		scalingState = ScalingState.ScalingDown;
 
-		int val = LeanTween.scale(rect, new Vector3(scaleSmall, scaleSmall, 1), immediate ? 0 : scaleDownTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).id;
+		int tweenId = LeanTween.scale(rect, new Vector3(scaleSmall, scaleSmall, 1), immediate ? 0 : scaleDownTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).id;
 
 		// text alpha fades down and label alpha fades up
 		{
-			Color baseCol = text.color;
 			// The alpha tweens use scaleUpTime, not scaleDownTime, so the text dims faster than
 			// the scale shrinks.
-			LeanTween.value(baseCol.a, textFadeAlpha, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
+			LeanTween.value(text.color.a, textFadeAlpha, immediate ? 0 : scaleUpTime).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 			{
 				text.color = text.color.OverrideAlpha(v);
 			});
@@ -217,7 +215,7 @@ public class Gravity : MonoBehaviour
 			label.color = label.color.OverrideAlpha(v);
 		});
 
-		yield return StartCoroutine(val.WaitForLeanTween());
+		yield return StartCoroutine(tweenId.WaitForLeanTween());
 		scalingState = ScalingState.SmallScale;
 	}
 
@@ -225,12 +223,12 @@ public class Gravity : MonoBehaviour
 	{
 		fadingState = FadingState.FadingIn;
 
-		int val = LeanTween.value(gameObject, cg.alpha, 1, immediate ? 0 : fadeInDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
+		int tweenId = LeanTween.value(gameObject, cg.alpha, 1, immediate ? 0 : fadeInDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 		{
 			SetAlpha(v);
 		}).id;
 
-		yield return StartCoroutine(val.WaitForLeanTween());
+		yield return StartCoroutine(tweenId.WaitForLeanTween());
 		fadingState = FadingState.Visible;
 	}
 
@@ -238,23 +236,23 @@ public class Gravity : MonoBehaviour
 	{
 		fadingState = FadingState.FadingOut;
 
-		int val = LeanTween.value(gameObject, cg.alpha, 0, immediate ? 0 : fadeOutDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
+		int tweenId = LeanTween.value(gameObject, cg.alpha, 0, immediate ? 0 : fadeOutDelay).setIgnoreTimeScale(true).setEase(LeanTweenType.easeOutCubic).setOnUpdate((float v) =>
 		{
 			SetAlpha(v);
 		}).id;
 
-		yield return StartCoroutine(val.WaitForLeanTween());
+		yield return StartCoroutine(tweenId.WaitForLeanTween());
 		fadingState = FadingState.Invisible;
 	}
 
-	void RefreshText(float val)
+	void RefreshText(float gravity)
 	{
-		text.text = val.ToString("0.0") + "x";
+		text.text = gravity.ToString("0.0") + "x";
 	}
 
-	void SetAlpha(float val)
+	void SetAlpha(float alpha)
 	{
-		cg.alpha = val;
+		cg.alpha = alpha;
 	}
 
 	/// <summary>

@@ -57,17 +57,17 @@ public class Key : MonoBehaviour
 
     void OnEnable()
     {
-        if (!!LevelManager.instance)
+        if (LevelManager.instance)
             LevelManager.instance.Event_LevelManager_LoadComplete += SubscribeEvents;
         // Enabled again after the load, whose event has been sent: subscribe at once.
-        if (!!LevelManager.instance && LevelManager.instance.levelState == LevelManager.LevelState.Ready)
+        if (LevelManager.instance && LevelManager.instance.levelState == LevelManager.LevelState.Ready)
             SubscribeEvents();
     }
     void SubscribeEvents()
     {
         LevelManager.instance.Event_LevelManager_LoadComplete -= SubscribeEvents;
 
-        if (!!ChallengeManager.instance)
+        if (ChallengeManager.instance)
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted += Reset;
     }
     void Awake()
@@ -88,9 +88,9 @@ public class Key : MonoBehaviour
     }
     void OnDisable()
     {
-        if (!!LevelManager.instance)
+        if (LevelManager.instance)
             LevelManager.instance.Event_LevelManager_LoadComplete -= SubscribeEvents;
-        if (!!ChallengeManager.instance)
+        if (ChallengeManager.instance)
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= Reset;
     }
 
@@ -141,13 +141,13 @@ public class Key : MonoBehaviour
         }
     }
 
-    void SetParticlesEmission(bool e)
+    void SetParticlesEmission(bool emit)
     {
         ParticleSystem emitter = GetComponent<ParticleSystem>();
         if (emitter == null) return;
 
         ParticleSystem.EmissionModule em = emitter.emission;
-        em.enabled = e;
+        em.enabled = emit;
     }
 
     void Update()
@@ -179,19 +179,19 @@ public class Key : MonoBehaviour
 
     void CreateFX()
     {
-        GameObject o = Instantiate(collectFX, transform.position, Quaternion.identity);
-        o.transform.parent = this.transform.parent;
+        GameObject fx = Instantiate(collectFX, transform.position, Quaternion.identity);
+        fx.transform.parent = this.transform.parent;
     }
 
 
     #region interface
-    public void SetCollected(Transform t)
+    public void SetCollected(Transform newOwner)
     {
-        owner = t;
+        owner = newOwner;
         if (state == State.Collected) return;
         state = State.Collected;
 
-        if (!!onCollectTrigger)
+        if (onCollectTrigger)
             onCollectTrigger.SendMessage("Trigger");
     }
 

@@ -162,7 +162,7 @@ public class LevelManager : MonoBehaviour
         // Create ChallengeManager
         SpawnChallengeManager(challengeIndex);
         // Find our starting marker from the loaded level
-        playerStart = GameObject.Find("RacerStartMarker").gameObject;
+        playerStart = GameObject.Find("RacerStartMarker");
 
         // Create Player
         SpawnPlayer();
@@ -211,10 +211,10 @@ public class LevelManager : MonoBehaviour
             ghosts.Add(string.Empty);
         }
 
-        foreach (string name in ghosts) {
+        foreach (string ghostName in ghosts) {
             GameObject ghost = Instantiate<GameObject>(GameManager.instance.racerGhostPrefabRef, playerStart.transform.position, playerStart.transform.rotation);
             ghost.GetComponent<Racer>().SetStartPosition(playerStart.transform.position, playerStart.transform.rotation);
-            ghost.GetComponent<Ghost>().replayName = name;
+            ghost.GetComponent<Ghost>().replayName = ghostName;
         }
     }
 

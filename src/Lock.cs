@@ -108,12 +108,12 @@ public class Lock : MonoBehaviour
 
         for (int i = 0; i < count; i++)
         {
-            Transform go = Instantiate(lockLineFragment).transform;
+            Transform fragment = Instantiate(lockLineFragment).transform;
             // Local x from -0.5 towards 0.5 spans the line, transformed into world space before
             // parenting.
-            go.localPosition = lockLine.transform.TransformPoint(new Vector3(1.0f * ((float)i / (float)count) - 0.5f, 0.0f, 0.0f));
-            go.rotation = lockLine.transform.rotation;
-            go.parent = transform;
+            fragment.localPosition = lockLine.transform.TransformPoint(new Vector3((float)i / count - 0.5f, 0.0f, 0.0f));
+            fragment.rotation = lockLine.transform.rotation;
+            fragment.parent = transform;
         }
     }
 

@@ -12,7 +12,7 @@ public class LockLineFragment : MonoBehaviour
     public float drag;
     Vector3 vel;
     public float rotSpeed;
-    float rot;
+    float spinSpeed;
     public AnimationCurve fade;
 
     // Use this for initialization
@@ -27,8 +27,8 @@ public class LockLineFragment : MonoBehaviour
         // Only x flips sign, so fragments scatter either way along the line but share push
         // direction on y.
         if (Random.value < 0.5f) vel.x *= -1.0f;
-        rot = rotSpeed * Random.value;
-        if (Random.value < 0.5f) rot *= -1.0f;
+        spinSpeed = rotSpeed * Random.value;
+        if (Random.value < 0.5f) spinSpeed *= -1.0f;
     }
 
     // Update is called once per frame
@@ -43,7 +43,7 @@ public class LockLineFragment : MonoBehaviour
         transform.position += originalRot * vel * Time.deltaTime;
         // Drag is frame rate dependent and reverses velocity if drag times delta time exceeds one.
         vel *= (1.0f - drag * Time.deltaTime);
-        transform.Rotate(0.0f, 0.0f, rot * Time.deltaTime);
+        transform.Rotate(0.0f, 0.0f, spinSpeed * Time.deltaTime);
         life += Time.deltaTime;
         if (life > lifeTotal)
         {

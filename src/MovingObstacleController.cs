@@ -216,7 +216,7 @@ public class MovingObstacleController : MonoBehaviour {
         }
 
         Vector2 offset =
-            CalculateOffset((float) challengeManager.GetCurrentLapTime());
+            CalculateOffset(challengeManager.GetCurrentLapTime());
 
         // The placed spot plus the offset, in the parent's space if there is a parent
         Vector2 position = originalPosition + offset;
@@ -303,22 +303,22 @@ public class MovingObstacleController : MonoBehaviour {
         // Note that similarly to the actual movement code, 
         // the path/gizmo generation only calculates the difference
         // to the objects original position
-        Vector2 ogPos0 = (Vector2) transform.position + CalculateOffsetEx(0, phase,
+        Vector2 posNow = (Vector2) transform.position + CalculateOffsetEx(0, phase,
             movementOffset, movementRadius);
-        Vector2 ogPos1 = (Vector2) transform.position + CalculateOffsetEx(-0.05f, phase,
+        Vector2 posBefore = (Vector2) transform.position + CalculateOffsetEx(-0.05f, phase,
             movementOffset, movementRadius);
 
         // Gizmo A - Local position at the given calculation time
         Gizmos.color = Color.red;
-        Gizmos.DrawSphere(ogPos0, 0.5f);
+        Gizmos.DrawSphere(posNow, 0.5f);
 
         // Gizmo B - Average of Local A and localy position a second before calculation time
         Gizmos.color = new Color(1f, 0, 0, 0.5f);
-        Gizmos.DrawSphere((ogPos0 + ogPos1) / 2f, 0.5f);
+        Gizmos.DrawSphere((posNow + posBefore) / 2f, 0.5f);
 
         // Gizmo C - Local position a second before calculation time
         Gizmos.color = new Color(1f, 0, 0, 0.25f);
-        Gizmos.DrawSphere(ogPos1, 0.5f);
+        Gizmos.DrawSphere(posBefore, 0.5f);
     }
 
     // Must be public as its accesed by the editor script
@@ -396,7 +396,7 @@ public class MovingObstacleController : MonoBehaviour {
 
                     for (int p = 0; p < pointCount; p++) {
                         // We can calculate the difference to the objects original position!
-                        points[p] = CalculateOffsetEx((float) p / (float) pointCount, 1,
+                        points[p] = CalculateOffsetEx((float) p / pointCount, 1,
                             0, movementRadius);
                     }
 

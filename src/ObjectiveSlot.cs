@@ -184,19 +184,19 @@ public class ObjectiveSlot : MonoBehaviour
             return;
         }
 
-        var c = ChallengeManager.instance.challenge;
+        var challenge = ChallengeManager.instance.challenge;
         switch (star)
         {
             case Star._1:
                 state = State.Enabled;
-                finalStar = c._PassTime2 == 0;
+                finalStar = challenge._PassTime2 == 0;
                 break;
             case Star._2:
-                state = c._PassTime2 != 0 ? State.Enabled : State.Disabled;
-                finalStar = c._PassTime3 == 0;
+                state = challenge._PassTime2 != 0 ? State.Enabled : State.Disabled;
+                finalStar = challenge._PassTime3 == 0;
                 break;
             case Star._3:
-                state = c._PassTime3 != 0 ? State.Enabled : State.Disabled;
+                state = challenge._PassTime3 != 0 ? State.Enabled : State.Disabled;
                 finalStar = true;
                 break;
         }
@@ -424,7 +424,7 @@ public class ObjectiveSlot : MonoBehaviour
         else
         {
             textCG.alpha = Mathf.Lerp(0f, 1f, quickVal);
-            text.enabled = (textCG.alpha == 0f) ? false : true;
+            text.enabled = textCG.alpha != 0f;
             if (passState == PassState.Obscured)
             {
                 SetCol(starIcon, starIconFaded);
@@ -440,7 +440,7 @@ public class ObjectiveSlot : MonoBehaviour
         }
 
         // star always floats in front of everything
-        starIcon.GetComponent<Canvas>().overrideSorting = (lastTrans > 0) ? true : false;
+        starIcon.GetComponent<Canvas>().overrideSorting = (lastTrans > 0);
 
         // star style transition
         Vector2 starContSize = Vector2.Lerp(starContFrom, starContTo, smoothVal);
@@ -470,10 +470,10 @@ public class ObjectiveSlot : MonoBehaviour
     /// <summary>
     /// An image with zero alpha is disabled rather than drawn invisibly.
     /// </summary>
-    void SetCol(Image i, Color c)
+    void SetCol(Image image, Color c)
     {
-        i.enabled = (c.a == 0f) ? false : true;
-        i.color = c;
+        image.enabled = c.a != 0f;
+        image.color = c;
     }
     
     /// <summary>
@@ -511,57 +511,57 @@ public class ObjectiveSlot : MonoBehaviour
             timeAsString = ArabicSupport.ArabicFixer.FixNumbers(timeAsString);
         }
 
-        string timeString = GameManager.ParseColorTags("<c>{0}</>");
-        string one = GameManager.GetString("Obj_" + format);
-        string two = GameManager.GetString("Obj_" + format + "2");
+        string valueFormat = GameManager.ParseColorTags("<c>{0}</>");
+        string objectiveText = GameManager.GetString("Obj_" + format);
+        string objectiveTextWithTime = GameManager.GetString("Obj_" + format + "2");
 
         switch (format)
         {
             case ChallengeManager.RaceFormat.UnlimitedLaps:
-                s = string.Format(one, string.Format(timeString, timeAsString));
+                s = string.Format(objectiveText, string.Format(valueFormat, timeAsString));
                 break;
             case ChallengeManager.RaceFormat.TimeTrial:
                 // time trials auto-pass on time
                 if (time == 0)
                 {
-                    s = one;
+                    s = objectiveText;
                 }
                 else
                 {
-                    s = string.Format(two, string.Format(timeString, timeAsString));
+                    s = string.Format(objectiveTextWithTime, string.Format(valueFormat, timeAsString));
                 }
                 break;
             case ChallengeManager.RaceFormat.XLapsUnderY:
                 // $(1) laps under $(2)
-                s = string.Format(one, string.Format(timeString, challenge._LapsRequired), string.Format(timeString, timeAsString));
+                s = string.Format(objectiveText, string.Format(valueFormat, challenge._LapsRequired), string.Format(valueFormat, timeAsString));
                 break;
             case ChallengeManager.RaceFormat.Tutorial:
-                s = one;
+                s = objectiveText;
                 break;
             case ChallengeManager.RaceFormat.TimeLimit:
-                s = one;
+                s = objectiveText;
                 break;
             case ChallengeManager.RaceFormat.ReachTheFinish:
-                s = one;
+                s = objectiveText;
                 break;
             case ChallengeManager.RaceFormat.Endurance:
                 if (time == 0)
                 {
-                    s = string.Format(one, string.Format(timeString, challenge._LapsRequired));
+                    s = string.Format(objectiveText, string.Format(valueFormat, challenge._LapsRequired));
                 }
                 else
                 {
-                    s = string.Format(two, string.Format(timeString, challenge._LapsRequired), string.Format(timeString, timeAsString));
+                    s = string.Format(objectiveTextWithTime, string.Format(valueFormat, challenge._LapsRequired), string.Format(valueFormat, timeAsString));
                 }
                 break;
             case ChallengeManager.RaceFormat.XLaps:
-                s = string.Format(one, string.Format(timeString, challenge._LapsRequired));
+                s = string.Format(objectiveText, string.Format(valueFormat, challenge._LapsRequired));
                 break;
             case ChallengeManager.RaceFormat.GhostRace:
-                s = one;
+                s = objectiveText;
                 break;
             case ChallengeManager.RaceFormat.Cinematic:
-                s = one;
+                s = objectiveText;
                 break;
         }
 
@@ -572,9 +572,7 @@ public class ObjectiveSlot : MonoBehaviour
     {
         // Both effects are parented to the star icon. When expanded they are pushed toward the
         // camera by depthFudge, and their scale goes from 0.5 collapsed to 1 expanded.
-        GameObject go = null;
-
-        go = Instantiate(UIChallengeBurst) as GameObject;
+        GameObject go = Instantiate(UIChallengeBurst);
         go.transform.SetParent(starIcon.transform);
         go.transform.localPosition = Vector3.zero;
         if (isExpanded)
@@ -584,7 +582,7 @@ public class ObjectiveSlot : MonoBehaviour
         go.transform.localScale = Vector2.Lerp(new Vector2(0.5f, 0.5f), new Vector2(1f, 1f), lastTrans);
         go.transform.localRotation = Quaternion.identity;
 
-        go = Instantiate(UIChallengeShockwave, transform.position, Quaternion.identity) as GameObject;
+        go = Instantiate(UIChallengeShockwave, transform.position, Quaternion.identity);
         go.transform.SetParent(starIcon.transform);
         go.transform.localPosition = Vector3.zero;
         if (isExpanded)

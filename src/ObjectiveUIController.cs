@@ -122,7 +122,7 @@ public class ObjectiveUIController : MonoBehaviour {
     }
 
     private void RefreshObjExtra() {
-        string s = string.Empty;
+        string extraText = string.Empty;
 
         // x Laps
         ChallengeManager.RaceFormat raceFormat = ChallengeManager.instance.raceFormat;
@@ -145,11 +145,11 @@ public class ObjectiveUIController : MonoBehaviour {
                 // Continues from where the completed loop stopped, so with 2 laps done and 5
                 // required this adds 3 empty markers after the 2 coloured ones.
                 for (; i < challenge._LapsRequired; i++) { lapString += GameManager.GetString("Obj_Lap0"); }
-                s += GameManager.ParseColorTags(lapString);
+                extraText += GameManager.ParseColorTags(lapString);
             }
         }
 
-        objExtra.text = s;
+        objExtra.text = extraText;
     }
 
     
@@ -220,7 +220,7 @@ public class ObjectiveUIController : MonoBehaviour {
         float to = (!transIn) ? 0f : 1f;
         // Starts from the current blend value rather than 0 or 1, so reversing midway continues
         // from where the panel is instead of jumping.
-        float from = trans;
+        float from = transitionValue;
 
         // Cancels every tween on this object, so a running expand or collapse never fights the new
         // one over TransitionSet.
@@ -265,26 +265,26 @@ public class ObjectiveUIController : MonoBehaviour {
 
     #region UI
 
-    private float trans;
+    private float transitionValue;
     private void TransitionSet(float t) {
-        trans = t;
+        transitionValue = t;
 
-        float t1 = smooth.Evaluate(t);
-        float t2 = quickfade.Evaluate(t);
-        float t3 = superquickfade.Evaluate(t);
+        float smoothT = smooth.Evaluate(t);
+        float quickFadeT = quickfade.Evaluate(t);
+        float superQuickFadeT = superquickfade.Evaluate(t);
 
-        SetCol(backgroundImg, Color.Lerp(Color.clear, backgroundCol, t1));
+        SetCol(backgroundImg, Color.Lerp(Color.clear, backgroundCol, smoothT));
 
-        SetCol(levelName, Color.Lerp(levelNameColFrom, levelNameColTo, t2));
-        titleCont.minHeight = Mathf.Lerp(titleContHeightFrom, titleContHeightTo, t1);
-        SetCol(title, Color.Lerp(Color.clear, Color.white, t2));
-        SetCol(titleBacking, Color.Lerp(titleBackingColFrom, titleBackingColTo, t1));
+        SetCol(levelName, Color.Lerp(levelNameColFrom, levelNameColTo, quickFadeT));
+        titleCont.minHeight = Mathf.Lerp(titleContHeightFrom, titleContHeightTo, smoothT);
+        SetCol(title, Color.Lerp(Color.clear, Color.white, quickFadeT));
+        SetCol(titleBacking, Color.Lerp(titleBackingColFrom, titleBackingColTo, smoothT));
 
-        SetCol(objectiveSlots, Color.Lerp(objectiveSlotsFrom, objectiveSlotsTo, t1));
-        objV.spacing = Mathf.Lerp(objVSpacingFrom, objVSpacingTo, t1);
-        starV.spacing = Mathf.Lerp(starVSpacingFrom, starVSpacingTo, t1);
+        SetCol(objectiveSlots, Color.Lerp(objectiveSlotsFrom, objectiveSlotsTo, smoothT));
+        objV.spacing = Mathf.Lerp(objVSpacingFrom, objVSpacingTo, smoothT);
+        starV.spacing = Mathf.Lerp(starVSpacingFrom, starVSpacingTo, smoothT);
 
-        buttonGroupCG.alpha = t3;
+        buttonGroupCG.alpha = superQuickFadeT;
         // Deactivates the button group once its alpha reaches 0, so hidden buttons also stop
         // taking input.
         buttonGroup.SetActive(buttonGroupCG.alpha != 0f);
@@ -315,8 +315,8 @@ public class ObjectiveUIController : MonoBehaviour {
     /// <summary>
     /// Disables the graphic at zero alpha so fully transparent elements skip rendering.
     /// </summary>
-    private void SetCol(Image i, Color c) { i.enabled = (c.a != 0f); i.color = c; }
-    private void SetCol(TextMeshProUGUI i, Color c) { i.enabled = (c.a != 0f); i.color = c; }
+    private void SetCol(Image image, Color c) { image.enabled = (c.a != 0f); image.color = c; }
+    private void SetCol(TextMeshProUGUI label, Color c) { label.enabled = (c.a != 0f); label.color = c; }
 
     private void ResetTransition() {
         // Stops this object's coroutines as well as its tweens, so a pending expand or collapse
@@ -360,26 +360,26 @@ public class ObjectiveUIController : MonoBehaviour {
         // Builds one slot per star from 1 to 3, then destroys the templates so only the copies
         // remain.
         for (int i = 1; i <= 3; i++) {
-            GameObject g = Duplicate(objSlot);
-            GameObject gi = Duplicate(objSlotIcon);
-            ObjectiveSlot s = g.GetComponent<ObjectiveSlot>();
-            s.star = (ObjectiveSlot.Star)i;
-            s.SetStar(gi);
-            objSlots.Add(s);
+            GameObject slotObj = Duplicate(objSlot);
+            GameObject iconObj = Duplicate(objSlotIcon);
+            ObjectiveSlot slot = slotObj.GetComponent<ObjectiveSlot>();
+            slot.star = (ObjectiveSlot.Star)i;
+            slot.SetStar(iconObj);
+            objSlots.Add(slot);
         }
 
         Destroy(objSlot);
         Destroy(objSlotIcon);
     }
 
-   GameObject Duplicate(GameObject g) {
-        GameObject n = Instantiate(g, g.transform.position, g.transform.rotation) as GameObject;
-        RectTransform rt = n.GetComponent<RectTransform>();
-        rt.SetParent(g.transform.parent);
+   GameObject Duplicate(GameObject template) {
+        GameObject copy = Instantiate(template, template.transform.position, template.transform.rotation);
+        RectTransform rt = copy.GetComponent<RectTransform>();
+        rt.SetParent(template.transform.parent);
         // Resets the scale after reparenting, so the copy keeps unit scale whatever the parent's
         // scale is.
         rt.localScale = Vector3.one;
-        return n;
+        return copy;
     }
 
     #endregion

@@ -14,7 +14,7 @@ public class PSEmissionRateAnimator : MonoBehaviour
 
         if (randomiseTimeOffset) {
             // A random offset lets several emitters sample different parts of the noise.
-            rand = Random.Range(0f, 100f);
+            timeOffset = Random.Range(0f, 100f);
         }
     }
 
@@ -32,19 +32,19 @@ public class PSEmissionRateAnimator : MonoBehaviour
 	public bool clamp = true;
 
     public bool randomiseTimeOffset = true;
-    private float rand;
+    private float timeOffset;
 
 	void Update ()
 	{
 		// Three Perlin octaves at rising speeds are added on top of gain. With default multipliers
-		// and noise near 0.5 each, val is about 0.1 + 0.325 + 0.15 + 0.075 = 0.65.
-		float val = gain;
+		// and noise near 0.5 each, rateScale is about 0.1 + 0.325 + 0.15 + 0.075 = 0.65.
+		float rateScale = gain;
 		// Unlike the other effects here, this follows scaled Time.time.
-		val += Mathf.PerlinNoise(Time.time * speed1 + rand, 0f) * multi1;
-		val += Mathf.PerlinNoise(Time.time * speed2 + rand, 0.25f) * multi2;
-		val += Mathf.PerlinNoise(Time.time * speed3 + rand, 0.5f) * multi3;
-		if (clamp) val = Mathf.Clamp01(val);
+		rateScale += Mathf.PerlinNoise(Time.time * speed1 + timeOffset, 0f) * multi1;
+		rateScale += Mathf.PerlinNoise(Time.time * speed2 + timeOffset, 0.25f) * multi2;
+		rateScale += Mathf.PerlinNoise(Time.time * speed3 + timeOffset, 0.5f) * multi3;
+		if (clamp) rateScale = Mathf.Clamp01(rateScale);
         ParticleSystem.EmissionModule em = ps.emission;
-        em.rateOverTime = new ParticleSystem.MinMaxCurve(originalRate * val);
+        em.rateOverTime = new ParticleSystem.MinMaxCurve(originalRate * rateScale);
     }
 }

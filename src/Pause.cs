@@ -102,21 +102,21 @@ public class Pause : MonoBehaviour {
     void Animate() {
         // feedback pulse
         if (highlight) {
-            FeedbackPulse p = highlight.GetComponent<FeedbackPulse>();
-            if (p) { p.Pulse(); }
+            FeedbackPulse pulse = highlight.GetComponent<FeedbackPulse>();
+            if (pulse) { pulse.Pulse(); }
         }
 
         // outline size
         if (highlightOutline) {
-            FeedbackPulse p = highlightOutline.GetComponent<FeedbackPulse>();
-            if (p) {
-                p.Pulse();
+            FeedbackPulse pulse = highlightOutline.GetComponent<FeedbackPulse>();
+            if (pulse) {
+                pulse.Pulse();
                 // Cancels the previous outline tween and restarts from the original size, so rapid
                 // calls do not stack growth.
                 LeanTween.cancel(gameObject);
                 highlightOutline.sizeDelta = highlightOutlineOrigSize;
                 LeanTween.value(
-                    gameObject, highlightOutlineOrigSize, highlightOutlineTargetSize, p.transitionTime)
+                    gameObject, highlightOutlineOrigSize, highlightOutlineTargetSize, pulse.transitionTime)
                     .setIgnoreTimeScale(true)
                     .setEase(LeanTweenType.easeOutCubic)
                     .setOnUpdate((Vector2 v) => { highlightOutline.sizeDelta = v; });
@@ -124,13 +124,13 @@ public class Pause : MonoBehaviour {
         }
     }
 
-    void SetInteractable(bool i) { button.interactable = i; }
+    void SetInteractable(bool interactable) { button.interactable = interactable; }
 
     void SetVisible(bool v) {
 
         // Hiding, or having no ChallengeManager instance, just applies v and never starts the
         // pulse.
-        if (ChallengeManager.instance && v != false) {
+        if (ChallengeManager.instance && v) {
             // Only asked when showing: pre-completion buttons appear while the challenge is not
             // yet passed, post-completion buttons once it is, so only one of the pair is active.
             gameObject.SetActive(ChallengeManager.instance.successState == ChallengeManager.SuccessState.NotYetPassed == (pauseButtonType == PauseButtonType.PreCompletion));

@@ -4,8 +4,8 @@ public class PlayBackwardsPFX : MonoBehaviour
 {
     public bool ignoreTimeScale;
     ParticleSystem ps;
-    float lifetime;
-    float life;
+    float duration;
+    float playbackTime;
 
     void Awake()
     {
@@ -13,9 +13,9 @@ public class PlayBackwardsPFX : MonoBehaviour
         // A fixed seed makes each simulate call replay the same particles, so stepping the time
         // backwards looks like reverse playback.
         ps.randomSeed = 1;
-        lifetime = ps.duration;
-		life = lifetime;
-        Simulate(lifetime);
+        duration = ps.duration;
+		playbackTime = duration;
+        Simulate(duration);
     }
 
     /// <summary>
@@ -23,7 +23,7 @@ public class PlayBackwardsPFX : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        life = lifetime;
+        playbackTime = duration;
     }
 
     /// <summary>
@@ -32,14 +32,14 @@ public class PlayBackwardsPFX : MonoBehaviour
     /// </summary>
     void Update()
     {
-        life -= !ignoreTimeScale ? Time.deltaTime : Time.unscaledDeltaTime;
-        if (life < 0)
+        playbackTime -= !ignoreTimeScale ? Time.deltaTime : Time.unscaledDeltaTime;
+        if (playbackTime < 0)
         {
             ps.Stop();
         }
         else
         {
-            Simulate(life);
+            Simulate(playbackTime);
         }
     }
 

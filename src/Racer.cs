@@ -240,11 +240,11 @@ public class Racer : MonoBehaviour
 	private void GetThemeColours()
 	{
 		if (ghostMode) return; // ignore theme updates in game over screen, etc to keep ghost colours
-		ThemeDefinition t = ThemeManager.instance.GetCurrentTheme();
-		if (t == null) return;
+		ThemeDefinition theme = ThemeManager.instance.GetCurrentTheme();
+		if (theme == null) return;
 		
-		engineColor = t.racerEngineCol;
-		accentColor = t.racerAccentCol;
+		engineColor = theme.racerEngineCol;
+		accentColor = theme.racerAccentCol;
 		SetFXColor(engineColor);
 	}
 
@@ -261,15 +261,15 @@ public class Racer : MonoBehaviour
 	
 	private void AddNewThrustVector(float angle, float length, float strength)
 	{
-		float r = GetComponent<CircleCollider2D>().radius; // radius of racer collider
+		float radius = GetComponent<CircleCollider2D>().radius; // radius of racer collider
 		// The direction starts from down and is rotated by the angle, so every vector points out
 		// the back, fanned symmetrically left and right.
-		Vector2 f = Quaternion.Euler(0, 0, angle) * Vector3.down; // facing of thrust vector
+		Vector2 facing = Quaternion.Euler(0, 0, angle) * Vector3.down; // facing of thrust vector
 		// The origin sits on the collider edge along the thrust direction, so rays start outside
 		// the racer.
-		Vector3 os = f * r; // world offset
-		Vector3 or = Vector3.zero + os; // always centered, though
-		thrustVectors.Add(new ThrustVector(transform, or, f, length, strength)); // convert to ThrustVector
+		Vector3 origin = facing * radius; // world offset
+		Vector3 or = Vector3.zero + origin; // always centered, though
+		thrustVectors.Add(new ThrustVector(transform, or, facing, length, strength)); // convert to ThrustVector
 		thrustTotal += strength; // update total
 	}
 	
@@ -344,7 +344,7 @@ public class Racer : MonoBehaviour
 			float? shortestHit = null; // holder for extension calc
 			Vector2? shortestNormal = null;
 			Vector2 repelVector = Vector2.zero;
-			int shortest = 0;
+			int hitCount = 0;
 			foreach (ThrustVector tv in thrustVectors) {
 				
 				tv.Update();
@@ -366,7 +366,7 @@ public class Racer : MonoBehaviour
 					if (ps && thruster.activeInHierarchy) {
 						// Adding the hit counter spreads emission across vectors so neighbouring
 						// hits alternate frames; ghosts emit half as often.
-						if ((Time.frameCount + shortest) % (ghostMode ? 4 : 2) == 0) { // update every other frame
+						if ((Time.frameCount + hitCount) % (ghostMode ? 4 : 2) == 0) { // update every other frame
 							Vector2 spawnPos = tv.lastHit.point + tv.hitNormal * 0.12f;
 							float particleSizeMulti = wallThrustPowerCurve.Evaluate(1f - tv.hitDist) * tv.strength;
 							// Maps the 0..1 power onto cutoutTime..1, so with cutoutTime at 0.35
@@ -412,7 +412,7 @@ public class Racer : MonoBehaviour
 							shortestNormal = tv.hitNormal;
 						}
 					}
-					shortest++;
+					hitCount++;
 				}
 			}
 			
@@ -473,8 +473,8 @@ public class Racer : MonoBehaviour
 			float turnAmountDot = Vector2.Dot(turnMixVector.normalized, normalL); // 1f left, -1f right
 			// The turn share is capped at turnLimit, then scaled by the push magnitude, so a
 			// strong push still turns harder while the sideways fraction stays bounded.
-			float absTurn = Mathf.Clamp(Mathf.Abs(turnAmountDot), 0f, turnLimit) * Mathf.Sign(turnAmountDot) * turnMixVector.magnitude;
-			float turnAmount = absTurn * turnStrength * turnStrengthAutoMultiplier;
+			float signedTurn = Mathf.Clamp(Mathf.Abs(turnAmountDot), 0f, turnLimit) * Mathf.Sign(turnAmountDot) * turnMixVector.magnitude;
+			float turnAmount = signedTurn * turnStrength * turnStrengthAutoMultiplier;
 			rbody.AddTorque(turnAmount);
 		}
 
@@ -534,8 +534,8 @@ public class Racer : MonoBehaviour
 		if (other.collider.usedByEffector) {
 			// On one-way effector colliders, contacts whose normal lies more than 90 degrees from
 			// velocity come from the pass-through side and are ignored.
-			float inc = Vector2.Angle(rbody.velocity, other.contacts[0].normal); // angle of incidence
-			if (inc > 90f) {
+			float incidenceAngle = Vector2.Angle(rbody.velocity, other.contacts[0].normal); // angle of incidence
+			if (incidenceAngle > 90f) {
 				return; // this refers to signal wall, who's collision is from opposite side
 			}
 		}
@@ -699,9 +699,9 @@ public class Racer : MonoBehaviour
 		
 		// Zones are tracked by the component on the trigger's parent, so several colliders of one
 		// zone count once and overlapping zones keep the state until the last is left.
-		BoostZone c_bz = c.transform.parent.GetComponent<BoostZone>();
-		if (!currentBoostZones.Contains(c_bz)) {
-			currentBoostZones.Add(c_bz);
+		BoostZone zone = c.transform.parent.GetComponent<BoostZone>();
+		if (!currentBoostZones.Contains(zone)) {
+			currentBoostZones.Add(zone);
 		}
 	}
 	
@@ -711,8 +711,8 @@ public class Racer : MonoBehaviour
 			currentBoostZones.Clear();
 		} else {
 			if (c) {
-				BoostZone c_bz = c.transform.parent.GetComponent<BoostZone>();
-				currentBoostZones.Remove(c_bz);
+				BoostZone zone = c.transform.parent.GetComponent<BoostZone>();
+				currentBoostZones.Remove(zone);
 			}
 		}
 		
@@ -739,9 +739,9 @@ public class Racer : MonoBehaviour
 			if (Event_Racer_IntoNoThrustZone != null) Event_Racer_IntoNoThrustZone();
 		}
 		
-		NoThrustZone c_ntz = c.transform.parent.GetComponent<NoThrustZone>();
-		if (!currentNoThrustZones.Contains(c_ntz)) {
-			currentNoThrustZones.Add(c_ntz);
+		NoThrustZone zone = c.transform.parent.GetComponent<NoThrustZone>();
+		if (!currentNoThrustZones.Contains(zone)) {
+			currentNoThrustZones.Add(zone);
 		}
 	}
 	
@@ -751,8 +751,8 @@ public class Racer : MonoBehaviour
 			currentNoThrustZones.Clear();
 		} else {
 			if (c) {
-				NoThrustZone c_ntz = c.transform.parent.GetComponent<NoThrustZone>();
-				currentNoThrustZones.Remove(c_ntz);
+				NoThrustZone zone = c.transform.parent.GetComponent<NoThrustZone>();
+				currentNoThrustZones.Remove(zone);
 			}
 		}
 		
@@ -780,14 +780,14 @@ public class Racer : MonoBehaviour
 			if (Event_Racer_IntoPushZone != null) Event_Racer_IntoPushZone();
 		}
 		
-		PushZone c_pz = c.transform.parent.GetComponent<PushZone>();
-		if (!currentPushZones.Contains(c_pz)) {
-			currentPushZones.Add(c_pz);
+		PushZone zone = c.transform.parent.GetComponent<PushZone>();
+		if (!currentPushZones.Contains(zone)) {
+			currentPushZones.Add(zone);
 		}
 		
 		// update particle control
 		if (inPushZone && fxPushZoneParticles) {
-			fxPushZoneParticles.Show(c_pz);
+			fxPushZoneParticles.Show(zone);
 		}
 	}
 	
@@ -797,8 +797,8 @@ public class Racer : MonoBehaviour
 			currentPushZones.Clear();
 		} else {
 			if (c) {
-				PushZone c_pz = c.transform.parent.GetComponent<PushZone>();
-				currentPushZones.Remove(c_pz);
+				PushZone zone = c.transform.parent.GetComponent<PushZone>();
+				currentPushZones.Remove(zone);
 			}
 		}
 		
@@ -832,9 +832,9 @@ public class Racer : MonoBehaviour
 		if (preferredShedPos.HasValue && positionLastFrame.HasValue) {
 			{
 				Vector2 diff = (Vector2)transform.position - preferredShedPos.Value;
-				float pos1 = diff.sqrMagnitude;
+				float shedPosSqrDist = diff.sqrMagnitude;
 				diff = (Vector2)transform.position - positionLastFrame.Value;
-				if (pos1 > diff.sqrMagnitude) { // this is the CLOSER position, revert to defaults
+				if (shedPosSqrDist > diff.sqrMagnitude) { // this is the CLOSER position, revert to defaults
 					preferredShedPos = null;
 				}
 			}
@@ -891,29 +891,29 @@ public class Racer : MonoBehaviour
 	public void CreateFXPSpawnBurst()
 	{
 		// particle emitter, just one burst
-		GameObject pScan = Instantiate(GameManager.instance.FXPSpawnBurst, transform.position, Quaternion.identity);
-		pScan.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
+		GameObject burst = Instantiate(GameManager.instance.FXPSpawnBurst, transform.position, Quaternion.identity);
+		burst.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
 	}
 	
 	public void CreateFXPSpawnBurstSmall()
 	{
 		// particle emitter, just one burst
-		GameObject pScan = Instantiate(GameManager.instance.FXPSpawnBurstSmall, transform.position, Quaternion.identity);
-		pScan.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
+		GameObject burst = Instantiate(GameManager.instance.FXPSpawnBurstSmall, transform.position, Quaternion.identity);
+		burst.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
 	}
 	
 	public void CreateFXPFinishBurst()
 	{
 		// particle emitter, just one burst
-		GameObject pScan = Instantiate(GameManager.instance.FXPFinishBurst, transform.position, Quaternion.identity);
-		pScan.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
+		GameObject burst = Instantiate(GameManager.instance.FXPFinishBurst, transform.position, Quaternion.identity);
+		burst.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
 	}
 	
 	public void CreateFXDeath()
 	{
 		// particle emitter, just one burst
-		GameObject pScan = Instantiate(GameManager.instance.FXDeath, transform.position, Quaternion.identity);
-		pScan.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
+		GameObject burst = Instantiate(GameManager.instance.FXDeath, transform.position, Quaternion.identity);
+		burst.transform.parent = transform.parent; // not a parent of original so that we destroy one but not other
 	}
 
 	//replace to start pos for restart

@@ -10,7 +10,7 @@ public class RacerSFX : MonoBehaviour {
 
     public Racer racer;
     private Rigidbody2D rbody;
-    private float rbodyMagnitude;
+    private float speed;
 
     private bool wasAccelerating;
     /// <summary>
@@ -226,7 +226,7 @@ public class RacerSFX : MonoBehaviour {
     /// frame.
     /// </summary>
     void LateUpdate() {
-        rbodyMagnitude = rbody.velocity.magnitude;
+        speed = rbody.velocity.magnitude;
         // Smooths thrust by a quarter of the gap each frame, in frame steps rather than by elapsed
         // time.
         thrustVisualSmoothed = Mathf.Lerp(thrustVisualSmoothed, racer.thrustVisual, 0.25f);
@@ -283,10 +283,10 @@ public class RacerSFX : MonoBehaviour {
 
         // Pitch is the speed curve plus smoothed thrust times the scalar plus the bump, all scaled
         // by timeScale unless paused; at timeScale 0.5 the pitch halves.
-        engineSource.pitch = (enginePitchVsSpeed.Evaluate(rbodyMagnitude)
+        engineSource.pitch = (enginePitchVsSpeed.Evaluate(speed)
             + thrustVisualSmoothed * engineThrustVisualScalar
             + engineFudge)
-            * (ignoreTimeScale == true ? 1f : Time.timeScale);
+            * (ignoreTimeScale ? 1f : Time.timeScale);
 
         // Example: thrust 0 gives 0.3 and thrust 1 gives 1.0.
         float engineFadeVolTarget = Mathf.Clamp01(thrustVisualSmoothed * 0.7f + 0.3f);  // = 0.3 at idle
@@ -307,7 +307,7 @@ public class RacerSFX : MonoBehaviour {
 
         thrustVar.AdjustVolume(thrustVolLerp);
         // Here timeScale scales the input to the curve, not the resulting pitch.
-        thrustSource.pitch = thrustPitchVsThrustVisual.Evaluate(thrustVisualSmoothed * (ignoreTimeScale == true ? 1f : Time.timeScale));
+        thrustSource.pitch = thrustPitchVsThrustVisual.Evaluate(thrustVisualSmoothed * (ignoreTimeScale ? 1f : Time.timeScale));
     }
 
     private void StartEngineSounds() {
@@ -367,14 +367,14 @@ public class RacerSFX : MonoBehaviour {
         LeanTween.cancel(pushZoneTween);
         // The fade-out works on a local copy, so a later entry can replace pushZoneVar without the
         // old fade stopping the new sound.
-        var temp = pushZoneVar;
+        var fadingVariation = pushZoneVar;
         LeanTween.value(gameObject, pushZoneVol, 0f, pushZoneFadeDownTime)
             .setEase(LeanTweenType.easeInOutSine)
             .setOnUpdate((float v) => {
-                temp.AdjustVolume(v);
+                fadingVariation.AdjustVolume(v);
             })
             .setOnComplete(() => {
-                temp.Stop(false, false);
+                fadingVariation.Stop(false, false);
             });
 
         pushZoneVar = null;

@@ -10,7 +10,7 @@ public class RacerThruster : MonoBehaviour {
     public GameObject racerTrailPrefab;
     public GameObject racerTrailLongPrefab;
 
-    Racer script;
+    Racer racer;
     GameObject trail;
     GameObject trailLong;
     ParticleSystem particlesWide;
@@ -19,7 +19,7 @@ public class RacerThruster : MonoBehaviour {
     private bool racerAccelerating {
         get {
             // Stricter than RacerSFX: the thruster fires only in the Active state.
-            if(ChallengeManager.instance && ChallengeManager.instance.challengeState == ChallengeManager.ChallengeState.Active && script.isAccelerating) return true;
+            if(ChallengeManager.instance && ChallengeManager.instance.challengeState == ChallengeManager.ChallengeState.Active && racer.isAccelerating) return true;
             return false;
         }
     }
@@ -31,7 +31,7 @@ public class RacerThruster : MonoBehaviour {
     public Color FXColor;
     public float thrust;
 
-    int thrustFlameTween = -1, thrustConeTween = -1, thisTween = -1;
+    int thrustFlameTween = -1, thrustConeTween = -1, boostTween = -1;
     public GameObject thrustFlame;
     public GameObject thrustFlameVisual;
     private Material thrustFlameMat;
@@ -45,13 +45,13 @@ public class RacerThruster : MonoBehaviour {
         ThemeManager.Event_ThemeManager_ThemeChanged += OnThemeChange;
     }
     void Awake() {
-        // Must run before reading the script fields, because it assigns script from the parent
+        // Must run before reading the racer fields, because it assigns racer from the parent
         // Racer.
         UpdateReferences();
-        engineCol = script.engineColor;
-        accentCol = script.accentColor;
-        FXColor = script.FXColor;
-        ghost = (script && script.GetComponent<Ghost>()) ? true : false;
+        engineCol = racer.engineColor;
+        accentCol = racer.accentColor;
+        FXColor = racer.FXColor;
+        ghost = (racer && racer.GetComponent<Ghost>()) ? true : false;
     }
     void Start() {
         thrustFlame.transform.localScale = Vector3.zero;
@@ -86,8 +86,8 @@ public class RacerThruster : MonoBehaviour {
     }
 
     void RefreshColours() {
-        FXColor = script.FXColor;
-        thrust = Mathf.Lerp(thrust, script.thrustVisual, 0.2f);
+        FXColor = racer.FXColor;
+        thrust = Mathf.Lerp(thrust, racer.thrustVisual, 0.2f);
     }
 
     void ApplyColours() {
@@ -108,23 +108,23 @@ public class RacerThruster : MonoBehaviour {
     #region Anim
     void UpdateAnimations() {
 
-        var r = racerAccelerating;
+        var accelerating = racerAccelerating;
 
         // accel animations
-        if(racerAcceleratingLastFrame != r) {
-            if(r) AnimThrusterStart();
+        if(racerAcceleratingLastFrame != accelerating) {
+            if(accelerating) AnimThrusterStart();
             else AnimThrusterStop();
-            racerAcceleratingLastFrame = r;
+            racerAcceleratingLastFrame = accelerating;
         }
 
 
 
         // boost animations
-        var b = r && script.inBoostZone;
-        if(racerBoostingLastFrame != b) {
-            if(b) AnimBoostStart();
+        var boosting = accelerating && racer.inBoostZone;
+        if(racerBoostingLastFrame != boosting) {
+            if(boosting) AnimBoostStart();
             else AnimBoostStop();
-            racerBoostingLastFrame = b;
+            racerBoostingLastFrame = boosting;
         }
     }
 
@@ -153,13 +153,13 @@ public class RacerThruster : MonoBehaviour {
     }
 
     void AnimBoostStart() {
-        LeanTween.cancel(thisTween);
-        thisTween = LeanTween.scale(gameObject, Vector3.one * 1.5f, 0.1f).setEase(thrustStart).id;
+        LeanTween.cancel(boostTween);
+        boostTween = LeanTween.scale(gameObject, Vector3.one * 1.5f, 0.1f).setEase(thrustStart).id;
     }
 
     void AnimBoostStop() {
-        LeanTween.cancel(thisTween);
-        thisTween = LeanTween.scale(gameObject, Vector3.one * 1f, 0.6f).setEase(LeanTweenType.easeOutCubic).id;
+        LeanTween.cancel(boostTween);
+        boostTween = LeanTween.scale(gameObject, Vector3.one, 0.6f).setEase(LeanTweenType.easeOutCubic).id;
     }
     #endregion
 
@@ -226,7 +226,7 @@ public class RacerThruster : MonoBehaviour {
     public void UpdateReferences() {
         // Expects this object to be a direct child of the Racer and to have a child named
         // ParticlesWide, which is optional.
-        script = transform.parent.GetComponent<Racer>();
+        racer = transform.parent.GetComponent<Racer>();
 
         Transform particlesWideObj = transform.Find("ParticlesWide");
         if(particlesWideObj) particlesWide = particlesWideObj.GetComponent<ParticleSystem>();

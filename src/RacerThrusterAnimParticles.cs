@@ -5,27 +5,27 @@ using UnityEngine;
 /// </summary>
 public class RacerThrusterAnimParticles : MonoBehaviour {
 
-    RacerThruster rt;
+    RacerThruster racerThruster;
     ParticleSystem ps;
     ParticleSystem.Particle[] particles;
     Gradient gradient;
-    Color engine;
-    Color accent;
+    Color engineColour;
+    Color accentColour;
 
     void OnEnable() {
         ThemeManager.Event_ThemeManager_ThemeChanged += OnThemeChange;
     }
 
     void Awake() {
-        rt = GetComponent<RacerThruster>();
+        racerThruster = GetComponent<RacerThruster>();
         ps = GetComponent<ParticleSystem>();
         // The buffer is sized once; if maxParticles is raised later, the extra particles are not
         // recoloured.
         particles = new ParticleSystem.Particle[ps.maxParticles];
 
         gradient = new Gradient();
-        engine = rt.engineCol;
-        accent = rt.accentCol;
+        engineColour = racerThruster.engineCol;
+        accentColour = racerThruster.accentCol;
 
         Refresh();
     }
@@ -52,18 +52,18 @@ public class RacerThrusterAnimParticles : MonoBehaviour {
         var colourKeys = new GradientColorKey[3];
         var alphaKeys = new GradientAlphaKey[4];
 
-        colourKeys[0].color = accent;
+        colourKeys[0].color = accentColour;
         colourKeys[0].time = 0.25f;
-        alphaKeys[0].alpha = accent.a;
+        alphaKeys[0].alpha = accentColour.a;
         alphaKeys[0].time = 0.25f;
 
-        colourKeys[1].color = engine;
+        colourKeys[1].color = engineColour;
         colourKeys[1].time = 0.65f;
         // Alpha keys are clamped to 0 to 1, so 1.5 times the engine alpha is capped at 1.
-        alphaKeys[1].alpha = engine.a * 1.5f;
+        alphaKeys[1].alpha = engineColour.a * 1.5f;
         alphaKeys[1].time = 0.65f;
 
-        colourKeys[2].color = engine;
+        colourKeys[2].color = engineColour;
         colourKeys[2].time = 1f;
         alphaKeys[2].alpha = 0.25f;
         alphaKeys[2].time = 0.9f;
@@ -76,8 +76,8 @@ public class RacerThrusterAnimParticles : MonoBehaviour {
 
     private void OnThemeChange() {
         ThemeDefinition theme = ThemeManager.instance.GetCurrentTheme();
-        engine = theme.racerEngineCol;
-        accent = theme.racerAccentCol;
+        engineColour = theme.racerEngineCol;
+        accentColour = theme.racerAccentCol;
         Refresh();
     }
 }

@@ -119,10 +119,10 @@ public class RacerTrail : MonoBehaviour {
             float width = Mathf.Lerp(originalWidth, originalWidth * 2.5f, thrust * accentWidthBoost);
             // Example: with thrust 1 and modifier 1, the time becomes 3 times originalTime,
             // approached at 1% per frame.
-            float time = originalTime + originalTime * 2f * (thrust * accentTimeModifier);
+            float targetTime = originalTime + originalTime * 2f * (thrust * accentTimeModifier);
 
             tr.startWidth = width;
-            tr.time = Mathf.Lerp(tr.time, time, 0.01f);
+            tr.time = Mathf.Lerp(tr.time, targetTime, 0.01f);
         }
     }
 

@@ -207,20 +207,20 @@ public class RacingUIController : UIViewController {
 	/// The alpha is always set. Interactable is left alone when affectInteractable is false, which
 	/// objectiveUI asks for so it stays usable while faded.
 	/// </summary>
-	void HideCanvasGroup(CanvasGroup canvas, bool hide, bool affectInteractable = true) {
-        canvas.alpha = hide ? 0f : 1f;
+	void HideCanvasGroup(CanvasGroup group, bool hide, bool affectInteractable = true) {
+        group.alpha = hide ? 0f : 1f;
 
 		if (affectInteractable) {
-			canvas.interactable = !hide;
+			group.interactable = !hide;
 		}
 	}
 
-	void HideCanvasGroup(Component m, bool hide, bool affectInteractable = true) {
-		HideCanvasGroup(m.GetComponent<CanvasGroup>(), hide, affectInteractable);
+	void HideCanvasGroup(Component component, bool hide, bool affectInteractable = true) {
+		HideCanvasGroup(component.GetComponent<CanvasGroup>(), hide, affectInteractable);
 	}
 
-	void HideCanvasGroup(GameObject gameObject, bool hide, bool affectInteractable = true) {
-		HideCanvasGroup(gameObject.GetComponent<CanvasGroup>(), hide, affectInteractable);
+	void HideCanvasGroup(GameObject target, bool hide, bool affectInteractable = true) {
+		HideCanvasGroup(target.GetComponent<CanvasGroup>(), hide, affectInteractable);
 	}
 
 	/// <summary>

@@ -72,11 +72,11 @@ public class ResetBackground : MonoBehaviour
         // Leaves the texture alone on every fourth frame, giving the jitter an irregular rhythm.
         if (Time.frameCount % 4 == 0) return;
 
-        Vector2 s = Vector2.zero;
+        Vector2 offset = Vector2.zero;
 
         // Random.Range with ints excludes 31, so offsets run from 0 to 30/32.
-        s.x = Random.Range(0, 31) / 32f;
-        s.y = Random.Range(0, 31) / 32f;
+        offset.x = Random.Range(0, 31) / 32f;
+        offset.y = Random.Range(0, 31) / 32f;
 
 
         // The flips change the stored tiling, so each flip lasts until it flips again.
@@ -84,7 +84,7 @@ public class ResetBackground : MonoBehaviour
         if (Random.value > 0.75f) tiling.y *= -1;
 
         matFront.SetTextureScale(texName, tiling);
-        matFront.SetTextureOffset(texName, s);
+        matFront.SetTextureOffset(texName, offset);
     }
 
     void Trigger()

@@ -68,8 +68,8 @@ public class Restart : MonoBehaviour {
         SetVisible(true);
     }
 
-    void SetInteractable(bool i) {
-        button.interactable = i;
+    void SetInteractable(bool interactable) {
+        button.interactable = interactable;
     }
 
     void SetVisible(bool v) {

@@ -21,7 +21,7 @@ public class RotatingObstacleController : MonoBehaviour {
 
     public MovementDirection movementDirection = MovementDirection.Clockwise;
     public MovementSpeed movementSpeed = MovementSpeed.Medium;
-    private UnityEngine.Rigidbody2D rbody;
+    private Rigidbody2D rbody;
 
 
     private ChallengeManager challengeManager;
@@ -67,7 +67,7 @@ public class RotatingObstacleController : MonoBehaviour {
         originalPosition = transform.localPosition;
 
         // Hide center?
-        UnityEngine.MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
+        MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
         if (meshRenderer) meshRenderer.enabled = showCenter;
     }
 
@@ -98,12 +98,12 @@ public class RotatingObstacleController : MonoBehaviour {
         if (transform.parent) {
             rbody.MoveRotation(transform.parent.eulerAngles.z +
                                CalculateRotation(
-                                   (float) challengeManager.GetCurrentLapTime()));
+                                   challengeManager.GetCurrentLapTime()));
 
             rbody.MovePosition(transform.parent.TransformPoint(originalPosition));
         } else {
             rbody.MoveRotation(CalculateRotation(
-                (float) challengeManager.GetCurrentLapTime()));
+                challengeManager.GetCurrentLapTime()));
 
             // There is no parent here, so the stored localPosition is also the world position.
             rbody.MovePosition(originalPosition);
@@ -144,13 +144,13 @@ public class RotatingObstacleController : MonoBehaviour {
         // Note that similarly to the actual movement code, 
         // the path/gizmo generation only calculates the difference
         // to the objects original position
-        float t0 = CalculateRotationEx(0, phase, movementOffset);
-        float t1 = CalculateRotationEx(-0.05f, phase, movementOffset);
+        float rotNow = CalculateRotationEx(0, phase, movementOffset);
+        float rotEarlier = CalculateRotationEx(-0.05f, phase, movementOffset);
 
         // Gizmo A - Local position at the given calculation time
         Gizmos.color = new Color(1f, 0, 0, 0.75f);
         Matrix4x4 mat =
-            Matrix4x4.TRS(transform.position, Quaternion.Euler(0, 0, t0),
+            Matrix4x4.TRS(transform.position, Quaternion.Euler(0, 0, rotNow),
                 transform.lossyScale);
         Gizmos.matrix = mat;
         Gizmos.DrawCube(Vector3.zero, new Vector3(0.25f, 5f, 0.01f));
@@ -158,13 +158,13 @@ public class RotatingObstacleController : MonoBehaviour {
         // Gizmo B - Average of Local A and localy position a second before calculation time
         Gizmos.color = new Color(1f, 0, 0, 0.5f);
         mat = Matrix4x4.TRS(transform.position,
-            Quaternion.Euler(0, 0, (t0 + t1) / 2f), transform.lossyScale);
+            Quaternion.Euler(0, 0, (rotNow + rotEarlier) / 2f), transform.lossyScale);
         Gizmos.matrix = mat;
         Gizmos.DrawCube(Vector3.zero, new Vector3(0.25f, 5f, 0.01f));
 
         // Gizmo C - Local position a second before calculation time
         Gizmos.color = new Color(1f, 0, 0, 0.25f);
-        mat = Matrix4x4.TRS(transform.position, Quaternion.Euler(0, 0, t1),
+        mat = Matrix4x4.TRS(transform.position, Quaternion.Euler(0, 0, rotEarlier),
             transform.lossyScale);
         Gizmos.matrix = mat;
         Gizmos.DrawCube(Vector3.zero, new Vector3(0.25f, 5f, 0.01f));

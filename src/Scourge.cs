@@ -39,11 +39,11 @@ public class Scourge : MonoBehaviour
 	void Update ()
 	{
 		Vector2 move 				= originalPos - (Vector2)transform.position; 
-		float mag 					= move.magnitude;
+		float pushDistance 			= move.magnitude;
 		
 		// At most 0.15 health is lost per frame, so at least six pushed frames are needed to fall
 		// from 1 below 0.2.
-		health 						-= Mathf.Min(mag, 0.15f);
+		health 						-= Mathf.Min(pushDistance, 0.15f);
 
 		// Position and velocity are reset each frame so the obstacle never drifts; only the push
 		// distance counts.
@@ -54,17 +54,16 @@ public class Scourge : MonoBehaviour
 		Color col 					= visual.GetComponent<MeshRenderer>().material.color;
 		col 						= Color.Lerp(col, Color.white, minHealth);
 
-		if (mag > 0f) 
+		if (pushDistance > 0f) 
 		{
 			// Any push at all puts the lerp factor at 0.5 or more, so a hit shows at least halfway
 			// to red.
-			col 					= Color.Lerp(Color.white, Color.red, mag + 0.5f);
+			col 					= Color.Lerp(Color.white, Color.red, pushDistance + 0.5f);
 		}
 
 		visual.GetComponent<MeshRenderer>().material.color 	= col;
 
-		float scale 				= health;
-		visual.localScale			=  new Vector3(scale, scale, 1f);
+		visual.localScale			=  new Vector3(health, health, 1f);
 
 		if (health < minHealth) 
 		{

@@ -6,14 +6,14 @@ using UnityEngine;
 public class Shocker : MonoBehaviour 
 {
     #region Variables
-	private Color col1				= new Color(0.6f, 0.6f, 1f, 0.5f);
-	private Color col2				= Color.white;
+	private Color baseColour		= new Color(0.6f, 0.6f, 1f, 0.5f);
+	private Color flashColour		= Color.white;
 	#endregion
 
 
 	#region Components
 	private MeshRenderer rend;
-	private Material m;
+	private Material material;
 	#endregion
 
 
@@ -24,23 +24,23 @@ public class Shocker : MonoBehaviour
 	void Start () 
 	{
 		rend						= GetComponent<MeshRenderer>();
-		m 							= rend.material;
+		material 					= rend.material;
 
 		origScale					= transform.localScale;
 	}
 	
 	void Update () 
 	{
-		// Range -9..2 clamped to 0..1 keeps f at zero about 9 frames in 11, so bright flashes are
+		// Range -9..2 clamped to 0..1 keeps flash at zero about 9 frames in 11, so bright flashes are
 		// brief.
-		float f 					= Mathf.Clamp01(Random.Range(-9f, 2f));
-		Color c 					= Color.Lerp(col1, col2, f);
+		float flash 				= Mathf.Clamp01(Random.Range(-9f, 2f));
+		Color c 					= Color.Lerp(baseColour, flashColour, flash);
 
 		c.a 						*= Random.Range(0.25f, 1f);
 
-		m.color 					= c;
+		material.color 				= c;
 
-		transform.localScale 		= origScale * (1f + f * 0.075f);
+		transform.localScale 		= origScale * (1f + flash * 0.075f);
 	}
     #endregion
 }

@@ -163,11 +163,11 @@ public class Timings : MonoBehaviour {
     }
 
     void Reset() {
-        string time_text = GameManager.FormatTime(0.0f);
-        AttemptTime.text = time_text;
-        foreach (TMPro.TextMeshProUGUI t in LapTimeLabels)  t.text = time_text;
-        foreach (TMPro.TextMeshProUGUI t in PrevAttemptTimeLabels) t.text = time_text;
-        foreach (TMPro.TextMeshProUGUI t in PrevLapTimeLabels) t.text = time_text;
+        string zeroTime = GameManager.FormatTime(0.0f);
+        AttemptTime.text = zeroTime;
+        foreach (TMPro.TextMeshProUGUI t in LapTimeLabels)  t.text = zeroTime;
+        foreach (TMPro.TextMeshProUGUI t in PrevAttemptTimeLabels) t.text = zeroTime;
+        foreach (TMPro.TextMeshProUGUI t in PrevLapTimeLabels) t.text = zeroTime;
 
         AttemptTime.color = colValid;
         foreach (TMPro.TextMeshProUGUI t in LapTimeLabels)  t.color = colUntouched;
@@ -228,30 +228,30 @@ public class Timings : MonoBehaviour {
 
 			// Row 0 is kept for the live counter unless the race is over: objective screen shown,
 			// or racer dead with every required lap recorded.
-			int timesStartIndex; // this is annoying
+			int row; // this is annoying
 			if (challengeManager.challengeState == ChallengeManager.ChallengeState.ObjectiveUI || 
 			    (!racerInfo.racer.isAlive && lapTimes.Count == LapTimesShowCount)
 			   ) {
-			    timesStartIndex = 0;
+			    row = 0;
 			}
 			else {
-				timesStartIndex = 1;
+				row = 1;
 			}
 
             // Laps are listed newest first and stop when the rows run out. With 5 rows and row 0
             // live, the 4 newest laps show.
             for (int i = lapTimes.Count - 1; i >= 0; --i) {
-				LapTimeLabels[timesStartIndex].text = GameManager.FormatTime(lapTimes[i]);
+				LapTimeLabels[row].text = GameManager.FormatTime(lapTimes[i]);
 
                 if (i == fastestLap) {
-					LapTimeLabels[timesStartIndex].color = colLapTimeBest;
+					LapTimeLabels[row].color = colLapTimeBest;
                 }
                 else {
-					LapTimeLabels[timesStartIndex].color = colLapTimeValid;
+					LapTimeLabels[row].color = colLapTimeValid;
                 }
 
-				timesStartIndex++;
-                if (timesStartIndex >= LapTimes.Length) {
+				row++;
+                if (row >= LapTimes.Length) {
                     break;
                 }
             }
@@ -259,19 +259,19 @@ public class Timings : MonoBehaviour {
 
         // Attempts
         if (PrevAttemptTimesCont.activeSelf) {
-            int pnum = 0;
+            int row = 0;
             // Newest attempt first. The alpha curve is sampled at row/length, so with 4 rows it is
             // read at 0, 0.25, 0.5 and 0.75.
             for (int i = racerInfo.currentAttempt - 1; i >= 0; --i) {
-                PrevAttemptTimes[pnum].SetActive(true);
-                PrevAttemptTimeLabels[pnum].text = GameManager.FormatTime(attemptTimes[i]);
+                PrevAttemptTimes[row].SetActive(true);
+                PrevAttemptTimeLabels[row].text = GameManager.FormatTime(attemptTimes[i]);
 
                 Color c = colValid;
-                c.a *= PrevAttemptTimeAlpha.Evaluate(pnum / (float)PrevAttemptTimes.Length);
-                PrevAttemptTimeLabels[pnum].color = c;
+                c.a *= PrevAttemptTimeAlpha.Evaluate(row / (float)PrevAttemptTimes.Length);
+                PrevAttemptTimeLabels[row].color = c;
 
-                pnum++;
-                if (pnum >= PrevAttemptTimes.Length) {
+                row++;
+                if (row >= PrevAttemptTimes.Length) {
                     break;
                 }
             }
@@ -280,21 +280,21 @@ public class Timings : MonoBehaviour {
         // Purple laps
         if (PrevLapTimesCont.activeSelf) {
             bool bestLapPrinted = false;
-            int pnum = 0;
+            int row = 0;
             for (int i = lapTimes.Count - 1; i >= 0; --i) {
                 // If not yet printed best lap, ensure best lap gets printed by
                 // forcing the loop to go back to the index which holds the best lap
-                if (!bestLapPrinted && pnum == PrevLapTimes.Length - 1) {
+                if (!bestLapPrinted && row == PrevLapTimes.Length - 1) {
                     i = fastestLap;
                 }
 
-				PrevLapTimes[pnum].SetActive(true);
-				TMPro.TextMeshProUGUI nextTime = PrevLapTimeLabels[pnum];
-                nextTime.text = GameManager.FormatTime(lapTimes[i]);
+				PrevLapTimes[row].SetActive(true);
+				TMPro.TextMeshProUGUI label = PrevLapTimeLabels[row];
+                label.text = GameManager.FormatTime(lapTimes[i]);
 
                 // Only XLapsUnderY can fail a lap, when it is slower than the pass time. Every
                 // other format always passes.
-                bool pass = challengeManager.raceFormat == ChallengeManager.RaceFormat.XLapsUnderY && lapTimes[i] > challengeManager.challenge._PassTime ? false : true;
+                bool pass = !(challengeManager.raceFormat == ChallengeManager.RaceFormat.XLapsUnderY && lapTimes[i] > challengeManager.challenge._PassTime);
                 bool isBest = (i == fastestLap);
                 if (isBest) { bestLapPrinted = true; }
 
@@ -308,11 +308,11 @@ public class Timings : MonoBehaviour {
                     else        { c = colInvalid; }
                 }
 
-                c.a *= PrevLapTimeAlpha.Evaluate(pnum / (float)PrevLapTimes.Length);
-                nextTime.color = c;
+                c.a *= PrevLapTimeAlpha.Evaluate(row / (float)PrevLapTimes.Length);
+                label.color = c;
 
-                pnum++;
-                if (pnum >= PrevLapTimes.Length) {
+                row++;
+                if (row >= PrevLapTimes.Length) {
                     break;
                 }
 			}

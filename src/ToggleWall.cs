@@ -19,7 +19,7 @@ public class ToggleWall : MonoBehaviour
 
 	#region Components
     private LineRenderer lr;
-	private EdgeCollider2D col;
+	private EdgeCollider2D edgeCollider;
 	#endregion
 
 
@@ -45,7 +45,7 @@ public class ToggleWall : MonoBehaviour
 	{
 		// Get Components
 		lr 										= GetComponent<LineRenderer>();
-		col 									= GetComponent<EdgeCollider2D>();
+		edgeCollider 							= GetComponent<EdgeCollider2D>();
 
 		// Set original start state
 		active 									= true;
@@ -71,12 +71,12 @@ public class ToggleWall : MonoBehaviour
 	}
 
 
-	private void Set(bool b)
+	private void Set(bool solid)
 	{
 		// Ignore if already set to state
-		if (b == active) return;
+		if (solid == active) return;
 
-		active 									= b;
+		active 									= solid;
 
 		// Set surface type
 		tag 									= active ? "SurfaceStandard" : "SurfaceNoThrust";
@@ -99,7 +99,7 @@ public class ToggleWall : MonoBehaviour
 				lr.SetColors(col2, col2);
 			}
 		}
-		col.enabled 							= active;
+		edgeCollider.enabled 					= active;
 	}
 	#endregion
 

@@ -47,10 +47,10 @@ public class TrackLine : MonoBehaviour
 		}
 	}
 
-	void ConfigureDisable(bool d)
+	void ConfigureDisable(bool disable)
 	{
-		GetComponent<EdgeCollider2D>().enabled 		= !d;
-		lineRenderer.enabled 						= !d;
+		GetComponent<EdgeCollider2D>().enabled 		= !disable;
+		lineRenderer.enabled 						= !disable;
 	}
 	#endregion
 
@@ -165,16 +165,16 @@ public class TrackLine : MonoBehaviour
 	{
 		Color c 				= Color.white;
 
-		float a 				= 1f;
+		float alpha 			= 1f;
 
 		// Alpha is dimmed only on every fourth frame; the sine term adds 0 to 0.35 on top of
 		// 0.3..0.4, so dimmed alpha stays between 0.3 and 0.75.
 		if (Time.frameCount % 4 == 0) 
 		{
-			a 					= UnityEngine.Random.Range(0.3f, 0.4f);
-			a 					+= ((Mathf.Sin(Time.unscaledTime * 3f) / 2f) + 0.5f) * 0.35f;
+			alpha 				= UnityEngine.Random.Range(0.3f, 0.4f);
+			alpha 					+= ((Mathf.Sin(Time.unscaledTime * 3f) / 2f) + 0.5f) * 0.35f;
 
-			c 					= c.OverrideAlpha(a);
+			c 					= c.OverrideAlpha(alpha);
 		}
 
 		lineRenderer.SetColors(c, c);
@@ -207,7 +207,7 @@ public class TrackLine : MonoBehaviour
 		SpawnCollectionIndicator();
 
 		// Change width
-		int lt 						= 	LeanTween.value(gameObject, 1.95f, 0f, 0.2f)
+		int widthTweenId 			= 	LeanTween.value(gameObject, 1.95f, 0f, 0.2f)
 											.setEase(LeanTweenType.easeOutQuint)
 											.setOnUpdate( (float v)=>
 										{
@@ -220,10 +220,10 @@ public class TrackLine : MonoBehaviour
 
 		// One particle per unit of distance between the two collider points; a line shorter than 1
 		// emits none.
-		int amt 					= (int)(Vector2.Distance(col.points[0], col.points[1]) * 1f);
+		int particleCount 			= (int)Vector2.Distance(col.points[0], col.points[1]);
 		ParticleSystem.EmitParams emitParams 	= new ParticleSystem.EmitParams();
 
-		for (int i = 0; i < amt; i++) 
+		for (int i = 0; i < particleCount; i++) 
 		{
 			emitParams.position 	= Vector2.Lerp(col.points[0], col.points[1], UnityEngine.Random.value);
 			emitParams.velocity 	= new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * ps.startSpeed;
@@ -232,7 +232,7 @@ public class TrackLine : MonoBehaviour
 		}
 
 		// Wait for Width tween to finish
-		yield return StartCoroutine(Extensions.WaitForLeanTween(lt));
+		yield return StartCoroutine(Extensions.WaitForLeanTween(widthTweenId));
 
 		// Restore width
 		lineRenderer.SetWidth(0.4f, 0.4f);

@@ -43,7 +43,7 @@ public class TutorialLogic : MonoBehaviour
         DisablePlayer();
         Racer racer = GameManager.instance.player.GetComponent<Racer>();
         ControlState controls = racer.controls;
-        RacingUIController c = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+        RacingUIController racingUI = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
 
         // Waits one frame after disabling input before zeroing velocity, so the input change has
         // been applied.
@@ -73,11 +73,11 @@ public class TutorialLogic : MonoBehaviour
         // tutorial: turn left and right
         float turnLeftTimer = 0.9f;
         float turnRightTimer = 0.9f;
-        c.Tutorial_ShowTurnLeft(true);
-        c.Tutorial_ShowTurnRight(true);
+        racingUI.Tutorial_ShowTurnLeft(true);
+        racingUI.Tutorial_ShowTurnRight(true);
         bool leftLastFrame = false;
         bool rightLastFrame = false;
-        bool accelLastFrame = false;
+        bool brakeLastFrame = false;
 
         MasterAudio.PlaySoundAndForget(tutorialProgressSound);
 
@@ -91,16 +91,16 @@ public class TutorialLogic : MonoBehaviour
             {
                 if(!leftLastFrame) MasterAudio.PlaySoundAndForget(tutorialPressSound);
                 turnLeftTimer -= Time.deltaTime;
-                c.Tutorial_TurnLeftHighlight(true);
+                racingUI.Tutorial_TurnLeftHighlight(true);
                 leftLastFrame = true;
                 // Progress runs from 1 down to just under 0 as the timer is used up.
-                c.Tutorial_SetProgressL(turnLeftTimer / 0.9f);
+                racingUI.Tutorial_SetProgressL(turnLeftTimer / 0.9f);
                 MasterAudio.PlaySoundAndForget(tutorialProgressSound);
-                if (turnLeftTimer < 0.0f) c.Tutorial_ShowTurnLeft(false);
+                if (turnLeftTimer < 0.0f) racingUI.Tutorial_ShowTurnLeft(false);
             }
             else
             {
-                c.Tutorial_TurnLeftHighlight(false);
+                racingUI.Tutorial_TurnLeftHighlight(false);
                 leftLastFrame = false;
             }
 
@@ -108,15 +108,15 @@ public class TutorialLogic : MonoBehaviour
             {
                 if (!rightLastFrame) MasterAudio.PlaySoundAndForget(tutorialPressSound);
                 turnRightTimer -= Time.deltaTime;
-                c.Tutorial_TurnRightHighlight(true);
+                racingUI.Tutorial_TurnRightHighlight(true);
                 rightLastFrame = true;
-                c.Tutorial_SetProgressR(turnRightTimer / 0.9f);
+                racingUI.Tutorial_SetProgressR(turnRightTimer / 0.9f);
                 MasterAudio.PlaySoundAndForget(tutorialProgressSound);
-                if (turnRightTimer < 0.0f) c.Tutorial_ShowTurnRight(false);
+                if (turnRightTimer < 0.0f) racingUI.Tutorial_ShowTurnRight(false);
             }
             else
             {
-                c.Tutorial_TurnRightHighlight(false);
+                racingUI.Tutorial_TurnRightHighlight(false);
                 rightLastFrame = false;
             }
 
@@ -129,33 +129,33 @@ public class TutorialLogic : MonoBehaviour
         // tutorial: brake
         float totalBrakeTime = 1.35f;
         float brakeTimer = totalBrakeTime;
-        c.Tutorial_ShowBrake(true);
+        racingUI.Tutorial_ShowBrake(true);
         MasterAudio.PlaySoundAndForget(tutorialProgressSound);
 
-        // Braking here means releasing accelerate; accelLastFrame actually tracks whether the
-        // brake was held.
+        // Braking here means releasing accelerate; brakeLastFrame tracks whether the brake was
+        // held.
         while (brakeTimer >= 0.0f)
         {
             if (!controls.Accelerate)
             {
-                if (!accelLastFrame) MasterAudio.PlaySoundAndForget(tutorialPressSound);
+                if (!brakeLastFrame) MasterAudio.PlaySoundAndForget(tutorialPressSound);
                 brakeTimer -= Time.deltaTime;
-                c.Tutorial_BrakeHighlight(true);
-                accelLastFrame = true;
-                c.Tutorial_SetProgressBrake(brakeTimer / totalBrakeTime);
+                racingUI.Tutorial_BrakeHighlight(true);
+                brakeLastFrame = true;
+                racingUI.Tutorial_SetProgressBrake(brakeTimer / totalBrakeTime);
                 MasterAudio.PlaySoundAndForget(tutorialProgressSound);
             }
             else
             {
-                c.Tutorial_BrakeHighlight(false);
-                accelLastFrame = false;
+                racingUI.Tutorial_BrakeHighlight(false);
+                brakeLastFrame = false;
             }
 
             yield return null;
         }
 
         MasterAudio.PlaySoundAndForget(tutorialCompleteSound);
-        c.Tutorial_ShowBrake(false);
+        racingUI.Tutorial_ShowBrake(false);
         yield return new WaitForSeconds(1.00f);
 
         ////////////// play first cutscene
@@ -201,21 +201,21 @@ public class TutorialLogic : MonoBehaviour
     void DisablePlayer()
     {
         var racer = GameManager.instance.player.GetComponent<Racer>();
-        InputHandler handle = racer.GetComponent<InputHandler>();
-        var c = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
-        handle.SetIgnoreInput(true);
+        InputHandler inputHandler = racer.GetComponent<InputHandler>();
+        var racingUI = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+        inputHandler.SetIgnoreInput(true);
         // Presumably holds both inputs down so the racer brakes while the tutorial controls it.
-        handle.SetInputState(true, true);
-        c.SetIgnoreInput(true);
+        inputHandler.SetInputState(true, true);
+        racingUI.SetIgnoreInput(true);
     }
     void EnablePlayer()
     {
         var racer = GameManager.instance.player.GetComponent<Racer>();
-        InputHandler handle = racer.GetComponent<InputHandler>();
-        var c = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
-        handle.SetIgnoreInput(false);
-        handle.SetInputState(false, false);
-        c.SetIgnoreInput(false);
+        InputHandler inputHandler = racer.GetComponent<InputHandler>();
+        var racingUI = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+        inputHandler.SetIgnoreInput(false);
+        inputHandler.SetInputState(false, false);
+        racingUI.SetIgnoreInput(false);
     }
     IEnumerator MaterialiseAnim(float time)
     {

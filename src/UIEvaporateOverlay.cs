@@ -23,7 +23,7 @@ public class UIEvaporateOverlay : MonoBehaviour
 	public float 	lerpSpeed		= 5f;
 
 	private Color	racerBody		= Color.white;
-	private Color	clear			= Color.clear;
+	private Color	racerBodyClear	= Color.clear;
 
 
 	#region Properties
@@ -71,7 +71,7 @@ public class UIEvaporateOverlay : MonoBehaviour
 	{
         racerBody 	= ThemeManager.instance.GetCurrentTheme().racerBody;
 
-        clear 		= racerBody.OverrideAlpha(0f);
+        racerBodyClear = racerBody.OverrideAlpha(0f);
 	}
 
 
@@ -117,25 +117,23 @@ public class UIEvaporateOverlay : MonoBehaviour
 	private void Refresh()
 	{
 		// Visibility
-		bool b;
-        b                       	= current > 0.95f ? false : true;
-        canvas.enabled 				= image1.enabled = image2.enabled = b;
+        bool visible 				= current <= 0.95f;
+        canvas.enabled 				= image1.enabled = image2.enabled = visible;
 
-        if (!b) return;
+        if (!visible) return;
 
         // Fill
-        float m 					= current / 2f;
-        float m2 					= m / 2f;
-        image1.fillAmount = image2.fillAmount = m2;
+        float half 					= current / 2f;
+        image1.fillAmount = image2.fillAmount = half / 2f;
 
         // Rotation
-        float z 					= Mathf.Lerp(-180f, 0f, m);
+        float z 					= Mathf.Lerp(-180f, 0f, half);
         // Image 1 is flipped 180 on Y so the two fills mirror each other around the same angle.
         image1r.rotation 			= Quaternion.Euler(0f, 180f, z);
         image2r.rotation 			= Quaternion.Euler(0f, 0f, z);
 
         // Colour
-        SetCol(Color.Lerp(clear, racerBody, transparency.Evaluate(current)));
+        SetCol(Color.Lerp(racerBodyClear, racerBody, transparency.Evaluate(current)));
 	}
 
 

@@ -11,7 +11,7 @@ public class UnmanagedSpace : MonoBehaviour
 	public ThemeDefinition target;
 	public ThemeDefinition targetFlash;
 	public ThemeDefinition targetDark;
-	ThemeDefinition current;
+	ThemeDefinition themeOnEnter;
 
 	[DarkTonic.MasterAudio.SoundGroup]
 	public string intoSound;
@@ -51,7 +51,7 @@ public class UnmanagedSpace : MonoBehaviour
 
   		// The theme on entry is stored so exit can return to it; exiting before any entry would
   		// pass a null theme.
-  		current 				= ThemeManager.instance.GetCurrentTheme();
+  		themeOnEnter 			= ThemeManager.instance.GetCurrentTheme();
   		ThemeManager.instance.LerpToTheme(targetFlash, 0.05f);
   		// The short flash theme shows for 0.05 s before the slower transition begins.
   		yield return new WaitForSeconds(0.05f);
@@ -64,7 +64,7 @@ public class UnmanagedSpace : MonoBehaviour
 
   		ThemeManager.instance.LerpToTheme(targetDark, 0.05f);
   		yield return new WaitForSeconds(0.05f);
-  		ThemeManager.instance.LerpToTheme(current, transTimeOut);
+  		ThemeManager.instance.LerpToTheme(themeOnEnter, transTimeOut);
   	}
     #endregion
 }

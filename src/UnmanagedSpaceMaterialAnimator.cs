@@ -37,7 +37,7 @@ public class UnmanagedSpaceMaterialAnimator : MonoBehaviour {
 		while(true) {
 			// Random.Range with ints excludes the top, so offsets are multiples of 1/steps up to
 			// (steps-2)/steps. With 16 steps, that is up to 14/16.
-			var newOffset = new Vector2((float)Random.Range(0, steps-1) / (float)steps, (float)Random.Range(0, steps-1) / (float)steps) + origOffset;
+			var newOffset = new Vector2((float)Random.Range(0, steps-1) / steps, (float)Random.Range(0, steps-1) / steps) + origOffset;
 			mat.SetTextureOffset("_MainTex", newOffset);
 			LeanTween.cancel(tweenID);
 			// Each step fades the tint from the original toward 75% alpha over one period, then

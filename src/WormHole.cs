@@ -95,11 +95,11 @@ public class WormHole : MonoBehaviour
     void DisablePlayer(bool accelerate = false)
     {
         var racer = GameManager.instance.player.GetComponent<Racer>();
-        InputHandler handle = racer.GetComponent<InputHandler>();
-        var c = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
-        handle.SetIgnoreInput(true);
+        InputHandler inputHandler = racer.GetComponent<InputHandler>();
+        var racingUI = UINavigationController.Instance.CachedUIViews["RacingUI"].GetComponent<RacingUIController>();
+        inputHandler.SetIgnoreInput(true);
         // With accelerate false both inputs are held, as in the tutorial's disable.
-        handle.SetInputState(!accelerate, !accelerate);
-        c.SetIgnoreInput(true);
+        inputHandler.SetInputState(!accelerate, !accelerate);
+        racingUI.SetIgnoreInput(true);
     }
 }
