@@ -206,13 +206,13 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
     }
 
     bool _subscribedToUnlockLineMoving = false;
-    private void TrackUnlockLineMoving(bool t)
+    private void TrackUnlockLineMoving(bool track)
     {
         // Guard keeps the handler from being added twice or removed when absent; only locked nodes
         // listen.
-        if (_subscribedToUnlockLineMoving != t)
+        if (_subscribedToUnlockLineMoving != track)
         {
-            if (t)
+            if (track)
             {
                 unlockLine.Event_UnlockLine_Moved += OnUnlockLineMoving;
             }
@@ -221,7 +221,7 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
                 unlockLine.Event_UnlockLine_Moved -= OnUnlockLineMoving;
             }
 
-            _subscribedToUnlockLineMoving = t;
+            _subscribedToUnlockLineMoving = track;
         }
     }
 
@@ -269,11 +269,11 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
                 // Immediate changes, as made during Init, skip the burst and sound.
                 if (!immediate)
                 {
-                    var part = Instantiate(UIChallengeBurst);
-                    part.transform.SetParent(this.transform);
-                    part.transform.localPosition = Vector3.zero;
-                    part.transform.localScale = Vector3.one;
-                    part.transform.localRotation = Quaternion.identity;
+                    var burst = Instantiate(UIChallengeBurst);
+                    burst.transform.SetParent(this.transform);
+                    burst.transform.localPosition = Vector3.zero;
+                    burst.transform.localScale = Vector3.one;
+                    burst.transform.localRotation = Quaternion.identity;
                     MasterAudio.PlaySound3DFollowTransformAndForget(starAwarded, transform, 0.4f);
                 }
                 break;
@@ -319,16 +319,16 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
     /// Order matters: unlockLine and originalPos must be set before UpdatePosition and
     /// UpdateFromPlayerData read them. A second call is logged but still re-runs everything.
     /// </summary>
-    public void Init(GalaxyUIController c, int l)
+    public void Init(GalaxyUIController galaxyController, int challengeId)
     {
         if (hasBeenInit)
         {
             Debug.LogError("Control is being initialised a second time.");
         }
 
-        controller = c;
+        controller = galaxyController;
         unlockLine = controller.unlockLineRef.GetComponent<UnlockLine>();
-        _challengeID = l;
+        _challengeID = challengeId;
         hasBeenInit = true;
         originalPos = transform.localPosition;
         UpdatePosition();
@@ -440,8 +440,8 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
         bool is100 = false;
         if (challengeID > -1)
         {
-            var pdr = PlayerData.instance.GetChallengeDataRecord(challengeID);
-            is100 = pdr.completionState == PlayerData.ChallengeDataRecord.CompletionState.Complete100Percent;
+            var record = PlayerData.instance.GetChallengeDataRecord(challengeID);
+            is100 = record.completionState == PlayerData.ChallengeDataRecord.CompletionState.Complete100Percent;
         }
         switch (buttonState)
         {
@@ -614,13 +614,12 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
     /// </summary>
     Vector3 CalcTargetPos()
     {
-        float dist;
-        var mapPos = unlockLine.transform.localPosition;
-		dist = Mathf.Abs(mapPos.x - originalPos.x);
-        var rtn = originalPos;	
+        var unlockLinePos = unlockLine.transform.localPosition;
+		float dist = Mathf.Abs(unlockLinePos.x - originalPos.x);
+        var pos = originalPos;	
         float t = Mathf.InverseLerp(0, 400, dist);
-        rtn.z = rtn.z * Mathf.Lerp(0.1f,1,t) - 5*(1-t);
-        return rtn;
+        pos.z = pos.z * Mathf.Lerp(0.1f,1,t) - 5*(1-t);
+        return pos;
     }
 
 
@@ -684,9 +683,9 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
         Vector3 newPos = controller.popupPos.transform.localPosition;
         newPos.x = originalPos.x;
 
-        float max = controller.scrollContentRef.GetComponent<RectTransform>().sizeDelta.x;
+        float contentWidth = controller.scrollContentRef.GetComponent<RectTransform>().sizeDelta.x;
         // Example: content width 2000 keeps x between 240 and 1600.
-        newPos.x = Mathf.Clamp(newPos.x, 240, max - 400);
+        newPos.x = Mathf.Clamp(newPos.x, 240, contentWidth - 400);
 
         // moving keeps hasMoved true for the whole tween.
         moving = true;
@@ -851,8 +850,7 @@ public class ChallengeControl : MonoBehaviour, IFancyLine
     void UpdateCrown()
     {
         // Only rank 1 shows the crown.
-        bool show = GameServicesManager.instance.GetPlayerRank(leaderboardID) == 1;
-        crown.enabled = show;
+        crown.enabled = GameServicesManager.instance.GetPlayerRank(leaderboardID) == 1;
     }
 
     /// <summary>

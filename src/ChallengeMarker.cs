@@ -43,16 +43,16 @@ public class ChallengeMarker : MonoBehaviour
         // Copies anchors and position so the control sits exactly where the marker was placed.
         controlRect.localPosition = rect.localPosition;
 
-        var script = control.GetComponent<ChallengeControl>();
+        var challengeControl = control.GetComponent<ChallengeControl>();
         // Settings must be copied before Init, which computes the first state from them.
-        script.availableChapter = availableChapter;
-        script.prerequisiteChallenge = prerequisiteChallenge;
-        script.prerequisiteChallengeUnlock = prerequisiteChallengeUnlock;
-        script.impedeUnlockline = impedeUnlockline;
-        script.challengeAppearance = challengeAppearance;
-        script.replayable = replayable;
-        script.showInteractionHint = showInteractionHint;
-        script.Init(galaxyUIController, (int)challengeNumber);
+        challengeControl.availableChapter = availableChapter;
+        challengeControl.prerequisiteChallenge = prerequisiteChallenge;
+        challengeControl.prerequisiteChallengeUnlock = prerequisiteChallengeUnlock;
+        challengeControl.impedeUnlockline = impedeUnlockline;
+        challengeControl.challengeAppearance = challengeAppearance;
+        challengeControl.replayable = replayable;
+        challengeControl.showInteractionHint = showInteractionHint;
+        challengeControl.Init(galaxyUIController, (int)challengeNumber);
 
         // Destroyed only after Init, since the marker's transform is read above.
         Destroy(gameObject);

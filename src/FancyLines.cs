@@ -97,29 +97,26 @@ public class FancyLines : MonoBehaviour
     void BuildLineSegments()
 	{
         // precalc some stuff
-        float distSqr = Mathf.Pow(maxDist, 2);
+        float maxDistSqr = Mathf.Pow(maxDist, 2);
         // 1000 squared is 1,000,000, against 90,000 for the default maxDist of 300.
-        float maxPossibleDist = Mathf.Pow((1000), 2);
+        float maxPossibleDistSqr = Mathf.Pow(1000, 2);
 
         // attempt to make every link possible; only add required links for new stuff
-        int count = 0;
         segments.Clear();
         // Visits each unordered pair once: i < j, so no self-links and no duplicates.
         for (int i = 0; i < controls.Count - 1; i++)
 		{
             for (int j = i + 1; j < controls.Count; j++)
 			{
-                count++;
-
                 // localposition for world space stuff
                 Vector2 delta = controls[i].transform.localPosition - controls[j].transform.localPosition;
                 // Squared lengths avoid a square root. The cast to Vector2 drops z, so only x/y
                 // distance counts.
-                if (delta.sqrMagnitude < distSqr)
+                if (delta.sqrMagnitude < maxDistSqr)
 				{
                     segments.Add(new LineSegment(gameObject, controls[i], controls[j]));
                 }
-                else if (delta.sqrMagnitude > maxPossibleDist)
+                else if (delta.sqrMagnitude > maxPossibleDistSqr)
 				{
                     // Skips a control more than 1000 units away; the controls are in hierarchy
                     // order, not by distance, so later ones are still checked.

@@ -135,7 +135,7 @@ public class FileController : MonoBehaviour
     IEnumerator AnimateIn()
 	{
         // save for later
-        Vector3 tempScale = transform.localScale;
+        Vector3 fullScale = transform.localScale;
 
         // shrink to matchstick thingo
         transform.localScale = Vector2.zero;
@@ -146,8 +146,8 @@ public class FileController : MonoBehaviour
         yield return new WaitForSeconds(0.15f);
 
         // unfurl
-        var timer = LeanTween.scale(GetComponent<RectTransform>(), tempScale, 0.25f).setEase(LeanTweenType.easeOutQuint).setOnComplete(() => { Begin(); }).id;
-        yield return StartCoroutine(timer.WaitForLeanTween());
+        var tweenId = LeanTween.scale(GetComponent<RectTransform>(), fullScale, 0.25f).setEase(LeanTweenType.easeOutQuint).setOnComplete(() => { Begin(); }).id;
+        yield return StartCoroutine(tweenId.WaitForLeanTween());
 
         // allow file reading
         interactable = true;
@@ -173,8 +173,8 @@ public class FileController : MonoBehaviour
 
         // Cancels the unfurl if it is still running, so its completion never calls Begin.
         LeanTween.cancel(gameObject);
-        var timer = LeanTween.scale(GetComponent<RectTransform>(), Vector2.zero, 0.15f).setEase(LeanTweenType.easeOutCubic).id;
-        yield return StartCoroutine(timer.WaitForLeanTween());
+        var tweenId = LeanTween.scale(GetComponent<RectTransform>(), Vector2.zero, 0.15f).setEase(LeanTweenType.easeOutCubic).id;
+        yield return StartCoroutine(tweenId.WaitForLeanTween());
 
         DestroyThis();
     }

@@ -141,15 +141,15 @@ public class GalaxyUIController : UIViewController
 		if (unlockInfo.unhandledAwardedStars.Count > 0)
 		{
 			// Always get rid of duplicates after an attempt...
-			List<int> x = unlockInfo.unhandledAwardedStars.Distinct().ToList();
+			List<int> completedIds = unlockInfo.unhandledAwardedStars.Distinct().ToList();
 
-			if (x.Count > 1)
+			if (completedIds.Count > 1)
 			{
 				Debug.LogWarning("There shouldn't be multiple different challenges completed at once.");
 			}
 
 			// assume the first one and handle it
-			ChallengeControl completedChallenge = GetChallengeControlByID(x[0]);
+			ChallengeControl completedChallenge = GetChallengeControlByID(completedIds[0]);
 			// Challenge ID 0 never triggers the return and completion scenes.
 			if (completedChallenge != null && completedChallenge.challengeID != 0)
 			{
@@ -226,24 +226,24 @@ public class GalaxyUIController : UIViewController
 	/// </summary>
 	IEnumerator PanToRefreshedChallenges (int id)
 	{
-		List<ChallengeControl> list = new List<ChallengeControl>();
+		List<ChallengeControl> animatingControls = new List<ChallengeControl>();
 
 		foreach (ChallengeControl c in challengeControls.Values)
 		{
 			if (c.busyAnimating)
 			{
-				list.Add(c);
+				animatingControls.Add(c);
 			}
 		}
 
-		if (list.Count == 0)
+		if (animatingControls.Count == 0)
 		{
 			yield break;
 		}
 
-		Vector2 pos = list[0].GetComponent<RectTransform>().localPosition;
+		Vector2 pos = animatingControls[0].GetComponent<RectTransform>().localPosition;
 
-		foreach (ChallengeControl c in list)
+		foreach (ChallengeControl c in animatingControls)
 		{
 			RectTransform t = c.GetComponent<RectTransform>();
 
@@ -267,7 +267,7 @@ public class GalaxyUIController : UIViewController
 		{
 			wait = false;
 
-			foreach (ChallengeControl c in list)
+			foreach (ChallengeControl c in animatingControls)
 			{
 				if (c.busyAnimating)
 				{
@@ -333,8 +333,7 @@ public class GalaxyUIController : UIViewController
 			// below snap to the exact width, because the lerp alone only approaches the target.
 			while (Mathf.Abs(newSize - r.sizeDelta.x) > 15f)
 			{
-				Vector2 v = r.sizeDelta;
-				sizeDelta.x = Mathf.Lerp(v.x, newSize, 0.1f);
+				sizeDelta.x = Mathf.Lerp(r.sizeDelta.x, newSize, 0.1f);
 
 				r.sizeDelta = sizeDelta;
 
@@ -363,11 +362,11 @@ public class GalaxyUIController : UIViewController
 			return null;
 		}
 
-		ChallengeControl t;
+		ChallengeControl control;
 
-		if (challengeControls.TryGetValue(id, out t))
+		if (challengeControls.TryGetValue(id, out control))
 		{
-			return t;
+			return control;
 		}
 
 		return null;

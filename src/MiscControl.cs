@@ -163,9 +163,7 @@ public class MiscControl : MonoBehaviour, IFancyLine
     {
         get
         {
-            Vector3 linepos = unlockLine.transform.localPosition;
-            bool result = linepos.x >= transform.localPosition.x;
-            return result;
+            return unlockLine.transform.localPosition.x >= transform.localPosition.x;
         }
     }
 
@@ -208,11 +206,11 @@ public class MiscControl : MonoBehaviour, IFancyLine
     }
 
     bool _subscribedToUnlockLineMoving = false;
-    void TrackUnlockLineMoving(bool t)
+    void TrackUnlockLineMoving(bool subscribe)
     {
-        if (_subscribedToUnlockLineMoving != t)
+        if (_subscribedToUnlockLineMoving != subscribe)
         {
-            if (t)
+            if (subscribe)
             {
                 unlockLine.Event_UnlockLine_Moved += OnUnlockLineMoving;
             }
@@ -220,7 +218,7 @@ public class MiscControl : MonoBehaviour, IFancyLine
             {
                 unlockLine.Event_UnlockLine_Moved -= OnUnlockLineMoving;
             }
-            _subscribedToUnlockLineMoving = t;
+            _subscribedToUnlockLineMoving = subscribe;
         }
     }
 
@@ -378,13 +376,13 @@ public class MiscControl : MonoBehaviour, IFancyLine
         // 1660 clamps to 1660.
         newPos.x = transform.localPosition.x - 250f;
 
-        float max = controller.scrollContentRef.GetComponent<RectTransform>().sizeDelta.x;
-        newPos.x = Mathf.Clamp(newPos.x, 300f, max - 340f);
+        float contentWidth = controller.scrollContentRef.GetComponent<RectTransform>().sizeDelta.x;
+        newPos.x = Mathf.Clamp(newPos.x, 300f, contentWidth - 340f);
 
         moving = true;
 
-        int id = LeanTween.move(GetComponent<RectTransform>(), newPos, 0.3f).setEase(LeanTweenType.easeOutCubic).id;
-        yield return StartCoroutine(id.WaitForLeanTween());
+        int tweenId = LeanTween.move(GetComponent<RectTransform>(), newPos, 0.3f).setEase(LeanTweenType.easeOutCubic).id;
+        yield return StartCoroutine(tweenId.WaitForLeanTween());
 
         moving = false;
         hasMoved = true;
@@ -402,8 +400,8 @@ public class MiscControl : MonoBehaviour, IFancyLine
     {
         moving = true;
 
-        int id = LeanTween.move(GetComponent<RectTransform>(), originalPos, 0.65f).setEase(LeanTweenType.easeOutCubic).id;
-        yield return StartCoroutine(id.WaitForLeanTween());
+        int tweenId = LeanTween.move(GetComponent<RectTransform>(), originalPos, 0.65f).setEase(LeanTweenType.easeOutCubic).id;
+        yield return StartCoroutine(tweenId.WaitForLeanTween());
 
         moving = false;
         hasMoved = true;
@@ -478,8 +476,7 @@ public class MiscControl : MonoBehaviour, IFancyLine
 
             if(rogueTalk)
             {
-                FXPSpawnBurst burst = go.GetComponent<FXPSpawnBurst>();
-                burst.SetColour(rogueCol);
+                go.GetComponent<FXPSpawnBurst>().SetColour(rogueCol);
             }
 
             MasterAudio.PlaySoundAndForget(controlType == ControlType.TalkNode ? talkAppear : fileAppear);

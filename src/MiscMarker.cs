@@ -34,8 +34,8 @@ public class MiscMarker : MonoBehaviour
         newTransform.anchorMax = thisTransform.anchorMax;
         newTransform.localPosition = thisTransform.localPosition;
 
-        MiscControl thisControl = go.GetComponent<MiscControl>();
-        thisControl.Init(galaxyUIController, controlType, id, rogueTalk, parentChallenge, finalFile);
+        MiscControl control = go.GetComponent<MiscControl>();
+        control.Init(galaxyUIController, controlType, id, rogueTalk, parentChallenge, finalFile);
 
         // The marker is destroyed only after Init, which has already captured the control's
         // position.

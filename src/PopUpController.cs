@@ -128,11 +128,11 @@ public class PopUpController : MonoBehaviour
 
     private void RefreshLevelPanel()
     {
-        var c = PlayerData.instance.GetChallengeDataRecord(id);
+        var record = PlayerData.instance.GetChallengeDataRecord(id);
         var challengeRow = GameManager.instance.challenges.Rows[id];
         // A completionState above 0 marks the level as played. If the level is not replayable,
         // this locks the action button.
-        bool c1 = c.completionState > 0;
+        bool played = record.completionState > 0;
 
         #region Level Name
         levelName.text = GameManager.GetString(GameManager.instance.challenges.rowNames[id], false);
@@ -145,10 +145,10 @@ public class PopUpController : MonoBehaviour
             // Stars beyond starsAvailable are hidden. Of the visible ones, the first starsAwarded
             // use sprite 1 and the collected color. Example: 3 available and 1 awarded shows one
             // collected star and two uncollected ones.
-            if (i < c.starsAvailable)
+            if (i < record.starsAvailable)
             {
                 starDisplays[i].gameObject.SetActive(true);
-                if (i < c.starsAwarded)
+                if (i < record.starsAwarded)
                 {
                     starDisplays[i].GetComponent<Image>().sprite = starSprites[1];
                     starDisplays[i].GetComponent<Image>().color = starCollected;
@@ -191,17 +191,16 @@ public class PopUpController : MonoBehaviour
             }
             formatText.text = GameManager.GetString(formatString, true);
             
-            bestText.text = GameManager.FormatTime(c.bestTime);
+            bestText.text = GameManager.FormatTime(record.bestTime);
 
             // A bestTime of 0 means the level has not been finished yet, so the placeholder time
             // is dimmed to 25% alpha.
-            if (c.bestTime == 0)
+            if (record.bestTime == 0)
             {
                 bestText.color = Color.white.OverrideAlpha(0.25f);
             }
-            // The value 9 is compared against the raw row field, and it stands for Cinematic. The
-            // !isQuarantine test always holds inside this branch.
-            if (challengeRow._RaceFormat == 9 && !isQuarantine)  // ChallengeManager.RaceFormat.Cinematic
+            // The !isQuarantine test always holds inside this branch.
+            if ((ChallengeManager.RaceFormat)challengeRow._RaceFormat == ChallengeManager.RaceFormat.Cinematic && !isQuarantine)
             {
                 // Hide the best time line for Cinematic levels ONLY
                 best.gameObject.SetActive(false);
@@ -278,7 +277,7 @@ public class PopUpController : MonoBehaviour
 
         #region normal & Secret button
 
-        bool lockedOut = c1 && !challengeControl.replayable;
+        bool lockedOut = played && !challengeControl.replayable;
         bool actionAvailable = !lockedOut;
         if (isHack)
         {
@@ -443,10 +442,9 @@ public class PopUpController : MonoBehaviour
         MasterAudio.PlaySound3DAtTransformAndForget(upSound, transform);
         yield return new WaitForSeconds(0.05f);
 
-        // This local id holds the tween id and shadows the level id field.
-        int id = LeanTween.scale(GetComponent<RectTransform>(), scale, 0.15f).setEase(LeanTweenType.easeOutBack).id;
+        int tweenId = LeanTween.scale(GetComponent<RectTransform>(), scale, 0.15f).setEase(LeanTweenType.easeOutBack).id;
 
-        yield return StartCoroutine(Extensions.WaitForLeanTween(id));
+        yield return StartCoroutine(Extensions.WaitForLeanTween(tweenId));
         interactable = true;
     }
 
@@ -474,9 +472,9 @@ public class PopUpController : MonoBehaviour
         LeanTween.cancel(gameObject);
         MasterAudio.PlaySound3DAtTransformAndForget(downSound, transform);
 
-        int id = LeanTween.scale(GetComponent<RectTransform>(), Vector2.zero, 0.15f).setEase(LeanTweenType.easeOutCubic).id;
+        int tweenId = LeanTween.scale(GetComponent<RectTransform>(), Vector2.zero, 0.15f).setEase(LeanTweenType.easeOutCubic).id;
 
-        yield return StartCoroutine(Extensions.WaitForLeanTween(id));
+        yield return StartCoroutine(Extensions.WaitForLeanTween(tweenId));
         
         DestroyThis();
     }

@@ -27,8 +27,8 @@ public class ToggleButton : MonoBehaviour {
 		}
 	}
 
-	public void SetToggle (bool val) {
-		toggle = val;
+	public void SetToggle (bool isOn) {
+		toggle = isOn;
 		var colBlock = button.colors;
 		colBlock.normalColor = !toggle ? falseCol : trueCol;
 		// Highlighted matches normal so hovering does not hide the toggle state.

@@ -28,7 +28,7 @@ public class UIChallengeShockwave : MonoBehaviour
 
 	private LineRenderer lr;
 
-	private float time = 1.3f;
+	private float duration = 1.3f;
 
 	private float size = 100f;
 
@@ -74,16 +74,16 @@ public class UIChallengeShockwave : MonoBehaviour
 	{
 		// The ring geometry and tween only start from the next frame after StartShockwave.
 		yield return null;
-		Vector2 val = Vector2.up;
+		Vector2 direction = Vector2.up;
 		// angles holds unit directions, and Refresh scales them each frame. sides must not change
 		// while the tween runs, or Refresh will index past the array.
 		angles = new Vector2[sides + 1];
 		for (int i = 0; i <= sides; i++)
 		{
-			angles[i] = val;
-			val = Quaternion.Euler(0f, 0f, 360f / (float)sides) * val;
+			angles[i] = direction;
+			direction = Quaternion.Euler(0f, 0f, 360f / sides) * direction;
 		}
-		LeanTween.value(gameObject, 0.45f, 1f, time).setEase(LeanTweenType.easeOutExpo).setOnUpdate((Action<float>)delegate(float s)
+		LeanTween.value(gameObject, 0.45f, 1f, duration).setEase(LeanTweenType.easeOutExpo).setOnUpdate(delegate(float s)
 		{
 			Refresh(s);
 		})
@@ -112,8 +112,7 @@ public class UIChallengeShockwave : MonoBehaviour
 			// InverseLerp with the range reversed gives 1 at or below 0.85 and 0 at 1, so the ring
 			// reaches zero alpha just as the tween completes. For example, s = 0.925 gives half
 			// alpha.
-			float num = Mathf.InverseLerp(1f, fadeThreshold, s);
-			color.a *= num;
+			color.a *= Mathf.InverseLerp(1f, fadeThreshold, s);
 			SetCol(color);
 		}
 	}
@@ -123,8 +122,8 @@ public class UIChallengeShockwave : MonoBehaviour
 		UnityEngine.Object.Destroy(gameObject);
 	}
 
-	private void SetCol(Color col)
+	private void SetCol(Color colour)
 	{
-		lr.SetColors(col, col);
+		lr.SetColors(colour, colour);
 	}
 }

@@ -25,14 +25,14 @@ public class UIUnlockLineLastPos : MonoBehaviour
 
 	public void Go(Color c)
 	{
-		// The alpha is scaled once here. Refresh then scales it further by the flicker and by s.
+		// The alpha is scaled once here. Refresh then scales it further by the flicker and by fade.
 		col = c.OverrideAlpha(c.a * alphaMultiplier);
 		GetComponent<Image>().color = col;
 		// This tween does not ignore time scale, so unlike the other effects it pauses when
 		// Time.timeScale is 0.
-		LeanTween.value(gameObject, 1f, 0f, time).setEase(LeanTweenType.easeInExpo).setOnUpdate((Action<float>)delegate(float s)
+		LeanTween.value(gameObject, 1f, 0f, time).setEase(LeanTweenType.easeInExpo).setOnUpdate(delegate(float fade)
 		{
-			Refresh(s);
+			Refresh(fade);
 		})
 			.setOnComplete((Action)delegate
 			{
@@ -40,19 +40,19 @@ public class UIUnlockLineLastPos : MonoBehaviour
 			});
 	}
 
-	private void Refresh(float s)
+	private void Refresh(float fade)
 	{
 		Color color = col;
 		if (Time.frameCount % 4 < 2)
 		{
 			color.a *= flickerMultiplier;
 		}
-		color.a *= s;
+		color.a *= fade;
 		image.color = color;
 	}
 
 	private void Remove()
 	{
-		UnityEngine.Object.Destroy(gameObject);
+		Destroy(gameObject);
 	}
 }

@@ -258,15 +258,15 @@ public class UnlockLine : MonoBehaviour {
         // Refresh can apply them once visuals catch up.
         switch(visualState) {
             case ChapterState.Tutorial: {
-                if((int)storyInfo.chapter > (int)StoryManager.Chapter.Tutorial) { yield break; } // Not ready to handle unhandled stars for chapter (don't break in case not ready to visually reload)
+                if(storyInfo.chapter > StoryManager.Chapter.Tutorial) { yield break; } // Not ready to handle unhandled stars for chapter (don't break in case not ready to visually reload)
                 break;
             }
             case ChapterState.Intro: {
-                if((int)storyInfo.chapter > (int)StoryManager.Chapter.Intro) { yield break; } // Not ready to handle unhandled stars for chapter (don't break in case not ready to visually reload)
+                if(storyInfo.chapter > StoryManager.Chapter.Intro) { yield break; } // Not ready to handle unhandled stars for chapter (don't break in case not ready to visually reload)
                 break;
             }
             case ChapterState.Expansion: {
-                if((int)storyInfo.chapter > (int)StoryManager.Chapter.Expansion) {
+                if(storyInfo.chapter > StoryManager.Chapter.Expansion) {
                     RefreshChapterState(); // We might be loading a bigger save which never got the chance to load the intro chapter and see only the expansion chapter.
                     yield break;
                 }
@@ -310,7 +310,7 @@ public class UnlockLine : MonoBehaviour {
 
             // From Quarantine on, stars from challenges before the previous chapter's bound add no
             // distance, though they still get a shockwave.
-            if( ((int)storyInfo.chapter < (int)StoryManager.Chapter.Quarantine) || (id >= StoryManager.instance.ChapterBounds[(int)storyInfo.chapter-1,1])) {
+            if( (storyInfo.chapter < StoryManager.Chapter.Quarantine) || (id >= StoryManager.instance.ChapterBounds[(int)storyInfo.chapter-1,1])) {
                 currPos += bump;
             }
             shockwaveList.Add(new ShockwaveInfo(id, bump));
@@ -325,8 +325,8 @@ public class UnlockLine : MonoBehaviour {
         yield return StartCoroutine(MoveTo(currPos));
     }
     private void StartShockwave(int id, float size, float delay) {
-        var cc = controller.GetChallengeControlByID(id);
-        cc.CreateShockwave(size, delay, cc.isRogue ? UIChallengeShockwave.Colour.Rogue : UIChallengeShockwave.Colour.LevelComplete);
+        var control = controller.GetChallengeControlByID(id);
+        control.CreateShockwave(size, delay, control.isRogue ? UIChallengeShockwave.Colour.Rogue : UIChallengeShockwave.Colour.LevelComplete);
     }
     IEnumerator MoveTo(float offset, bool immediate = false) {
         RefreshFromChallengeControls();
@@ -429,11 +429,7 @@ public class UnlockLine : MonoBehaviour {
         newPos.x = pos;
         go.GetComponent<RectTransform>().localPosition = newPos;
 
-        var col = Color.magenta;
-        // lastPosCol always wins; magenta is never used.
-        col = lastPosCol;
-
-        go.GetComponent<UIUnlockLineLastPos>().Go(col); // Initialise animation
+        go.GetComponent<UIUnlockLineLastPos>().Go(lastPosCol); // Initialise animation
     }
     IEnumerator FlickerWhileMoving() {
         var rootCG = root.GetComponent<CanvasGroup>();
@@ -507,10 +503,10 @@ public class UnlockLine : MonoBehaviour {
         // 0.65 up to this max map 0..1.
         var maxDist = starPushDist + (starDist * 2 * additionalStarMultiplier); // Star dist is because it will have two stars to process at about the same time
         var currDist = Mathf.Abs(rect.localPosition.x - targetOffset);
-        var l = Mathf.InverseLerp(starDist * additionalStarMultiplier, maxDist, currDist);
+        var distT = Mathf.InverseLerp(starDist * additionalStarMultiplier, maxDist, currDist);
 
-        currentLerpSpeed = Mathf.Lerp(lerpSpeedFast, lerpSpeedSlow, l);
-        currentThreshold = Mathf.Lerp(thresholdFast, thresholdSlow, l);
+        currentLerpSpeed = Mathf.Lerp(lerpSpeedFast, lerpSpeedSlow, distT);
+        currentThreshold = Mathf.Lerp(thresholdFast, thresholdSlow, distT);
     }
     private IEnumerator WaitForChallengeControlInit() {
         while(controller.challengeControls.Count == 0) {
@@ -519,17 +515,17 @@ public class UnlockLine : MonoBehaviour {
     }
 
     private void StartMovingSound() {
-        var res = MasterAudio.PlaySound3DFollowTransform(unlockLineMoving, transform);
-        if(res != null) {
-            movingVar = res.ActingVariation;
+        var playResult = MasterAudio.PlaySound3DFollowTransform(unlockLineMoving, transform);
+        if(playResult != null) {
+            movingVar = playResult.ActingVariation;
             movingSource = movingVar.VarAudio;
         }
     }
 
-    private void UpdateMovingSound(float v) {
+    private void UpdateMovingSound(float speed) {
         if(movingSource == null) { return; }
-        movingSource.pitch = stepVSPitch.Evaluate(v);
-        movingVar.AdjustVolume(stepVSVol.Evaluate(v));
+        movingSource.pitch = stepVSPitch.Evaluate(speed);
+        movingVar.AdjustVolume(stepVSVol.Evaluate(speed));
     }
 
     private void StopMovingSound() {

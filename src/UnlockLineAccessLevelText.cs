@@ -24,7 +24,7 @@ public class UnlockLineAccessLevelText : MonoBehaviour { // Attached to it's own
     void Start() {
         text = GetComponent<TextMeshProUGUI>();
         feedbackPulse = GetComponent<FeedbackPulse>();
-        controller = UINavigationController.Instance.CachedUIViews["GalaxyUI"].GetComponent<GalaxyUIController>();
+        controller = UINavigationController.Instance.CachedUIViews[GameManager.galaxyView].GetComponent<GalaxyUIController>();
         unlockLine = controller.unlockLineRef.GetComponent<UnlockLine>();
         // Forces text to level 99 before the Prism offset is known.
         Reset();
