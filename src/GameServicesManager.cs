@@ -318,10 +318,10 @@ public class GameServicesManager : MonoBehaviour
             UM_Leaderboard lb = Singleton<UM_GameServiceManager>.Instance.GetLeaderboard(lbMap[id]);
             if (lb != null)
             {
-                int lb_count = lb.GetScoresList(timeSpanDefault, collectionDefault).Count;
+                int scoreCount = lb.GetScoresList(timeSpanDefault, collectionDefault).Count;
                 if(log)
                 {
-                    Debug.Log("leaderboard found. Contains " + lb_count + " scores.");
+                    Debug.Log("leaderboard found. Contains " + scoreCount + " scores.");
                 }
 
                 // Returns null when the service is disconnected or the leaderboard isn't loaded
@@ -502,8 +502,7 @@ public class GameServicesManager : MonoBehaviour
         UM_Leaderboard lb = Singleton<UM_GameServiceManager>.Instance.GetLeaderboard(leaderboardID);
         if (lb != null)
         {
-            UM_Score score = lb.GetCurrentPlayerScore(timeSpanDefault, collectionDefault);
-            return score;
+            return lb.GetCurrentPlayerScore(timeSpanDefault, collectionDefault);
         }
         return null;
     }
@@ -897,7 +896,7 @@ public class GameServicesManager : MonoBehaviour
         // Converts steps to percent. For example, 37 of 100 steps gives 37%. If the old progress
         // was 36.5%, the delta is 0.5% and the update is skipped. The skip keeps calls down to
         // about one per percent of progress, but never holds back the final step to 100%.
-        float newPercentage = Mathf.Clamp((float)newStepVal / (float)achieve.Steps * 100f, 0f, 100f);
+        float newPercentage = Mathf.Clamp((float)newStepVal / achieve.Steps * 100f, 0f, 100f);
         float oldPercentage = Mathf.Clamp(Singleton<UM_GameServiceManager>.Instance.GetAchievementProgress(achieve), 0f, 100f);
         // Negative deltas clamp to 0, so progress never moves backwards.
         float delta = Mathf.Clamp(newPercentage - oldPercentage, 0f, 100f);

@@ -123,9 +123,7 @@ public class GridFactory : MonoBehaviour
 		{
 		line2.drawTransform = this.transform;}
 
-		float cameraDistance;
-		Vector3 cameraPosition = Camera.main.transform.position;
-		cameraDistance = Mathf.Abs(cameraPosition.z);
+		float cameraDistance = Mathf.Abs(Camera.main.transform.position.z);
 
 		// Width shrinks with depth. Depth 100 with the camera 400 away gives 400 / (25 + 400) ≈
 		// 0.94.
@@ -149,21 +147,21 @@ public class GridFactory : MonoBehaviour
 		List<float> minorWidths = new List<float>();
 
 		// Make Lines
-		int lineLimit = 0;
+		int directionCount = 0;
 		switch (gridShape)
 		{
 			case GridShape.Square:
-				lineLimit = 2;
+				directionCount = 2;
 				break;
 			case GridShape.EquilateralTriangle:
-				lineLimit = 3;
+				directionCount = 3;
 				break;
 		}
 
 		var lineDrawLengthHalf = lineDrawLength / 2f;
 		// Spacing 15 and size 500 give 16.67, rounded to 17, so i runs from -17 to 17.
 		int gridCount = Mathf.RoundToInt((maxGridSize / gridlineSpacing) / 2);
-		for (int a = 0; a < lineLimit; a++)
+		for (int direction = 0; direction < directionCount; direction++)
 		{
 			for (int i = -gridCount; i <= gridCount; i++)
 			{
@@ -183,7 +181,7 @@ public class GridFactory : MonoBehaviour
 				switch (gridShape)
 				{
 					case GridShape.Square:
-						switch (a)
+						switch (direction)
 						{
 							case 0:
 								targetLine.points3.Add(new Vector3(i * gridlineSpacing, lineDrawLengthHalf, 0));
@@ -196,14 +194,14 @@ public class GridFactory : MonoBehaviour
 						}
 						break;
 					case GridShape.EquilateralTriangle:
-						Quaternion tempRot = Quaternion.Euler(0, 0, 60 * a);
-						targetLine.points3.Add(tempRot * new Vector3(i * gridlineSpacing, lineDrawLengthHalf, 0));
-						targetLine.points3.Add(tempRot * new Vector3(i * gridlineSpacing, -lineDrawLengthHalf, 0));
+						Quaternion directionRot = Quaternion.Euler(0, 0, 60 * direction);
+						targetLine.points3.Add(directionRot * new Vector3(i * gridlineSpacing, lineDrawLengthHalf, 0));
+						targetLine.points3.Add(directionRot * new Vector3(i * gridlineSpacing, -lineDrawLengthHalf, 0));
 						break;
 				}
 
 				// Color
-				colorDestList.Add((Color32)(isMajor ? gridlineColor : gridlineMinorColor));
+				colorDestList.Add(isMajor ? gridlineColor : gridlineMinorColor);
 
 				// Width
 				widthDestList.Add((isMajor ? gridlineWidth : gridlineMinorWidth) * scaleWidth);

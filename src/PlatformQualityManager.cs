@@ -163,7 +163,7 @@ public class PlatformQualityManager : MonoSingleton<PlatformQualityManager>
             }
         }
 
-        m_gpuBenchmarkScore = m_gpuBenchmarkScore / (long)m_testIterations;
+        m_gpuBenchmarkScore = m_gpuBenchmarkScore / m_testIterations;
 
         totalTimer.Stop();
 

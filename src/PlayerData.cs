@@ -86,7 +86,7 @@ public class PlayerData : MonoBehaviour {
 	
 	// settings struct instance
 	public struct Settings {
-		private string _langugage;			// language settings
+		private string _language;			// language settings
 		private float _sfxVolume;			// sound effect volume setting percentage
 		private float _musicVolume;			// music volume percentage
 		private float _renderScale;			// 25% 50% 100%
@@ -102,11 +102,11 @@ public class PlayerData : MonoBehaviour {
 		
 		// Accessors
 		public string language {
-			get { return _langugage; }
+			get { return _language; }
 			set {
-				if( value != _langugage )
+				if( value != _language )
 					dirty = true;
-				_langugage = value;
+				_language = value;
 			}
 		}
 		public float sfxVolume {
@@ -199,7 +199,7 @@ public class PlayerData : MonoBehaviour {
 		/// </summary>
 		public void Init () {
 			// do not write to properties within a constructor, otherwise they will get equated and incorrectly
-			_langugage = null;
+			_language = null;
 			_sfxVolume = 1f;
 			_musicVolume = 1f;
 			_renderScale = -1f;
@@ -295,11 +295,9 @@ public class PlayerData : MonoBehaviour {
 		
 		// Loading has to run after every struct has its defaults, because the loaders merge saved
 		// values into those defaults instead of replacing them.
-		JSONObject pd = LoadPlayerData();
-		UpdatePlayerData( pd );
+		UpdatePlayerData( LoadPlayerData() );
 		
-		JSONObject s = LoadSettings();
-		UpdateSettings( s );
+		UpdateSettings( LoadSettings() );
 	}
 	
 	void Start () {
@@ -346,9 +344,9 @@ public class PlayerData : MonoBehaviour {
 		// CopyTo into an int[] needs one int for every 32 bits, rounded up. For example, 33 bits
 		// need 2 ints. Unused high bits are zero, so arrays of different lengths compare equal
 		// when their set bits match.
-		int[] arrayA = new int[(int)Mathf.Ceil( (float)a.Count/32f )];
+		int[] arrayA = new int[(int)Mathf.Ceil( a.Count/32f )];
 		a.CopyTo( arrayA, 0 );
-		int[] arrayB = new int[(int)Mathf.Ceil( (float)b.Count/32f )];
+		int[] arrayB = new int[(int)Mathf.Ceil( b.Count/32f )];
 		b.CopyTo( arrayB, 0 );
 
 		if( arrayA.SequenceEqual( arrayB ) )
@@ -437,8 +435,8 @@ public class PlayerData : MonoBehaviour {
 		if( GameManager.instance.verboseLogPlayerData )
 			Debug.Log( "<color=cyan>==== SAVING!!! ====</color>" );
 		
-		JSONObject m = new JSONObject();
-		m.AddField( "version", Application.version );
+		JSONObject root = new JSONObject();
+		root.AddField( "version", Application.version );
 
 		JSONObject stats = new JSONObject();
 		stats.AddField( "sessions",playerStats.sessions );
@@ -447,7 +445,7 @@ public class PlayerData : MonoBehaviour {
 		stats.AddField( "totalRuns",playerStats.totalRuns );
 		stats.AddField( "multiLapDodgewall",playerStats.multiLapDodgewall );
 		stats.AddField( "noLeftTurnAttempt",playerStats.noLeftTurnAttempt );
-		m.AddField( "stats", stats );
+		root.AddField( "stats", stats );
 		
 		JSONObject levels = new JSONObject();
 		foreach( ChallengeDataRecord d in challengeData ){
@@ -458,7 +456,7 @@ public class PlayerData : MonoBehaviour {
 			// way, so both formats must stay in step.
 			levels.AddField( d.id.ToString("00"), dataRecord );
 		}
-		m.AddField( "levels", levels );
+		root.AddField( "levels", levels );
 		
 		{
 			JSONObject dataRecord = new JSONObject();
@@ -471,7 +469,7 @@ public class PlayerData : MonoBehaviour {
 					unhandledAwardedStars.Add( id );
 				dataRecord.AddField( "uStars", unhandledAwardedStars );
 			}
-			m.AddField( "uline", dataRecord );
+			root.AddField( "uline", dataRecord );
 		}
 		
 		{
@@ -485,46 +483,46 @@ public class PlayerData : MonoBehaviour {
 				story.quizCompletion.CopyTo( quizArr, 0 );
 				storyJson.AddField( "q", quizArr[0] );
 				storyJson.AddField( "coins", story.coins);
-				m.AddField( "story", storyJson );
+				root.AddField( "story", storyJson );
 			}
 		}
 		
 		// Replay data stays null until something sets it, and in that case the field is left out
 		// of the save.
 		if( cutsceneReplayInfo.data != null ){	// endings have been unlocked
-			int[] endingsArr = new int[ (int)Mathf.Ceil( (float)cutsceneReplayInfo.data.Length/32f ) ];
+			int[] endingsArr = new int[ (int)Mathf.Ceil( cutsceneReplayInfo.data.Length/32f ) ];
 			cutsceneReplayInfo.data.CopyTo( endingsArr, 0 );
 			JSONObject endingsJson = new JSONObject( JSONObject.Type.ARRAY );
 			foreach( int end in endingsArr )
 				endingsJson.Add( end );
-			m.AddField( "replay", endingsJson );
+			root.AddField( "replay", endingsJson );
 		}
 		
 		if( fileAndTalkInfo.filesCollected != null ){
-			int[] filesCollectedArr = new int[ (int)Mathf.Ceil( (float)fileAndTalkInfo.filesCollected.Length/32f ) ];
+			int[] filesCollectedArr = new int[ (int)Mathf.Ceil( fileAndTalkInfo.filesCollected.Length/32f ) ];
 			fileAndTalkInfo.filesCollected.CopyTo( filesCollectedArr, 0 );
 			JSONObject filesCollectedJson = new JSONObject( JSONObject.Type.ARRAY );
 			foreach( int file in filesCollectedArr )
 				filesCollectedJson.Add( file );
-			m.AddField( "filesC", filesCollectedJson );
+			root.AddField( "filesC", filesCollectedJson );
 		}
 		
 		if( fileAndTalkInfo.filesUsed != null ){
-			int[] filesUsedArr = new int[ (int)Mathf.Ceil( (float)fileAndTalkInfo.filesUsed.Length/32f ) ];
+			int[] filesUsedArr = new int[ (int)Mathf.Ceil( fileAndTalkInfo.filesUsed.Length/32f ) ];
 			fileAndTalkInfo.filesUsed.CopyTo( filesUsedArr, 0 );
 			JSONObject filesUsedJson = new JSONObject( JSONObject.Type.ARRAY );
 			foreach( int fileU in filesUsedArr )
 				filesUsedJson.Add( fileU );
-			m.AddField( "filesU", filesUsedJson );
+			root.AddField( "filesU", filesUsedJson );
 		}
 		
 		if( fileAndTalkInfo.talksUsed != null ){
-			int[] talksUsedArr = new int[ (int)Mathf.Ceil( (float)fileAndTalkInfo.talksUsed.Length/32f ) ];
+			int[] talksUsedArr = new int[ (int)Mathf.Ceil( fileAndTalkInfo.talksUsed.Length/32f ) ];
 			fileAndTalkInfo.talksUsed.CopyTo( talksUsedArr, 0 );
 			JSONObject talksUsedJson = new JSONObject( JSONObject.Type.ARRAY );
 			foreach( int talkU in talksUsedArr )
 				talksUsedJson.Add( talkU );
-			m.AddField( "talksU", talksUsedJson );
+			root.AddField( "talksU", talksUsedJson );
 		}
 
 		{
@@ -533,11 +531,11 @@ public class PlayerData : MonoBehaviour {
 			// assigned yet.
 			foreach( int remap in fileAndTalkInfo.fileRemap )
 				filesRemapJson.Add( remap );
-			m.AddField( "filesR", filesRemapJson );
+			root.AddField( "filesR", filesRemapJson );
 		}
 		
 		{
-			string JSONString = m.ToString();
+			string JSONString = root.ToString();
 			if( GameManager.instance.verboseLogPlayerData)
 				Debug.Log( "<color=cyan>Saving PlayerData:" + Environment.NewLine + JSONString + "</color>" );
 			if( GameManager.instance.obfuscatePlayerDataOnSave )
@@ -570,15 +568,13 @@ public class PlayerData : MonoBehaviour {
 			return;
 
 		if( plData.HasField( "version" ) ){
-			JSONObject version = plData["version"];
-			PlayerDataVersion = version.str;
+			PlayerDataVersion = plData["version"].str;
 		}
 
 		if( plData.HasField( "stats" ) ){
 			JSONObject stats = plData["stats"];
 			if( stats.HasField( "sessions" ) ){
-				JSONObject sessions = stats["sessions"];
-				playerStats.sessions = (int)sessions.i;
+				playerStats.sessions = (int)stats["sessions"].i;
 			}
 			if( stats.HasField( "upTime" ) ){
 				JSONObject upTimeJson = stats["upTime"];
@@ -588,20 +584,16 @@ public class PlayerData : MonoBehaviour {
 				playerStats.upTimeAtLastLoad = (int)upTimeJson.i; // cache the actual upTime val when the data loaded in
 			}
 			if( stats.HasField( "thrustTime" ) ){
-				float thrustTime = stats["thrustTime"].f;
-				playerStats.thrustTime = thrustTime;
+				playerStats.thrustTime = stats["thrustTime"].f;
 			}
 			if( stats.HasField( "totalRuns" ) ){
-				int runs = (int)stats["totalRuns"].i;
-				playerStats.totalRuns = runs;
+				playerStats.totalRuns = (int)stats["totalRuns"].i;
 			}
 			if( stats.HasField( "multiLapDodgewall" ) ){
-				bool val = stats["multiLapDodgewall"].b;
-				playerStats.multiLapDodgewall = val;
+				playerStats.multiLapDodgewall = stats["multiLapDodgewall"].b;
 			}
 			if( stats.HasField( "noLeftTurnAttempt" ) ){
-				bool val = stats["noLeftTurnAttempt"].b;
-				playerStats.noLeftTurnAttempt = val;
+				playerStats.noLeftTurnAttempt = stats["noLeftTurnAttempt"].b;
 			}
 		}
 		
@@ -632,7 +624,7 @@ public class PlayerData : MonoBehaviour {
 		if( plData.HasField( "uline" ) ){
 			JSONObject dataRecord = plData["uline"];
 			if( dataRecord.HasField( "offset" ) )
-				unlockLineInfo.offset = (float)dataRecord["offset"].n;
+				unlockLineInfo.offset = dataRecord["offset"].n;
 			if( dataRecord.HasField( "uStars" ) ){
 				JSONObject unhandledStars = dataRecord["uStars"];
 				// These ids are added onto the list and not deduplicated, so calling this loader
@@ -722,30 +714,30 @@ public class PlayerData : MonoBehaviour {
 	// serialise settings to json object and save
 	/// </summary>
 	private void SaveSettings(){
-		JSONObject m = new JSONObject();
-		m.AddField( "version", Application.version );
+		JSONObject root = new JSONObject();
+		root.AddField( "version", Application.version );
 		if( settings.language != null )
-			m.AddField( "language", settings.language );
-		m.AddField( "sfx", settings.sfxVolume );
-		m.AddField( "mus", settings.musicVolume );
+			root.AddField( "language", settings.language );
+		root.AddField( "sfx", settings.sfxVolume );
+		root.AddField( "mus", settings.musicVolume );
 		// The default of -1 stands for "not chosen", so no scale is written until a positive one
 		// has been set.
 		if( settings.renderScale > 0f )
-			m.AddField( "rScale", settings.renderScale );
+			root.AddField( "rScale", settings.renderScale );
 		if( settings.renderQuality != null ){
 			int[] qualityArr = new int[1];
 			settings.renderQuality.CopyTo( qualityArr, 0 );
-			m.AddField( "rQuality", qualityArr[0] );
+			root.AddField( "rQuality", qualityArr[0] );
 		}
-		m.AddField( "disableRenderFX", settings.disableRenderFX );
-		m.AddField( "useGameServices", settings.useGameServices );
-		m.AddField( "autoConnectAttempted", settings.gameServicesAutoConnectAttempted );
-		m.AddField( "androidSupressRateUs", settings.androidSupressRateUs );
-		m.AddField( "supressGoodPerformanceRateUs", settings.supressGoodPerformanceRateUs );
+		root.AddField( "disableRenderFX", settings.disableRenderFX );
+		root.AddField( "useGameServices", settings.useGameServices );
+		root.AddField( "autoConnectAttempted", settings.gameServicesAutoConnectAttempted );
+		root.AddField( "androidSupressRateUs", settings.androidSupressRateUs );
+		root.AddField( "supressGoodPerformanceRateUs", settings.supressGoodPerformanceRateUs );
 		
 		// Settings are written on every change and not through the delayed save, so they are saved
 		// even while a race is in progress.
-		string JSONString = m.ToString();
+		string JSONString = root.ToString();
 		if( GameManager.instance.verboseLogPlayerData)
 			Debug.Log( "<color=cyan>Saving PlayerSettings:" + Environment.NewLine + JSONString + "</color>" );
 		if( GameManager.instance.obfuscatePlayerDataOnSave )
@@ -775,12 +767,11 @@ public class PlayerData : MonoBehaviour {
 			return;
 
 		if( data.HasField( "version" ) ){
-			JSONObject version = data["version"];
-			SettingsVersion = version.str;
+			SettingsVersion = data["version"].str;
 		}
 		if( data.HasField( "language" ) ){
-			// The property setters below clamp the values and set dirty. Line 755 then clears
-			// dirty, so loading on its own never starts a save.
+			// The property setters below clamp the values and set dirty. The `settings.dirty = false;`
+			// at the end then clears dirty, so loading on its own never starts a save.
 			settings.language = data["language"].str;
 		}
 		if( data.HasField( "sfx" ) ){
@@ -919,20 +910,20 @@ public class PlayerData : MonoBehaviour {
 				}
 			}
 			// check what index we're up to in the chosen bank
-			int a = 0;
-			// a becomes the first index of that bank. For bank 2 that is 4+4 = 8.
+			int bankStart = 0;
+			// bankStart becomes the first index of that bank. For bank 2 that is 4+4 = 8.
 			for( int b=0; b<bank; ++b )
-				a += fileAndTalkInfo.fileBanks[b];
+				bankStart += fileAndTalkInfo.fileBanks[b];
 			// check the fileRemap for the current highest count in that bank
 			int highest = -1;
-			for( int i=a; i<a + fileAndTalkInfo.fileBanks[bank]; ++i )
+			for( int i=bankStart; i<bankStart + fileAndTalkInfo.fileBanks[bank]; ++i )
 				highest = Mathf.Max( highest, fileRemap[i] );
 			// The next slot is one past the highest slot already taken in the bank. When the bank
 			// is empty it starts at the bank's first index, so for bank 2 it starts at 8.
 			if( highest != -1 )
 				fileRemap[collectibleIndex] = highest + 1;
 			else
-				fileRemap[collectibleIndex] = a;
+				fileRemap[collectibleIndex] = bankStart;
 			fileAndTalkInfo.fileRemap = fileRemap;
 		}
 		if( fileAndTalkInfo.dirty && Event_PlayerData_FileAndTalkDataChanged != null )
@@ -995,10 +986,10 @@ public class PlayerData : MonoBehaviour {
 			else if( GameManager.instance.verboseLogPlayerData )
 				Debug.Log( "star count is equal or worse. ignoring." );
 			float oldTime = challengeData[ id ].bestTime;
-			ChallengeManager.ScoreOrdering so = ChallengeManager.GetRaceFormatScoreOrder( (ChallengeManager.RaceFormat)GameManager.instance.challenges.Rows[id]._RaceFormat );
+			ChallengeManager.ScoreOrdering scoreOrder = ChallengeManager.GetRaceFormatScoreOrder( (ChallengeManager.RaceFormat)GameManager.instance.challenges.Rows[id]._RaceFormat );
 			// protecting against 0 times for cases where challenge complete happens in game test mode and not all times are configured properly
-			if( oldTime == 0f || ( so == ChallengeManager.ScoreOrdering.LargerIsBetter && time > oldTime ) ||
-				( so == ChallengeManager.ScoreOrdering.SmallerIsBetter && time < oldTime ) )
+			if( oldTime == 0f || ( scoreOrder == ChallengeManager.ScoreOrdering.LargerIsBetter && time > oldTime ) ||
+				( scoreOrder == ChallengeManager.ScoreOrdering.SmallerIsBetter && time < oldTime ) )
 				challengeData[ id ].bestTime = time;
 			else if( GameManager.instance.verboseLogPlayerData )
 				Debug.Log( "score is worse than recorded best. ignoring." );
@@ -1078,9 +1069,9 @@ public class PlayerData : MonoBehaviour {
 		}
 		// Changes go to a copy so the property setter can compare the new bits with the old ones
 		// and decide whether the data is dirty.
-		BitArray bool_arr = new BitArray(fileAndTalkInfo.filesCollected);
-		bool_arr[index] = true;
-		fileAndTalkInfo.filesCollected = bool_arr;
+		BitArray updated = new BitArray(fileAndTalkInfo.filesCollected);
+		updated[index] = true;
+		fileAndTalkInfo.filesCollected = updated;
 		// broadcast data change event
 		if( fileAndTalkInfo.dirty ) {
 			if( Event_PlayerData_FileCollected != null )
@@ -1098,9 +1089,9 @@ public class PlayerData : MonoBehaviour {
 				Debug.Log("index out of bounds: " + index);
 			return;
 		}
-		BitArray bool_arr = new BitArray(fileAndTalkInfo.filesUsed);
-		bool_arr[index] = true;
-		fileAndTalkInfo.filesUsed = bool_arr;
+		BitArray updated = new BitArray(fileAndTalkInfo.filesUsed);
+		updated[index] = true;
+		fileAndTalkInfo.filesUsed = updated;
 		// broadcast data change event
 		if( fileAndTalkInfo.dirty ) {
 			if( Event_PlayerData_FileUsed != null )
@@ -1119,9 +1110,9 @@ public class PlayerData : MonoBehaviour {
 				Debug.Log("index out of bounds: " + index);
 			return;
 		}
-		BitArray bool_arr = new BitArray(fileAndTalkInfo.talksUsed);
-		bool_arr[index] = true;
-		fileAndTalkInfo.talksUsed = bool_arr;
+		BitArray updated = new BitArray(fileAndTalkInfo.talksUsed);
+		updated[index] = true;
+		fileAndTalkInfo.talksUsed = updated;
 		// broadcast data change event
 		if( fileAndTalkInfo.dirty ) {
 			if( Event_PlayerData_TalkUsed != null )
@@ -1135,11 +1126,11 @@ public class PlayerData : MonoBehaviour {
 	public void RefreshPlayerStats() {
 		// update our uptime value, ensuring that it won't overflow when we next store it as an int
 		// (we store upTimeAtLastLoad because it's possible to change upTime at runtime and we want the runtime val ignored here)
-		long currUpTime = (long)playerStats.upTimeAtLastLoad + (long)Mathf.RoundToInt( Time.unscaledTime );
+		long currUpTime = (long)playerStats.upTimeAtLastLoad + Mathf.RoundToInt( Time.unscaledTime );
 		// The total is kept in a long and capped at int.MaxValue, so it cannot wrap negative. It
 		// grows from the value loaded at startup plus the seconds since startup, so changes made
 		// to upTime during play are overwritten.
-		playerStats.upTime = (int)Math.Min( 2147483647, currUpTime );
+		playerStats.upTime = (int)Math.Min( int.MaxValue, currUpTime );
 
 		// broadcast changed
 		if( Event_PlayerData_StatsChanged != null )

@@ -12,7 +12,7 @@ public class QuickClickListener: MonoBehaviour, IPointerDownHandler, IPointerUpH
     public float minDuration = 0.2f;
     public Button.ButtonClickedEvent trigger;
 
-    private bool alive;
+    private bool withinQuickWindow;
 
     /// <summary>
     /// Each press restarts the minDuration window.
@@ -29,7 +29,7 @@ public class QuickClickListener: MonoBehaviour, IPointerDownHandler, IPointerUpH
     /// </summary>
     public void OnPointerUp(PointerEventData data)
     {
-        if (alive)
+        if (withinQuickWindow)
         {
             StopAllCoroutines();
             trigger.Invoke();
@@ -38,8 +38,8 @@ public class QuickClickListener: MonoBehaviour, IPointerDownHandler, IPointerUpH
 
     IEnumerator Timer(float t)
     {
-        alive = true;
+        withinQuickWindow = true;
         yield return new WaitForSeconds(t);
-        alive = false;
+        withinQuickWindow = false;
     }
 }

@@ -68,12 +68,12 @@ public class RatingsManager : MonoBehaviour
 	{
 		// Subscribes rather than prompting now, so the request waits until the galaxy cutscene
 		// ends; the handler unsubscribes itself so later cutscenes do not prompt again.
-		GalaxyUIController.Event_GalaxyUI_CutsceneFinished += OnGalaxyUIStuffFinished;
+		GalaxyUIController.Event_GalaxyUI_CutsceneFinished += OnGalaxyCutsceneFinished;
 	}
 
-	void OnGalaxyUIStuffFinished()
+	void OnGalaxyCutsceneFinished()
 	{
-		GalaxyUIController.Event_GalaxyUI_CutsceneFinished -= OnGalaxyUIStuffFinished;
+		GalaxyUIController.Event_GalaxyUI_CutsceneFinished -= OnGalaxyCutsceneFinished;
 
 		ShowRateUsPrompt ();
 		if(Event_RatingsManager_Prompt1Shown_AfterSecurityNexus != null)
@@ -122,7 +122,7 @@ public class RatingsManager : MonoBehaviour
 		ChallengeManager cm = ChallengeManager.instance;
 		int id = cm.challengeIndex;
 		Google2u.ChallengesRow row = GameManager.instance.challenges.Rows [id];
-		PlayerData.ChallengeDataRecord c = PlayerData.instance.GetChallengeDataRecord (id);
+		PlayerData.ChallengeDataRecord record = PlayerData.instance.GetChallengeDataRecord (id);
 		int leaderboardID = row._Leaderboard;
 
 		// Only leaderboard challenges that awarded at least one star are compared.
@@ -131,7 +131,7 @@ public class RatingsManager : MonoBehaviour
 			yield break;
 		}
 
-		if (c.starsAwarded == 0)
+		if (record.starsAwarded == 0)
 		{
 			yield break;
 		}
@@ -241,8 +241,7 @@ public class RatingsManager : MonoBehaviour
 		// which starts false.
 		if(PlayerData.instance)
 		{
-			PlayerData.Settings settings = PlayerData.instance.GetSettings ();
-			supressRateUsAndroid = settings.androidSupressRateUs;
+			supressRateUsAndroid = PlayerData.instance.GetSettings ().androidSupressRateUs;
 		}
 	}
 

@@ -252,18 +252,18 @@ public class RenderRigManager : MonoBehaviour
     /// With temporary set, the config is applied and stored in current, but RenderConfigChanged
     /// never fires; benchmark runs use this to try configs without notifying listeners.
     /// </summary>
-    private void SetRenderConfig(RenderConfig r, bool temporary = false)
+    private void SetRenderConfig(RenderConfig config, bool temporary = false)
     {
         if (!temporary || log)
         {
-            Debug.Log("Setting RenderConfig - res: " + r.resolution.scale + " quality: " + (r.quality.chromatic ? "X " : "- ") + (r.quality.reflection ? "X " : "- ") + (r.quality.scanline ? "X " : "- ") + (r.quality.bloom ? "X " : "- "));
+            Debug.Log("Setting RenderConfig - res: " + config.resolution.scale + " quality: " + (config.quality.chromatic ? "X " : "- ") + (config.quality.reflection ? "X " : "- ") + (config.quality.scanline ? "X " : "- ") + (config.quality.bloom ? "X " : "- "));
         }
-        SetResolution(r.resolution);
-        SetQuality(r.quality);
+        SetResolution(config.resolution);
+        SetQuality(config.quality);
         // Shows the benchmark camera for 0.1 seconds of real time so the resolution switch is
         // hidden.
         StartCoroutine(HideResolutionTransition());
-        current = r;
+        current = config;
         if (!temporary)
         {
             StartCoroutine(DelayRenderConfigChangedEvent());
@@ -311,9 +311,9 @@ public class RenderRigManager : MonoBehaviour
 
     public void CameraShake(float magnitude, float time)
     {
-        foreach (CameraShake v in cameraShakes)
+        foreach (CameraShake shake in cameraShakes)
         {
-            v.Shake(magnitude, time);
+            shake.Shake(magnitude, time);
         }
     }
 
@@ -343,22 +343,22 @@ public class RenderRigManager : MonoBehaviour
     }
 
     /// <summary>
-    /// When timeOverlaod is given it overrides the fade time, and debugUI cuts the fade to a fifth.
+    /// When timeOverride is given it overrides the fade time, and debugUI cuts the fade to a fifth.
     /// The original transitionTime comes back after the fade finishes.
     /// </summary>
-    public IEnumerator FadeScreen(bool v, float? timeOverlaod = null)
+    public IEnumerator FadeScreen(bool faderVisible, float? timeOverride = null)
     {
         float backupTime = screenFader.transitionTime;
-        if (timeOverlaod != null)
+        if (timeOverride != null)
         {
-            screenFader.transitionTime = (float)timeOverlaod;
+            screenFader.transitionTime = (float)timeOverride;
         }
         else if (GameManager.instance.debugUI)
         {
             screenFader.transitionTime = backupTime * 0.2f;
         }
         screenFader.gameObject.SetActive(true);
-        yield return StartCoroutine(screenFader.FadeCo(v));
+        yield return StartCoroutine(screenFader.FadeCo(faderVisible));
         screenFader.transitionTime = backupTime;
     }
 
@@ -393,9 +393,9 @@ public class RenderRigManager : MonoBehaviour
         {
             for (int resIdx = 0; resIdx < RenderSettings.DefaultResolutions.Length; resIdx++)
             {
-                RenderConfig v = new RenderConfig(RenderSettings.DefaultResolutions[resIdx], RenderSettings.DefaultQualities[qIdx]);
-                configs[qIdx, resIdx] = v;
-                weights[qIdx, resIdx] = v.resolution.weight + v.quality.weight;
+                RenderConfig config = new RenderConfig(RenderSettings.DefaultResolutions[resIdx], RenderSettings.DefaultQualities[qIdx]);
+                configs[qIdx, resIdx] = config;
+                weights[qIdx, resIdx] = config.resolution.weight + config.quality.weight;
             }
         }
         
@@ -410,19 +410,19 @@ public class RenderRigManager : MonoBehaviour
             // Moves j toward higher scales until the scaled height reaches minimumScreenHeight.
             // For example, with a 1080 high default, 0.5 gives 540 and is skipped, while 0.625
             // gives 675 and is used. If even scale 1 is too short, the loop stops at 1.
-            float resize = GameManager.instance.defaultScreenResolution.height * configs[i,j].resolution.scale;
+            float scaledHeight = GameManager.instance.defaultScreenResolution.height * configs[i,j].resolution.scale;
 
-            if (resize < minimumScreenHeight)
+            if (scaledHeight < minimumScreenHeight)
             {
                 if (configs[i, j].resolution.scale < 1f)
                 {
-                    if (log) { Debug.Log("skipping resolution. Screen height " + resize + " below minimum of " + minimumScreenHeight); }
+                    if (log) { Debug.Log("skipping resolution. Screen height " + scaledHeight + " below minimum of " + minimumScreenHeight); }
                     --j;
                 }
                 else
                 {
                     //we're at max already, and it's still too low. lets just limp along
-                    if (log) { Debug.Log("Screen height " + resize + " is below minimum of " + minimumScreenHeight + " but we're at 1x."); }
+                    if (log) { Debug.Log("Screen height " + scaledHeight + " is below minimum of " + minimumScreenHeight + " but we're at 1x."); }
                     break;
                 }
             }
@@ -435,15 +435,15 @@ public class RenderRigManager : MonoBehaviour
         SetRenderConfig(configs[i, j], true);
         System.GC.Collect(); //try to not need it yet
         //wait until the player starts driving
-        while (!(ChallengeManager.instance == null) && ChallengeManager.instance.challengeState != ChallengeManager.ChallengeState.Active)
+        while (ChallengeManager.instance != null && ChallengeManager.instance.challengeState != ChallengeManager.ChallengeState.Active)
         {
             yield return null;
         }
         //wait until the track is rendered
-        BenchmarkTrail bt = FindObjectOfType<BenchmarkTrail>();
-        if (bt)
+        BenchmarkTrail trail = FindObjectOfType<BenchmarkTrail>();
+        if (trail)
         {
-            while (!bt.YaDone()) {  yield return null; }
+            while (!trail.YaDone()) {  yield return null; }
         }
 
         if (beingRunAtStartup)
@@ -462,7 +462,7 @@ public class RenderRigManager : MonoBehaviour
         while (i < configs.GetLength(0) && j >= 0) // While there are more configs to test
         {
             yield return StartCoroutine(BenchmarkConfig(configs[i,j],i,j));
-            float r = results[i, j];
+            float fps = results[i, j];
             // Configs that were never tested keep a score of 0 and cannot win. For example, 59 fps
             // at scale 0.75 with every effect on scores 59*5 + 21 + 21.75 = 337.75.
             scores[i, j] = results[i, j] * RenderSettings.FPSWeight + weights[i, j];
@@ -470,7 +470,7 @@ public class RenderRigManager : MonoBehaviour
             {
                 Debug.Log("score: " + scores[i, j]);
             }
-            if (r > fpsThreshold)
+            if (fps > fpsThreshold)
             {
                 if (log)
                 {
@@ -489,14 +489,14 @@ public class RenderRigManager : MonoBehaviour
         float maxScore = 0;
         // If no config scores above 0, whatever config was applied last gets saved.
         RenderConfig best = current;
-        for (int y = 0; y < configs.GetLength(0); y++)
+        for (int qualityIdx = 0; qualityIdx < configs.GetLength(0); qualityIdx++)
         {
-            for (int x = 0; x < configs.GetLength(1); x++)
+            for (int resIdx = 0; resIdx < configs.GetLength(1); resIdx++)
             {
-                if (scores[y, x] > maxScore)
+                if (scores[qualityIdx, resIdx] > maxScore)
                 {
-                    best = configs[y, x];
-                    maxScore = scores[y, x];
+                    best = configs[qualityIdx, resIdx];
+                    maxScore = scores[qualityIdx, resIdx];
                 }
             }
         }
@@ -519,9 +519,9 @@ public class RenderRigManager : MonoBehaviour
         float timeSpan = 0;
         int frameCount = 0;
 
-        float quickTest = 0;
+        float quickFps = 0;
         float quickTime = 0;
-        float fullTest = 0;
+        float fullFps = 0;
         float fullTime = 0;
 
         // The quick sample takes 35% of benchmarkDuration. Only a borderline rate, between the low
@@ -530,23 +530,23 @@ public class RenderRigManager : MonoBehaviour
         yield return new WaitForSecondsRealtime(benchmarkDuration * quicktestMultiplier);
         timeSpan = Time.realtimeSinceStartup - startTime;
         frameCount = Time.frameCount - startFrameCount;
-        quickTest = frameCount / timeSpan;
+        quickFps = frameCount / timeSpan;
         quickTime = timeSpan;
 
-        if (quickTest > quicktestThresholdLow && quickTest < quicktestThresholdHigh)
+        if (quickFps > quicktestThresholdLow && quickFps < quicktestThresholdHigh)
         {
             yield return new WaitForSecondsRealtime(benchmarkDuration * (1f - quicktestMultiplier));
             timeSpan = Time.realtimeSinceStartup - startTime;
             frameCount = Time.frameCount - startFrameCount;
-            fullTest = frameCount / timeSpan;
+            fullFps = frameCount / timeSpan;
             fullTime = timeSpan;
         }
 
         if (log)
         {
-            Debug.Log("Quicktest FPS: " + quickTest.ToString("0.00") + " over: " + quickTime.ToString("0.00") + " seconds");
-            if(fullTest != 0)
-                Debug.Log("Fulltest FPS: " + fullTest.ToString("0.00") + " over: " + fullTime.ToString("0.00") + " seconds");
+            Debug.Log("Quicktest FPS: " + quickFps.ToString("0.00") + " over: " + quickTime.ToString("0.00") + " seconds");
+            if(fullFps != 0)
+                Debug.Log("Fulltest FPS: " + fullFps.ToString("0.00") + " over: " + fullTime.ToString("0.00") + " seconds");
         }
 
         // The result is capped at fpsScoreCap, so frame rates above the cap all score the same.
@@ -592,11 +592,11 @@ public class RenderRigManager : MonoBehaviour
     /// </summary>
     void UpdateChaseCamFOV()
     {
-        float arValue = 1.6f;
-        float ar = (float)Screen.width / (float)Screen.height;
-        if (ar < arValue)
+        float referenceAspect = 1.6f;
+        float aspect = (float)Screen.width / Screen.height;
+        if (aspect < referenceAspect)
         {
-            chaseCamera.FOVMultiplier = arValue / ar;
+            chaseCamera.FOVMultiplier = referenceAspect / aspect;
         }
         else
         {
@@ -607,13 +607,13 @@ public class RenderRigManager : MonoBehaviour
     void UpdateReflectionOverlayScale()
     {
         //also constrained to the vertical axis, cuz the image is wide first
-        float arValue = 1.6f;
-        float ar = (float)Screen.width / (float)Screen.height;
-        if (ar > arValue)
+        float referenceAspect = 1.6f;
+        float aspect = (float)Screen.width / Screen.height;
+        if (aspect > referenceAspect)
         {
             // Above a 1.6 aspect ratio the overlay widens in proportion. For example, at 16:9
             // (1.778) the scale is multiplied by about 1.11.
-            reflection.transform.localScale = reflectionScaleOrig * (ar / arValue);
+            reflection.transform.localScale = reflectionScaleOrig * (aspect / referenceAspect);
         }
         else 
         {

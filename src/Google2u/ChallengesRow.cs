@@ -58,17 +58,17 @@ namespace Google2u
 			_Playlist = new List<int>();
 			// Numbers are parsed with the invariant culture, so "9.81" reads the same on every
 			// device locale.
-			if (int.TryParse(__Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result))
+			if (int.TryParse(__Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id))
 			{
-				_Id = result;
+				_Id = id;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _Id string: " + __Id + " to int");
 			}
-			if (int.TryParse(__RaceFormat, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result2))
+			if (int.TryParse(__RaceFormat, NumberStyles.Integer, CultureInfo.InvariantCulture, out var raceFormat))
 			{
-				_RaceFormat = result2;
+				_RaceFormat = raceFormat;
 			}
 			else
 			{
@@ -77,57 +77,57 @@ namespace Google2u
 			// Trim throws if the string is null, and the same holds for the Split calls and the
 			// Theme field below.
 			_SceneName = __SceneName.Trim();
-			if (float.TryParse(__Gravity, NumberStyles.Float, CultureInfo.InvariantCulture, out var result3))
+			if (float.TryParse(__Gravity, NumberStyles.Float, CultureInfo.InvariantCulture, out var gravity))
 			{
-				_Gravity = result3;
+				_Gravity = gravity;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _Gravity string: " + __Gravity + " to float");
 			}
-			if (float.TryParse(__PassTime, NumberStyles.Float, CultureInfo.InvariantCulture, out var result4))
+			if (float.TryParse(__PassTime, NumberStyles.Float, CultureInfo.InvariantCulture, out var passTime))
 			{
-				_PassTime = result4;
+				_PassTime = passTime;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _PassTime string: " + __PassTime + " to float");
 			}
-			if (float.TryParse(__PassTime2, NumberStyles.Float, CultureInfo.InvariantCulture, out var result5))
+			if (float.TryParse(__PassTime2, NumberStyles.Float, CultureInfo.InvariantCulture, out var passTime2))
 			{
-				_PassTime2 = result5;
+				_PassTime2 = passTime2;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _PassTime2 string: " + __PassTime2 + " to float");
 			}
-			if (float.TryParse(__PassTime3, NumberStyles.Float, CultureInfo.InvariantCulture, out var result6))
+			if (float.TryParse(__PassTime3, NumberStyles.Float, CultureInfo.InvariantCulture, out var passTime3))
 			{
-				_PassTime3 = result6;
+				_PassTime3 = passTime3;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _PassTime3 string: " + __PassTime3 + " to float");
 			}
-			if (int.TryParse(__LapsRequired, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result7))
+			if (int.TryParse(__LapsRequired, NumberStyles.Integer, CultureInfo.InvariantCulture, out var lapsRequired))
 			{
-				_LapsRequired = result7;
+				_LapsRequired = lapsRequired;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _LapsRequired string: " + __LapsRequired + " to int");
 			}
-			if (int.TryParse(__Leaderboard, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result8))
+			if (int.TryParse(__Leaderboard, NumberStyles.Integer, CultureInfo.InvariantCulture, out var leaderboard))
 			{
-				_Leaderboard = result8;
+				_Leaderboard = leaderboard;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _Leaderboard string: " + __Leaderboard + " to int");
 			}
-			if (int.TryParse(__RogueMode, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result9))
+			if (int.TryParse(__RogueMode, NumberStyles.Integer, CultureInfo.InvariantCulture, out var rogueMode))
 			{
-				_RogueMode = result9;
+				_RogueMode = rogueMode;
 			}
 			else
 			{
@@ -135,50 +135,50 @@ namespace Google2u
 			}
 			// Ghost entries are separated by "|". Empty pieces are dropped and blank input gives
 			// an empty list.
-			string[] array = __GhostData.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < array.Length; i++)
+			string[] ghostEntries = __GhostData.Split("|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < ghostEntries.Length; i++)
 			{
-				_GhostData.Add(array[i].Trim());
+				_GhostData.Add(ghostEntries[i].Trim());
 			}
 			// bool.TryParse only accepts "True" or "False" (any case, surrounding whitespace
 			// allowed). Anything else logs an error and leaves the value false.
-			if (bool.TryParse(__SupressObjectiveUIOnIntro, out var result10))
+			if (bool.TryParse(__SupressObjectiveUIOnIntro, out var suppressObjectiveUI))
 			{
-				_SupressObjectiveUIOnIntro = result10;
+				_SupressObjectiveUIOnIntro = suppressObjectiveUI;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _SupressObjectiveUIOnIntro string: " + __SupressObjectiveUIOnIntro + " to bool");
 			}
-			if (int.TryParse(__UIConfig, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result11))
+			if (int.TryParse(__UIConfig, NumberStyles.Integer, CultureInfo.InvariantCulture, out var uiConfig))
 			{
-				_UIConfig = result11;
+				_UIConfig = uiConfig;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _UIConfig string: " + __UIConfig + " to int");
 			}
 			_Theme = __Theme.Trim();
-			if (int.TryParse(__Coins, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result12))
+			if (int.TryParse(__Coins, NumberStyles.Integer, CultureInfo.InvariantCulture, out var coins))
 			{
-				_Coins = result12;
+				_Coins = coins;
 			}
 			else
 			{
 				Debug.LogError("Failed To Convert _Coins string: " + __Coins + " to int");
 			}
-			int result13;
+			int playlistEntry;
 			// The playlist is comma-separated. An entry that fails to parse is added as 0, so list
 			// positions still match the source. For example, "3,x,5" gives [3,0,5].
-			foreach (string obj in __Playlist.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			foreach (string entry in __Playlist.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
 			{
-				if (int.TryParse(obj, NumberStyles.Integer, CultureInfo.InvariantCulture, out result13))
+				if (int.TryParse(entry, NumberStyles.Integer, CultureInfo.InvariantCulture, out playlistEntry))
 				{
-					_Playlist.Add(result13);
+					_Playlist.Add(playlistEntry);
 					continue;
 				}
 				_Playlist.Add(0);
-				Debug.LogError("Failed To Convert _Playlist string: " + obj + " to int");
+				Debug.LogError("Failed To Convert _Playlist string: " + entry + " to int");
 			}
 		}
 
