@@ -38,7 +38,7 @@ public class CollapseWall : MonoBehaviour
         foreach (Transform t in transform.GetChildren())
         {
             EdgeCollider2D e = t.GetComponent<EdgeCollider2D>();
-            if (!!e)
+            if (e)
                 e.enabled = false;
         }
     }
@@ -59,7 +59,7 @@ public class CollapseWall : MonoBehaviour
         foreach (Transform tf in transform.GetChildren())
         {
             MeshRenderer m = tf.GetComponent<MeshRenderer>();
-            if (!!m)
+            if (m)
                 childRenderers.Add(m);
         }
 

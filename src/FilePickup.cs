@@ -43,14 +43,14 @@ public class FilePickup : MonoBehaviour
 
     void OnEnable()
     {
-        if (!!LevelManager.instance)
+        if (LevelManager.instance)
             LevelManager.instance.Event_LevelManager_LoadComplete += SubscribeEvents;
     }
     void SubscribeEvents()
     {
         LevelManager.instance.Event_LevelManager_LoadComplete -= SubscribeEvents;
 
-        if (!!ChallengeManager.instance)
+        if (ChallengeManager.instance)
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted += Reset;
     }
     void Awake()
@@ -66,7 +66,7 @@ public class FilePickup : MonoBehaviour
     }
     void OnDisable()
     {
-        if (!!ChallengeManager.instance)
+        if (ChallengeManager.instance)
             ChallengeManager.instance.Event_ChallengeManager_PlayerRestarted -= Reset;
     }
     void Update()

@@ -79,8 +79,8 @@ public class MovingObstacleController : MonoBehaviour {
 
     public MovementSpeed movementSpeed = MovementSpeed.Medium;
     public float movementRadius = 5f;
-    private UnityEngine.Rigidbody2D rbody;
-    private UnityEngine.Rigidbody2D parentRbody;
+    private Rigidbody2D rbody;
+    private Rigidbody2D parentRbody;
     private ChallengeManager challengeManager;
 
 
@@ -150,7 +150,7 @@ public class MovingObstacleController : MonoBehaviour {
         originalRotation = transform.localRotation.eulerAngles.z;
 
         // Hide center?
-        UnityEngine.MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
+        MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
         if (meshRenderer) meshRenderer.enabled = showCenter;
 
         // Create path?

@@ -61,6 +61,6 @@ public class NavShockwave : MonoBehaviour
 
 	private void Remove()
 	{
-		UnityEngine.Object.Destroy(gameObject);
+		Destroy(gameObject);
 	}
 }

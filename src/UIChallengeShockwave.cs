@@ -119,7 +119,7 @@ public class UIChallengeShockwave : MonoBehaviour
 
 	private void Remove()
 	{
-		UnityEngine.Object.Destroy(gameObject);
+		Destroy(gameObject);
 	}
 
 	private void SetCol(Color colour)
